@@ -1,0 +1,14 @@
+using System.Web;
+
+
+/// <summary>
+/// Holds no state or behaviour; the constructor does nothing.
+/// </summary>
+public class VideoTimeBuffer
+{
+
+    public VideoTimeBuffer()
+    {
+    }
+
+}
