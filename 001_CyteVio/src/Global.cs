@@ -38,6 +38,12 @@ public static class Global
     public const int MAX_SEQUENCE = 50;							// Request sequence ID maximum value
     public const int REQ_SEQ_START = 1;							// Request sequence ID starting value
 
+    // Message terminator: ASC ends a one-line reply, VBR heads a multi-part reply (ended by a 00 line)
+    public enum TermType : byte { ASC = 0, VBR = 1 }
+
+    // Protocol status codes (CyteVio.ELSATRAProtocolStatus: STATUS_SUCCESS = 0, STATUS_NETWORK_ERR = 18)
+    public enum StatusType : byte { OK = 0, NONETWORK = 18 }
+
     #endregion
 
     #region Global Variable Declarations
@@ -45,6 +51,7 @@ public static class Global
     public static string VERSION = "0.9.8";
     public static string AVBOXCONTROLS_DOMAIN = "mediavendor.example";
     public static string MYAVBOX_DOMAIN = "vendorportal.example";
+    public static string RENMEVIO_DOMAIN = "renmevio.example";
 
     public static string SERVER_LAN_IP = "localhost";
     public static string WEBSERVER_LAN_IP = "";
@@ -130,8 +137,8 @@ public static class Global
     /// Key and IV serve both the request and the reply in PingLocalIPInfo. They must be filled in
     /// before Initialize runs.
     /// </summary>
-    private static byte[] Key = new byte[24];       // Encryption key (set at deployment)
-    private static byte[] IV = new byte[8];         // Encryption IV (set at deployment)
+    private static byte[] Key = { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x09, 0x0a, 0x0b, 0x0c, 0x0d, 0x0e, 0x0f, 0x10, 0x11, 0x12, 0x13, 0x14, 0x15, 0x16, 0x17, 0x18 };       // Encryption key (set at deployment)
+    private static byte[] IV = { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 };         // Encryption IV (set at deployment)
 
     #endregion
 

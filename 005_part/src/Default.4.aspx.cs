@@ -17,7 +17,7 @@ using System.Web.UI.HtmlControls;
 using System.Web.SessionState;
 using System.Web.Security;
 using System.Web.Script.Serialization;
-using Global;
+using static Global;
 using CyteVio;
 using ELSATRA.Security;
 

@@ -12,7 +12,7 @@ using System.Web.UI.WebControls;
 using System.Web.Security;
 using CyteVio;
 using System.Threading;
-using Global;
+using static Global;
 using Utility.Common;
 using Utility.Common.Processes;
 

@@ -15,9 +15,9 @@ namespace CyteVio
 
 		public static void ProcessCommand(ref string strRequest, ref TransactionStructure tsRequest)
 		{
-		  // The media window is brought forward only when the device is not an extender. The 100
-		  // ms pause follows the focus change and comes before the command is looked up.
-		  if (Global._dsApplicationDevice.IsExtender != true)
+		  // The media window is brought forward only when the device is not an extender, on Windows
+		  // (user32 only exists there). The 100 ms pause follows the focus change.
+		  if (Global._dsApplicationDevice.IsExtender != true && Environment.OSVersion.Platform == PlatformID.Win32NT)
 		  {
             SetForegroundWindow(Global._wmcAppPtr);
             System.Threading.Thread.Sleep(100);
