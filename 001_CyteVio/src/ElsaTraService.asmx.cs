@@ -52,7 +52,8 @@ public class _30WebService : System.Web.Services.WebService
         pageDevice = (Global.DeviceStructure)Session["Device"];
         pageSelectedDevice = (Global.DeviceStructure)Session["SelectedDevice"];
 
-        bConnectionReset = !ValidateActiveDevice();
+        // A session that never registered a device is reset like one whose device has gone
+        bConnectionReset = pageDevice == null || pageSelectedDevice == null || !ValidateActiveDevice();
 
         if (!bConnectionReset)
         {
@@ -166,6 +167,7 @@ public class _30WebService : System.Web.Services.WebService
             Global._activeInputVideos.Remove(processID);
             Global._activeOutputVideos.Remove(processID);
             Global._activeTranscoders.Remove(processID);
+            Global.ActiveStreams.Remove(processID);
         }
     }
 

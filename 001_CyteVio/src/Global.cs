@@ -84,7 +84,7 @@ public static class Global
     /// Resolves to the CommonApplicationData folder plus ELSATRA\ELSATRA Web Server. Initialize
     /// builds the same path again for the ini file, so the logs and the ini share one folder.
     /// </summary>
-    public static string COMMON_APP_PATH = string.Format("{0}\\{1}\\{2}", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ELSATRA", "ELSATRA Web Server");
+    public static string COMMON_APP_PATH = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ELSATRA", "ELSATRA Web Server");
 
     public static bool debuggerMode = true;
     public static bool logLongMessages = false;
@@ -2171,14 +2171,14 @@ public static class Global
         NetCredentialsByteString = ReadRegistryItem("NetCredentials");
         //----------------------
 
-        string strCommonAppPath = string.Format("{0}\\{1}\\{2}", System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "ELSATRA", "ELSATRA Web Server");
+        string strCommonAppPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "ELSATRA", "ELSATRA Web Server");
         //--------------
 
         LogEntry.EnableLog = true;
         // Both logs are set up before SetServerLANIP runs, because that method and everything it
         // calls write to LogEntry. Log files go to COMMON_APP_PATH\Logs, the same folder that
         // holds ELSATRAWebServer.ini.
-        LogEntry.Path = COMMON_APP_PATH + "\\Logs";
+        LogEntry.Path = Path.Combine(COMMON_APP_PATH, "Logs");
         LogEntry.Filename = LOGFILENAME;
         LogEntry.DeviceID = "1";
 
@@ -2186,7 +2186,7 @@ public static class Global
         LogEntry.Initialize();          // METHOD 4 - No args version made public
 
         TraceLog.EnableLog = true;
-        TraceLog.Path = COMMON_APP_PATH + "\\Logs";
+        TraceLog.Path = Path.Combine(COMMON_APP_PATH, "Logs");
         TraceLog.Filename = "TRACE";
         LogEntry.DeviceID = "1";
 
@@ -2322,7 +2322,7 @@ public static class Global
         else
         {
             // Try deleting the config file, and try again, to start the process all over
-            string strIniConfigFile = string.Format("{0}\\{1}", path, "ELSATRAWebServer.ini");
+            string strIniConfigFile = Path.Combine(path, "ELSATRAWebServer.ini");
 
             // Delete the file if it exists and try again
             if (File.Exists(strIniConfigFile))
@@ -2488,7 +2488,7 @@ public static class Global
 
         try
         {
-            string strIniConfigFile = string.Format("{0}\\{1}", strPath, "ELSATRAWebServer.ini");
+            string strIniConfigFile = Path.Combine(strPath, "ELSATRAWebServer.ini");
 
             Global.LogEntry.Write(string.Format("Global.CheckCreateConfigFile(): Configuration file path is {0}", strIniConfigFile));
             //-------------------- First Create Initial ELSATRA Config File - Create or read if existing

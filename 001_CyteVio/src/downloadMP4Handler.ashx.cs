@@ -103,7 +103,7 @@ public class MP4DownloadHandler : RangeRequestHandlerBase
 
         if (buttonName.ToUpper() == "TEST")
         {
-            return ("~/test/Rango.mp4");
+            return context.Server.MapPath("~/test/Rango.mp4");
         }
 
 

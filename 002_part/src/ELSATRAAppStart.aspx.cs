@@ -67,6 +67,12 @@ protected void Page_Load(object sender, EventArgs e)
 			}
 			else
 			{
+				// The server sends the licence values to a local caller without the challenge
+				if (strExpiration != null)
+				{
+					Global.Product_Expiration = strExpiration;
+					Global.Product_Users = strUsers;
+				}
 				ProcessPage();
 			}
 		}

@@ -430,6 +430,9 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
                     lock (Global._BigLock)
                     {
                         Global.ActiveStreams.Add(ffmpegPID, s);
+                        // The web service's ResetActiveStreams finds a user's streams here
+                        Global._activeTranscoders[ffmpegPID] = transcoder;
+                        Global._activeProcessesByUser[ffmpegPID] = s.User;
                     }
                     //  Wait 1 second for stabilization of the video
                     Thread.Sleep(1000);

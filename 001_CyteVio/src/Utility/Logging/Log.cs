@@ -30,7 +30,7 @@ namespace Utility.Logging
 
                     dtLogStart = DateTime.Now;
 
-                    string NomeLog = String.Format("{0}\\{1}.txt", path, filename, deviceID) ;
+                    string NomeLog = System.IO.Path.Combine(path, filename + ".txt") ;
                  
                     // A missing file or one created over three days ago is truncated by
                     // CreateText; otherwise the new lines are appended.
@@ -57,7 +57,7 @@ namespace Utility.Logging
         {
             DateTime dtCurrent = DateTime.Now;
 
-            string NomeLog = String.Format("{0}\\{1}.txt", path, filename, deviceID);
+            string NomeLog = System.IO.Path.Combine(path, filename + ".txt");
 
             // Checked on every call, even with logging disabled. A missing file reports a fixed
             // early creation time, so it also triggers Initialize.

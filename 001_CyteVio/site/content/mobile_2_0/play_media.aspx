@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" CodeFile="Scripts/play_media.aspx.cs" Inherits="content_mobile_2_0_PlayMedia"
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="content_mobile_2_0_PlayMedia"
     EnableSessionState="True" %>
 
 <%@ Import Namespace="System.Data" %>
