@@ -15,6 +15,8 @@ using System.Windows.Forms;
 using Microsoft.Win32;
 using Microsoft.Web.Administration;
 using System.Threading;
+using Utility.Logging;
+using Utility.ModifyRegistry;
 
 #endregion
 
@@ -38,15 +40,15 @@ namespace ALREBEX
 
         private static byte[] Key = new byte[] 
         {    
-            0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 
-            0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 
-            0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 
+            0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 
+            0x09, 0x0a, 0x0b, 0x0c, 0x0d, 0x0e, 0x0f, 0x10, 
+            0x11, 0x12, 0x13, 0x14, 0x15, 0x16, 0x17, 0x18 
         };
 
         // This is the default IV for decoding ELSATRA data strings 
         private static byte[] IV = new byte[] 
         {    
-            0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 
+            0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 
         };
 
         public Launcher()
@@ -62,11 +64,11 @@ namespace ALREBEX
 
         private void InitializeLog()
         {
-            string strPath = string.Format(@"{0}\{1}\{2}", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"ELSATRA", @"ELSATRA MDS Installer");
+            string strPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"ELSATRA", @"ELSATRA MDS Installer");
             System.AppDomain.CurrentDomain.SetData("DataDirectory", strPath);
 
             LogEntry.EnableLog = true;
-            LogEntry.Path = strPath + @"\Logs";
+            LogEntry.Path = Path.Combine(strPath, @"Logs");
             LogEntry.Filename = "ALREBEX";
             LogEntry.Initialize();
         }
@@ -210,17 +212,17 @@ namespace ALREBEX
 
             if (bInstallEvreTor)
             {
-                lstSetupFiles.Add(String.Format(@"{0}\ELSATRA Server Setup\{1}", basePath, "Setup.exe"));
+                lstSetupFiles.Add(Path.Combine(basePath, "ELSATRA Server Setup", "Setup.exe"));
             }
 
             if (bInstallELSATRAWebServer)
             {
-                lstSetupFiles.Add(string.Format(@"{0}\ELSATRA Web Server Setup\{1}", basePath, "Setup.exe"));
+                lstSetupFiles.Add(Path.Combine(basePath, "ELSATRA Web Server Setup", "Setup.exe"));
             }
 
             if (bInstallAVBOXMCC)
             {
-                lstSetupFiles.Add(String.Format(@"{0}\ELSATRA Media Center Client Setup\{1}", basePath, "CyteVioSetup.msi"));
+                lstSetupFiles.Add(Path.Combine(basePath, "ELSATRA Media Center Client Setup", "CyteVioSetup.msi"));
             }
 
             
@@ -607,7 +609,7 @@ namespace ALREBEX
                 }
                 catch (Exception ex)
                 {
-                    throw new IOException(string.Format("A error occurred while launching {0}: {1}", process.WorkingDirectory.ToString(), ex.ToString()));
+                    throw new IOException(string.Format("A error occurred while launching {0}: {1}", process.FileName.ToString(), ex.ToString()));
                 }
             }
             catch (Exception ex)
