@@ -8,7 +8,7 @@ using System.Threading;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using EvreTor;
-using LogEntry = EvreTor.Global.LogEntry;
+using static EvreTor.Global;
 using System.IO;
 
 using System.Data.SqlClient;

@@ -24,6 +24,7 @@ namespace EvreTor
         public const byte STATUS_REQUEST_INVALID = 9;
         public const byte STATUS_REQUEST_UNK = 10;
         public const byte STATUS_REQUEST_PARAM = 11;
+        public const byte PROTOCOL_SEND_FAILURE = 12;
         public const byte STATUS_DEVICECONFLICT = 13;
         public const byte STATUS_INVALID_SEQUENCE = 14;
         public const byte STATUS_PASSCODE = 16;

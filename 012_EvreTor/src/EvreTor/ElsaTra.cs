@@ -98,7 +98,7 @@ namespace EvreTor
         public static DataConnection DBlink = null;
         public static void Initialize()
         {
-            string strAppDataPath = String.Format("{0}\\{1}\\{2}",
+            string strAppDataPath = Path.Combine(
 	            System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData),
                 "ELSATRA", "ELSATRA Server");
 
@@ -108,7 +108,7 @@ namespace EvreTor
 
             // Setup Debug Log
             Global.LogEntry.EnableLog = true;
-            Global.LogEntry.Path = strAppDataPath + "\\Logs";
+            Global.LogEntry.Path = Path.Combine(strAppDataPath, "Logs");
             Global.LogEntry.Filename = Global.LOGFILENAME;
             Global.LogEntry.Initialize();
 
@@ -142,7 +142,7 @@ namespace EvreTor
         {
             try
             {
-                string strFullPath = String.Format("{0}\\{1}", strPath, "EvreTor.ini");
+                string strFullPath = Path.Combine(strPath, "EvreTor.ini");
                 Global.LogEntry.Write(String.Format("Global.CheckCreateConfigFile(): Configuration file path is {0}", strFullPath));
 
                 if (!File.Exists(strFullPath))

@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlServerCe;
 using System.Collections;
 using System.IO;
 using System.Security.Principal;

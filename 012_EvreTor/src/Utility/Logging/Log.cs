@@ -47,7 +47,7 @@ namespace Utility.Logging
                     dtLogStart = DateTime.Now;
                     
                     // CreateText overwrites the file, so starting again discards the earlier log.
-                    StreamWriter sw = File.CreateText(string.Format("{0}\\{1}.txt", path, filename));
+                    StreamWriter sw = File.CreateText(System.IO.Path.Combine(path, filename + ".txt"));
                     sw.WriteLine("God is.");
                     sw.WriteLine("Log started at: " + string.Format("{0:F}", dtLogStart));
                     sw.Close();
@@ -72,7 +72,7 @@ namespace Utility.Logging
             {
                 try
                 {
-				    StreamWriter sw = File.AppendText(string.Format("{0}\\{1}.txt", path, filename));
+				    StreamWriter sw = File.AppendText(System.IO.Path.Combine(path, filename + ".txt"));
                     sw.WriteLine(string.Format("{0:F}: {1}", dt, strLogMessage));
 				    sw.Close();
                 }
