@@ -40,6 +40,8 @@ namespace EvreTor
             SplashScreen.ShowForm();
             SplashScreen.SetStatus("Loading the data set...");
             Global.Initialize();
+            Global.LogEntry.Write(String.Format("ControlPanel: data set loaded: {0} devices, {1} commands, {2} media folders",
+                DataConnection.dsELSATRA.DeviceList.Rows.Count, DataConnection.dsELSATRA.CommandList.Rows.Count, DataConnection.dsELSATRA.MediaLibrary.Rows.Count));
             Global.AppVersion = Assembly.GetExecutingAssembly().GetName().Version;
             Global.bWebCapable = !String.IsNullOrEmpty(Global.WEBSERVER_LAN_IP);
 
