@@ -32,6 +32,7 @@ http {
   }
 }
 CONF
+cd "$run"
 fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:$fcgi > "$run/logs/fastcgi.log" 2>&1 & fpid=$!
 nginx -c "$run/nginx.conf" -p "$run" & npid=$!
 trap 'kill $npid $fpid 2>/dev/null; wait; [ -n "${ELSATRA_KEEP_LOGS:-}" ] || rm -rf "$run"' EXIT INT TERM
