@@ -582,13 +582,13 @@ namespace CyteVio
             }
             
 
-            string logPath = string.Format("{0}\\{1}\\{2}", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ELSATRA", "ELSATRA Media Center Client");
+            string logPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ELSATRA", "ELSATRA Media Center Client");
             // DataDirectory is set for this AppDomain so that "|DataDirectory|" paths resolve to
             // the same folder as the logs and the config file.
             AppDomain.CurrentDomain.SetData("DataDirectory", logPath);
             // Set the Log path
             LogEntry.EnableLog = true;
-            LogEntry.Path = logPath + "\\Logs";
+            LogEntry.Path = Path.Combine(logPath, "Logs");
             LogEntry.Filename = LOGFILENAME;
             LogEntry.Initialize();
 
@@ -604,8 +604,8 @@ namespace CyteVio
 
 
             LogEntry.Write("Starting timer1");
-            // The interval is 1500 ms. No Tick handler is attached in this file, so timer1_Tick
-            // runs only if it is wired up elsewhere.
+            // The interval is 1500 ms.
+            timer1.Tick += new EventHandler(timer1_Tick);
             timer1.Interval = 1500;
             timer1.Start();
             GetEnvSettings();
@@ -622,7 +622,7 @@ namespace CyteVio
         {
             try
             {
-                string sPath = string.Format("{0}\\{1}", strPath, "CyteVio.ini");
+                string sPath = Path.Combine(strPath, "CyteVio.ini");
                 LogEntry.Write(string.Format("Application.CheckCreateConfigFile(): Configuration file path is {0}", sPath)); 
 
                 if (!File.Exists(sPath))

@@ -268,13 +268,12 @@ namespace CyteVio
                         break;
                     case PROPERTY_DATA:
                         // Items read "key<value>". The trailing '>' from Serialize yields a final
-                        // empty item, which is added as a pair with an empty key and empty value.
+                        // empty item, which is skipped.
                         foreach (string item in pValue.Split(LIST_ITEM_DELIMITER))
                         {
                             subParts = item.Split(ITEM_COMPONENT_DELIMITER);
-                            // Split always returns at least one element, so this check never skips
-                            // an item. An item without '<' gets an empty value.
-                            if (subParts.Length > 0)
+                            // An item without '<' gets an empty value.
+                            if (item.Length > 0)
                             {
                                 if (subParts.Length > 1)
                                 {
