@@ -68,6 +68,7 @@ namespace AVBOXTCPServer
             _clientSockStream = new NetworkStream(socket);
             Reader = new StreamReader(new NetworkStream(socket, false));
             Writer = new StreamWriter(new NetworkStream(socket, true));
+            Writer.NewLine = "\r\n";
 
             if (numConnections <= Global.intMaxDevices)
             {
