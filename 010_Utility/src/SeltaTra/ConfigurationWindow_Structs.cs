@@ -73,14 +73,14 @@ namespace SeltaTra
             //    - in the USA and UK, this is normally "C:\Program Files" 
 
 
-            string Directory = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) 
-                                + "\\" + "ELSATRA" + "\\" + "ELSATRA Server";
+            string Directory = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData),
+                                "ELSATRA", "ELSATRA Server");
 
             // Takes effect only for connections opened after this call.
             AppDomain.CurrentDomain.SetData("DataDirectory", Directory);
 
             Global.LogEntry.EnableLog = true;
-            Global.LogEntry.Path = Directory + "\\" + "Logs";
+            Global.LogEntry.Path = System.IO.Path.Combine(Directory, "Logs");
             Global.LogEntry.Filename = LogFilename;
             Global.LogEntry.Initialize();
         }

@@ -84,7 +84,10 @@ namespace SeltaTra
             DataRowCollection drc = dsELSATRA.Tables[strTable].Rows;
             try
             {
-                foreach (DataRow dr in drc)
+                // The rows are copied first: each written deletion leaves drc.
+                DataRow[] rowsCopy = new DataRow[drc.Count];
+                drc.CopyTo(rowsCopy, 0);
+                foreach (DataRow dr in rowsCopy)
                 {
                     dr.Delete();
                     if (strTable == TABLE_DEVICELIST)
@@ -395,6 +398,14 @@ namespace SeltaTra
                             if (dr[dcCol.ColumnName].ToString().ToUpper() != newCS.DeviceType.ToString().ToUpper())
                             {
                                 dr[dcCol.ColumnName] = newCS.DeviceType;
+                                bChangeFound = true;
+                            }
+                            break;
+
+                        case "DeviceFriendlyname":
+                            if (dr[dcCol.ColumnName].ToString().ToUpper() != newCS.DeviceFriendlyname.ToString().ToUpper())
+                            {
+                                dr[dcCol.ColumnName] = newCS.DeviceFriendlyname;
                                 bChangeFound = true;
                             }
                             break;

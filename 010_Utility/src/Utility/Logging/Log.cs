@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlServerCe;
 using System.IO;				// for log file access
 using System.Web;
 using System.Security;
@@ -66,7 +65,7 @@ namespace Utility.Logging
 
 					// CreateText overwrites any existing file, so each restart discards earlier
 					// entries.
-					StreamWriter logFile = File.CreateText(path + "\\" + filename + ".txt");
+					StreamWriter logFile = File.CreateText(System.IO.Path.Combine(path, filename + ".txt"));
 					logFile.WriteLine("God is.");
 					logFile.WriteLine("Log started at: "
 										+ dtLogStart.ToString("F"));
@@ -99,7 +98,7 @@ namespace Utility.Logging
 				try
 				{
 					// AppendText creates the file if it does not exist
-					StreamWriter logFile = File.AppendText(path + "\\" + filename + ".txt");
+					StreamWriter logFile = File.AppendText(System.IO.Path.Combine(path, filename + ".txt"));
 					logFile.WriteLine(string.Format("{0:F}: {1}", dtNow, strLogMessage));
 					logFile.Close();
 				}

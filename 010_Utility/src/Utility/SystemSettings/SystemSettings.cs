@@ -73,10 +73,10 @@ namespace Utility.SystemSettings
             // Characters 0-3, 4-5, 6-7, 8-9, 10-11 and 12-13 of a WMI CIM_DATETIME value
             // (yyyymmddHHMMSS.ffffff followed by a UTC offset) are rearranged into month/day/year
             // hour:minute:second. The fractional seconds and the UTC offset are dropped.
-            // Convert.ToDateTime parses that text with the current culture. A value shorter than
+            // Convert.ToDateTime parses that text with the invariant culture. A value shorter than
             // 14 characters throws ArgumentOutOfRangeException, and a null value throws
             // NullReferenceException.
-            functionReturnValue = System.Convert.ToDateTime(strDateTime.Substring(4, 2) + "/" + strDateTime.Substring(6, 2) + "/" + strDateTime.Substring(0, 4) + " " + strDateTime.Substring(8, 2) + ":" + strDateTime.Substring(10, 2) + ":" + strDateTime.Substring(12, 2));
+            functionReturnValue = System.Convert.ToDateTime(strDateTime.Substring(4, 2) + "/" + strDateTime.Substring(6, 2) + "/" + strDateTime.Substring(0, 4) + " " + strDateTime.Substring(8, 2) + ":" + strDateTime.Substring(10, 2) + ":" + strDateTime.Substring(12, 2), System.Globalization.CultureInfo.InvariantCulture);
             return functionReturnValue;
         }
 
@@ -439,7 +439,7 @@ namespace Utility.SystemSettings
                     // throws at its ToString. The lines already appended stay, and "Not provided"
                     // plus a blank line follows, so a record can be shorter than eight lines.
                     retVal += queryObj.GetPropertyValue("Name").ToString() + "\r\n";
-                    retVal += ((Convert.ToSingle(queryObj.GetPropertyValue("KernelModeTime"))) + (Convert.ToSingle(queryObj.GetPropertyValue("UserModeTime")) / 10000000)).ToString() + "\r\n";
+                    retVal += ((Convert.ToSingle(queryObj.GetPropertyValue("KernelModeTime")) + Convert.ToSingle(queryObj.GetPropertyValue("UserModeTime"))) / 10000000).ToString() + "\r\n";
                     retVal += queryObj.GetPropertyValue("ProcessID").ToString() + "\r\n";
                     retVal += queryObj.GetPropertyValue("WorkingSetSize").ToString() + "\r\n";
                     retVal += queryObj.GetPropertyValue("PageFileUsage").ToString() + "\r\n";
@@ -680,7 +680,6 @@ namespace Utility.SystemSettings
         /// </summary>
         public string GetProductInfo()
         {
-            MessageBox.Show("Entered GetProductInfo");
             string retVal = "";
 
             try
@@ -690,25 +689,15 @@ namespace Utility.SystemSettings
 
                 foreach (ManagementObject queryObj in searcher.Get())
                 {
-                    MessageBox.Show("Entering 1");
                     retVal += "SystemProductName: " + queryObj.GetPropertyValue("SystemProductName").ToString() + "\r\n";
-                    MessageBox.Show("Entering 2");
                     retVal += "SystemVersion: " + queryObj.GetPropertyValue("SystemVersion").ToString() + "\r\n";
-                    MessageBox.Show("Entering 3");
                     retVal += "SystemManufacturer: " + queryObj.GetPropertyValue("SystemManufacturer").ToString() + "\r\n";
-                    MessageBox.Show("Entering 4");
                     retVal += "SystemFamily: " + queryObj.GetPropertyValue("SystemFamily").ToString() + "\r\n";
-                    MessageBox.Show("Entering 5");
                     retVal += "BaseBoardProduct: " + queryObj.GetPropertyValue("BaseBoardProduct").ToString() + "\r\n";
-                    MessageBox.Show("Entering 6");
                     retVal += "BaseBoardVersion: " + queryObj.GetPropertyValue("BaseBoardVersion").ToString() + "\r\n";
-                    MessageBox.Show("Entering 7");
                     retVal += "BaseBoardManufacturer: " + queryObj.GetPropertyValue("BaseBoardManufacturer").ToString() + "\r\n";
-                    MessageBox.Show("Entering 8");
                     retVal += "BIOSVersion: " + queryObj.GetPropertyValue("BIOSVersion").ToString() + "\r\n";
-                    MessageBox.Show("Entering 9");
                     retVal += "BIOSReleaseDate: " + queryObj.GetPropertyValue("BIOSReleaseDate").ToString() + "\r\n";
-                    MessageBox.Show("Entering 10");
                     retVal += "BIOSVendor: " + queryObj.GetPropertyValue("BIOSVendor").ToString() + "\r\n";
                 }
             }
