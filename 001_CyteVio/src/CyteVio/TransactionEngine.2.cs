@@ -77,6 +77,8 @@ namespace CyteVio
 
                     _clientStreamReader = new StreamReader(_clientSockStream);
                     _clientStreamWriter = new StreamWriter(_clientSockStream);
+                    // The server splits lines on CRLF, on every platform.
+                    _clientStreamWriter.NewLine = "\r\n";
                     LogEntry.Write(string.Format("TransactionEngine.TransactionClient: {0}", "Socket streams created"));
 
                     while (Global._connectedToServer)
