@@ -10,7 +10,8 @@ namespace ELSATRA.Tests
     /// <summary>
     /// Starts the real ELSATRA server once per test run, as the ControlPanel does, on a data
     /// folder and a media folder that the tests make. The licence values are set here, by the
-    /// tests themselves.
+    /// tests themselves. Each media type's MediaLibrary path is MediaDirectory/&lt;type&gt;;
+    /// Movie/Alien holds one movie file and Music two artists with one song each.
     /// </summary>
     public static class ServerHost
     {
@@ -36,13 +37,27 @@ namespace ELSATRA.Tests
                 Global.DBlink = new DataConnection();
                 Global.DBlink.SetDeviceList();
                 Global._selectedMedia = new MediaInfo();
+                foreach (string mediaType in EvreTorApp.MediaTypes)
+                {
+                    Directory.CreateDirectory(Path.Combine(MediaDirectory, mediaType));
+                    Global.DBlink.UpdateMediaLibraryList("MediaType", mediaType, "MediaPath", Path.Combine(MediaDirectory, mediaType));
+                }
+                MediaFile("Movie", "Alien", "Alien.mp4");
+                MediaFile("Music", "Artist A", "Album 1", "Song A.mp3");
+                MediaFile("Music", "Artist B", "Album 2", "Song B.mp3");
+
+                // The runner shadow-copies WatTmdb.dll, so its movie data file is named here.
+                if (Environment.GetEnvironmentVariable("ELSATRA_TMDB_DATA") == null)
+                    Environment.SetEnvironmentVariable("ELSATRA_TMDB_DATA", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "movies.xml"));
 
                 Global.Product_Expiration = "30";
                 Global.Product_Users = "3";
-                Global.Product_Devices = "5";
-                Global.intMaxDevices = 5;
+                Global.Product_Devices = "10";
+                Global.intMaxDevices = 10;
 
                 EvreTorApp.PreloadMediaItems();
+                foreach (string mediaType in EvreTorApp.MediaTypes)
+                    EvreTorApp.UpdateMediaList(mediaType, EvreTorApp.MediaPath[mediaType]);
                 new Thread(EvreTorApp.StartServer) { IsBackground = true }.Start();
                 for (int i = 0; i < 100; i++)
                 {
@@ -51,6 +66,15 @@ namespace ELSATRA.Tests
                 }
                 started = true;
             }
+        }
+
+        /// <summary>Writes a file under MediaDirectory (folders made as needed) and returns its path.</summary>
+        public static string MediaFile(params string[] parts)
+        {
+            string path = Path.Combine(MediaDirectory, Path.Combine(parts));
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, "media");
+            return path;
         }
     }
 

@@ -182,9 +182,6 @@ namespace AVBOXTCPServer
         {
             LogEntry.Write(String.Format("AVBOXTCPConnection.OnConnect(): {0}", "Entered"));
 
-            // Insert the connection into the list of clients
-            connections.Add(this);
-
             // Get the connected remote IP and ip address
             string ipAndPort = socket.RemoteEndPoint.ToString();
             //split into ip and port strings
@@ -199,6 +196,9 @@ namespace AVBOXTCPServer
 
             lock (BigLock)
             {
+                // Insert the connection into the list of clients together with its entry, so that
+                // CleanUpActiveConnectionList on another connection's thread does not close it.
+                connections.Add(this);
                 alActiveConnectionList.Add(cs);
             }
 

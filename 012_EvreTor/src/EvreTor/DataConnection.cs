@@ -456,6 +456,14 @@ namespace EvreTor
 							}
 
 							break;
+						case "DeviceFriendlyname":
+							if (dr[column.ColumnName].ToString().ToUpper() != newCS.DeviceFriendlyname.ToString().ToUpper())
+							{
+								dr[column.ColumnName] = newCS.DeviceFriendlyname;
+								bDBUpdate = true;
+							}
+
+							break;
 						}
 					}
 
@@ -491,7 +499,8 @@ namespace EvreTor
 					}
 				}
 			
-				return currID;
+				// 255 when every ID up to the licensed number of devices is taken
+				return (currID <= Global.intMaxDevices) ? currID : (byte)255;
 			}
 			catch (Exception e)
 			{

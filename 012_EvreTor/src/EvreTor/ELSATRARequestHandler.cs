@@ -153,7 +153,7 @@ namespace EvreTor
 						if (file.DisplayName == strArgs[0])
 						{
 							Global.LogEntry.Write(String.Format("ELSATRARequestHandlerIn.ModifyRequest(): Modifying parameters for request: {0}", tsRequest.Message));
-							tsRequest.MsgParams = String.Format("{0}", file.FullPath);
+							tsRequest.MsgParams = String.Format("{0}:", file.FullPath);
 
 							// Rebuild string Request
 							TransactionStructure.transactionConstructor(ref strRequest, ref tsRequest);
@@ -170,7 +170,7 @@ namespace EvreTor
 						if (file.DisplayName == strArgs[0])
 						{
 							Global.LogEntry.Write(String.Format("ELSATRARequestHandlerIn.ModifyRequest(): Modifying parameters for request: {0}", tsRequest.Message));
-							tsRequest.MsgParams = String.Format("{0}", file.FullPath);
+							tsRequest.MsgParams = String.Format("{0}:", file.FullPath);
 
 							// Rebuild string Request
 							TransactionStructure.transactionConstructor(ref strRequest, ref tsRequest);
@@ -187,7 +187,7 @@ namespace EvreTor
 						if (file.DisplayName == strArgs[0])
 						{
 							Global.LogEntry.Write(String.Format("ELSATRARequestHandlerIn.ModifyRequest(): Modifying parameters for request: {0}", tsRequest.Message));
-							tsRequest.MsgParams = String.Format("{0}", file.FullPath);
+							tsRequest.MsgParams = String.Format("{0}:", file.FullPath);
 
 							// Rebuild string Request
 							TransactionStructure.transactionConstructor(ref strRequest, ref tsRequest);
@@ -204,7 +204,7 @@ namespace EvreTor
 						if (file.DisplayName == strArgs[0])
 						{
 							Global.LogEntry.Write(String.Format("ELSATRARequestHandlerIn.ModifyRequest(): Modifying parameters for request: {0}", tsRequest.Message));
-							tsRequest.MsgParams = String.Format("{0}", file.FullPath);
+							tsRequest.MsgParams = String.Format("{0}:", file.FullPath);
 
 							// Rebuild string Request
 							TransactionStructure.transactionConstructor(ref strRequest, ref tsRequest);
@@ -221,7 +221,7 @@ namespace EvreTor
 						if (file.DisplayName == strArgs[0])
 						{
 							Global.LogEntry.Write(String.Format("ELSATRARequestHandlerIn.ModifyRequest(): Modifying parameters for request: {0}", tsRequest.Message));
-							tsRequest.MsgParams = String.Format("{0}", file.FullPath);
+							tsRequest.MsgParams = String.Format("{0}:", file.FullPath);
 
 							// Rebuild string Request
 							TransactionStructure.transactionConstructor(ref strRequest, ref tsRequest);
@@ -238,7 +238,7 @@ namespace EvreTor
 						if (file.DisplayName == strArgs[0])
 						{
 							Global.LogEntry.Write(String.Format("ELSATRARequestHandlerIn.ModifyRequest(): Modifying parameters for request: {0}", tsRequest.Message));
-							tsRequest.MsgParams = String.Format("{0}", file.FullPath);
+							tsRequest.MsgParams = String.Format("{0}:", file.FullPath);
 
 							// Rebuild string Request
 							TransactionStructure.transactionConstructor(ref strRequest, ref tsRequest);
@@ -324,8 +324,7 @@ namespace EvreTor
 				{
 					Global.LogEntry.Write(String.Format("ELSATRARequestHandlerIn.ModifyRequest(): Media type found for: {0}", strMediaName));
 					// The path comes back with a trailing ':', e.g. "D:\a.mp4" becomes
-					// "D:\a.mp4:". PLAY_MEDIA uses it as MsgParams as is, while the per-list cases
-					// below store FullPath without it.
+					// "D:\a.mp4:", so the forwarded body ends with ':' as a body without a checksum must.
 					return String.Format("{0}:", file.FullPath);
 				}
 			}

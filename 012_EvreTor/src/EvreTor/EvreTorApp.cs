@@ -51,14 +51,14 @@ namespace EvreTor
         public static Socket connMain = null;
         public static Dictionary<String, FileListMessage> MediaInfoList = new Dictionary<String, FileListMessage>();
         public static Dictionary<String, List<String>> MediaPath = new Dictionary<String, List<String>>();
-        public static FileListMessage MovieList;
-        public static FileListMessage DVDList;
-        public static FileListMessage BluRayList;
-        public static FileListMessage VideoList;
-        public static FileListMessage MusicList;
-        public static FileListMessage PictureList;
-        public static FileListMessage RecordedTVList;
-        public static String[] MediaTypes = { "Movie", "Music", "Video", "Picture", "TV" };
+        public static FileListMessage MovieList = MediaInfoList["Movie"] = new FileListMessage();
+        public static FileListMessage DVDList = MediaInfoList["DVD"] = new FileListMessage();
+        public static FileListMessage BluRayList = MediaInfoList["BluRay"] = new FileListMessage();
+        public static FileListMessage VideoList = MediaInfoList["Video"] = new FileListMessage();
+        public static FileListMessage MusicList = MediaInfoList["Music"] = new FileListMessage();
+        public static FileListMessage PictureList = MediaInfoList["Picture"] = new FileListMessage();
+        public static FileListMessage RecordedTVList = MediaInfoList["TV"] = new FileListMessage();
+        public static String[] MediaTypes = { "Movie", "Music", "Video", "Picture", "TV", "DVD", "BluRay" };
         public static Dictionary<String, String> Command_MediaType_xref = new Dictionary<String, String>{
                 { "MOVIE", "Movie"},
                 { "MUSIC", "Music"},
@@ -120,7 +120,7 @@ namespace EvreTor
                     FullPath = pfullPath;
                     DisplayName = pdisplayName;
                     ItemName = pitemName;
-                    string[] itemPath = pfullPath.Split('\\');
+                    string[] itemPath = pfullPath.Split(Path.DirectorySeparatorChar);
                     int artistPath = itemPath.Length - 3;
                     int albumPath = itemPath.Length - 2;
                     if (itemPath.Length > 2)
@@ -329,7 +329,7 @@ namespace EvreTor
                     if (result != null)
                     {
                         strStatus = Regex.Split(result, "\r\n");
-                        Global.LogEntry.Write(String.Format("StartLocalWebServer: returned: {0}", result.Substring(0, 50)));
+                        Global.LogEntry.Write(String.Format("StartLocalWebServer: returned: {0}", result.Substring(0, Math.Min(50, result.Length))));
                         if (strStatus[0].ToUpper().Contains("CHALLENGE"))
                         {
                             String strChallengeID = strStatus[0].Replace("Challenge=", "");
@@ -342,7 +342,7 @@ namespace EvreTor
                         if (result != null)
                         {
                             strStatus = Regex.Split(result, "\r\n");
-                            Global.LogEntry.Write(String.Format("StartLocalWebServer: returned: {0}", result.Substring(0, 50)));
+                            Global.LogEntry.Write(String.Format("StartLocalWebServer: returned: {0}", result.Substring(0, Math.Min(50, result.Length))));
                             if (strStatus[0].ToUpper().Contains("APPLICATION STARTED"))
                             {
                                 LocalPinger.Stop();
@@ -379,7 +379,7 @@ namespace EvreTor
                                                             strencChallengeID, Global.Product_Expiration, Global.Product_Users));
 
                     strStatus = Regex.Split(result, "\r\n");
-                    Global.LogEntry.Write(String.Format("PingLocalWebServer: returned: {0}", result.Substring(0, 50)));
+                    Global.LogEntry.Write(String.Format("PingLocalWebServer: returned: {0}", result.Substring(0, Math.Min(50, result.Length))));
                     if (strStatus[0].Contains("DeviceList="))
                     {
                         RemoveInactiveWebUsers(strStatus[0].Replace("DeviceList=", ""));
@@ -1045,7 +1045,7 @@ namespace EvreTor
                         {
                             if (conn.DeviceID == Convert.ToByte(commandParams[0]))
                             {
-                                strDevName = conn.DeviceName;
+                                strDevName = conn.DeviceType;
                                 break;
                             }
                         }
@@ -1222,7 +1222,7 @@ namespace EvreTor
                         {
                             if(conn.DeviceID == Convert.ToByte(commandParams[0]))
                             {
-                                strFName = conn.DeviceName;
+                                strFName = conn.DeviceFriendlyname;
                                 break;
                             }
                         }
@@ -1327,7 +1327,7 @@ namespace EvreTor
                         strResponse = String.Format("/{0}/{1}/{2}:{3}{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData19, SERVER_ID);
                         break;
                     case "CH_UP":
-                        SendKeys.SendWait("{=}");
+                        SendKeys.SendWait("=");
                         String strData20 = Global.DBlink.GetFieldData("CommandList", "ResponseParameters", tsRequest.Message, "Command");
                         strResponse = String.Format("/{0}/{1}/{2}:{3}{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData20, SERVER_ID);
                         break;
@@ -1408,25 +1408,25 @@ namespace EvreTor
                                 int end = tmpResponseList.Count - 1;
                                 if (Convert.ToInt16(commandParams[1]) < end)
                                     end = Convert.ToInt16(commandParams[1]);
-                                for (int i = start; i < end; i++)
+                                for (int i = start; i <= end; i++)
                                 {
-                                    String strPath = String.Empty;
+                                    String strPath = tmpResponseList[i].FullPath;
                                     foreach (String path in MediaPath[mediaType])
                                     {
                                         if (tmpResponseList[i].FullPath.ToUpper().Contains(path.ToUpper()))
                                         {
-                                            tmpResponseList[i].FullPath.Replace(path, "");
+                                            strPath = strPath.Replace(path, "");
                                             break;
                                         }
                                     }
 
-                                    strListResponse += String.Format("{0}|{1}|{2}|###MEDIA###", "GET_" + message + "_LIST", tmpResponseList[i].DisplayName, tmpResponseList[i].FullPath);
+                                    strListResponse += String.Format("{0}|{1}|{2}|###MEDIA###", "GET_" + message + "_LIST", tmpResponseList[i].DisplayName, strPath);
                                 }
                                 if (end < tmpResponseList.Count - 1)
                                 {
                                     strListResponse += String.Format("{0}|{1}|{2}", tsRequest.Message, "more...", "ROOT");
                                 }
-                                strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}{5}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], strListResponse, SERVER_ID);
+                                strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:{5}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], strListResponse, SERVER_ID);
 
                             }
                             else
@@ -1508,7 +1508,7 @@ namespace EvreTor
                                 if (strCurrPath == "" || strCurrPath.ToUpper() == "ROOT")
                                     strCurrPath = path;
                                 else
-                                    strCurrPath = String.Format("{0}\\{1}", path, strCurrPath);
+                                    strCurrPath = Path.Combine(path, strCurrPath);
                                 if (bProcessRequest)                                    
                                     tmpResponseList.AddRange(GetBrowseList(strCurrPath, mediaType, path, tsRequest.Message));
                             }
@@ -1532,20 +1532,14 @@ namespace EvreTor
                             else
                             {
                                 String metadataXML = string.Empty;
-                                if (tmpResponseList.Count > 1 || message != "MOVIE")
+                                strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], "01");
+                                strResponse += String.Format("/{0}", ELSATRAProtocolStatus.GenerateChecksum(strResponse));
+                                if (!AVBOXTCPServer.TCPConnection.SendResponse(strResponse, tsRequest.Connector))
+                                    break;
+                                if (tmpResponseList.Count == 1 && message == "MOVIE" && tmpResponseList[0].IndexOf("PLAY_MEDIA_PATH") == 0)
                                 {
-                                    strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], "01");
-                                    strResponse += String.Format("/{0}", ELSATRAProtocolStatus.GenerateChecksum(strResponse));
-                                    if (!AVBOXTCPServer.TCPConnection.SendResponse(strResponse, tsRequest.Connector))
-                                        break;
-                                }
-                                else
-                                {
-                                    if (tmpResponseList.Count == 1 && message == "MOVIE" && tmpResponseList[0].IndexOf("PLAY_MEDIA_PATH") == 0)
-                                    {
-                                        metadataXML = GetMovieMetaData(tmpResponseList[0]);
-                                        tmpResponseList[0] += String.Format("|{0}", metadataXML);
-                                    }
+                                    metadataXML = GetMovieMetaData(tmpResponseList[0]);
+                                    tmpResponseList[0] += String.Format("|{0}", metadataXML);
                                 }
                                 foreach(String itm in tmpResponseList)
                                 {
@@ -1608,13 +1602,13 @@ namespace EvreTor
                             {
                                 tmpResponseList.AddRange(GetMediaList(strMsg, path, mediaType, listType));
                             }
-                            if (commandParams.Length > 1)
+                            if (commandParams.Length > 2)
                             {
                                 //A limit has been requested.
                                 int start = Convert.ToInt16(commandParams[1]);
                                 int end = tmpResponseList.Count - 1;
-                                if (Convert.ToInt16(commandParams[1]) < end)
-                                    end = Convert.ToInt16(commandParams[1]);
+                                if (Convert.ToInt16(commandParams[2]) < end)
+                                    end = Convert.ToInt16(commandParams[2]);
                                 for (int i = start; i <= end; i++)
                                 {
                                     strListResponse += String.Format("{0}###MEDIA###", tmpResponseList[i]);
@@ -1725,7 +1719,7 @@ namespace EvreTor
                 {
                     String strTmpPath = fItem.FullPath.Replace(searchPath, "");
                     String strPath = "";
-                    String[] strParts = strTmpPath.Split('\\');
+                    String[] strParts = strTmpPath.Split(Path.DirectorySeparatorChar);
                     if (strParts[0] != "")
                     {
                         strPath = strParts[0];
@@ -1738,7 +1732,7 @@ namespace EvreTor
                     {
                         String strRelPath = RelativePath(fItem.FullPath, mediaType, strPath, searchPath, mediaPath);
                         String strTmpMediaPath = fItem.FullPath.Replace(mediaPath, "");
-                        if (strTmpMediaPath.IndexOf('\\') == 0)
+                        if (strTmpMediaPath.IndexOf(Path.DirectorySeparatorChar) == 0)
                             strTmpMediaPath = strTmpMediaPath.Remove(0, 1);
                         if (strTmpMediaPath == strRelPath)
                         {
@@ -1759,7 +1753,7 @@ namespace EvreTor
             foreach (String strTmpPath in strItemList)
             {
                 String[] strParts = Regex.Split(strTmpPath, "\\|");
-                String strArtPath = (mediaType.Equals("Picture")) ? string.Empty : GetCoverArtPath(Path.Combine(mediaPath, strParts[1]), WEB_ID_START);
+                String strArtPath = (mediaType.Equals("Picture")) ? string.Empty : GetCoverArtPath(mediaPath, strParts[1], WEB_ID_START);
                 strReturnList.Add(String.Format("{0}|{1}|{2}", strCommand, strTmpPath, strArtPath));
             }
             strFileList.Sort();
@@ -1804,7 +1798,7 @@ namespace EvreTor
                     {
                         String strRelPath = RelativePath(fItem.FullPath, mediaType, strPath, searchPath, searchPath);
                         String strArtPath = GetCoverArtPath(fItem.FullPath, 300);
-                        strReturnList.Add(String.Format("{0}|{1}|{2}", strCommand, strPath, strRelPath, strArtPath));
+                        strReturnList.Add(String.Format("{0}|{1}|{2}|{3}", strCommand, strPath, strRelPath, strArtPath));
                     }
                 }
             }
@@ -1815,21 +1809,21 @@ namespace EvreTor
         {
             String reducedItem = searchPath.Replace(mediaPath, "");
 
-            if (reducedItem.IndexOf('\\') == 0)
+            if (reducedItem.IndexOf(Path.DirectorySeparatorChar) == 0)
                 reducedItem = reducedItem.Remove(0, 1);
             String strTempPath = strFullPath.Replace(searchPath, "");
-            String[] parsedPath = strTempPath.Split('\\');
+            String[] parsedPath = strTempPath.Split(Path.DirectorySeparatorChar);
             if (reducedItem == "")
                 strTempPath = parsedPath[1];
             else
-                strTempPath = String.Format("{0}\\{1}", reducedItem, parsedPath[1]);
+                strTempPath = Path.Combine(reducedItem, parsedPath[1]);
 
             int t = 2;
             bool bDone = false;
 
             while (bDone == false && ((t < parsedPath.Length) && (parsedPath[1] != fileItem)))
             {
-                strTempPath = strTempPath + "\\" + parsedPath[t];
+                strTempPath = Path.Combine(strTempPath, parsedPath[t]);
                 if (parsedPath[t] == fileItem)
                     bDone = true;
                 t += 1;
@@ -2314,7 +2308,7 @@ namespace EvreTor
                 int length;
                 foreach(String item in tmpList)
                 {
-                    startPos = item.LastIndexOf("\\");
+                    startPos = item.LastIndexOf(Path.DirectorySeparatorChar);
                     if (startPos == -1)
                     {
                     	Global.LogEntry.Write("Invalid file path: " + item);

@@ -106,7 +106,9 @@ namespace EvreTor
 			
 			bRequestType = TransactionStructure.transactionDeConstructor(strMessage, ref tsMessage);
 						
-			if (bRequestType)
+			// A body whose first field is neither a known command nor a status number is an
+			// unknown request: the request checks answer it (STATUS_REQUEST_UNK).
+			if (bRequestType || !Byte.TryParse(tsMessage.Status, out byte bStatus))
 			{
 				new ELSATRARequestHandlerIn(strMessage, ref tsMessage, connector);
 			}
@@ -118,6 +120,16 @@ namespace EvreTor
 				}
 				else
 				{
+					// A device's error reply goes back to the connection that sent the request.
+					foreach (TransactionStructure tsRequest in ELSATRARequestHandlerIn.requestList)
+					{
+						if (tsRequest.DeviceToID == tsMessage.DeviceToID && tsRequest.Sequence == tsMessage.Sequence)
+						{
+							tsMessage.Connector = tsRequest.Connector;
+							ELSATRARequestHandlerIn.requestList.Remove(tsRequest);
+							break;
+						}
+					}
 					ELSATRAProtocolStatus.ProcessError(ref strMessage, ref tsMessage, Convert.ToByte(tsMessage.Status));
 				}
 			}

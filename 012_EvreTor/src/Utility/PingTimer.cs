@@ -3,8 +3,8 @@ using System.Timers;
 namespace Utility 
 {
     /// <summary>
-    /// The interval, URL and timer are static, so all instances share them. Set Minutes and Elapsed
-    /// before Start, because Timer rejects an interval of 0.
+    /// Each instance has its own interval and timer; the URL is static, so all instances share it.
+    /// Set Minutes and Elapsed before Start, because Timer rejects an interval of 0.
     /// </summary>
     public class PingTimer
     {
@@ -47,9 +47,9 @@ namespace Utility
         #endregion
 
     #region TimerObjects
-        private static int minutes = 0;
+        private int minutes = 0;
         private static string url = "";
-        private static System.Timers.Timer timer = new System.Timers.Timer();
+        private System.Timers.Timer timer = new System.Timers.Timer();
         private ElapsedEventHandler elapsed;
     #endregion
   }
