@@ -45,7 +45,8 @@ public class ELSATRASecurityModule : IHttpModule
   {
         // These handlers run on every request that passes through this application's pipeline, not
         // only on mobile pages.
-        application.BeginRequest += (new EventHandler(this.Application_BeginRequest));
+        // Checked once forms authentication has run: at BeginRequest no request is authenticated yet.
+        application.PostAuthenticateRequest += (new EventHandler(this.Application_BeginRequest));
         application.EndRequest += (new EventHandler(this.Application_EndRequest));
   }
   #endregion

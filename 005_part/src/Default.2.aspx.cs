@@ -147,6 +147,8 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
 
         LinkButton linkbutton = new LinkButton();
         linkbutton.ID = key;
+        // The label is the button's text too (handlers read it); set before the child controls.
+        linkbutton.Text = pageMenu[menuIndex].ButtonItems[key];
         linkbutton.OnClientClick = "javascript: animateMenu(this); return true;";
         linkbutton.Click += new EventHandler(Menu_Click);
         HtmlGenericControl divoffset = new HtmlGenericControl("div");

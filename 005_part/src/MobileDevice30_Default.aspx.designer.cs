@@ -22,7 +22,7 @@ public partial class MobileDevice30_Default
     protected LinkButton btnMediaSort2;
     protected LinkButton btnMediaSort3;
     protected HtmlAnchor btnNavBack;
-    protected HtmlAnchor btnNavMessage;
+    protected ImageButton btnNavMessage;
     protected HtmlGenericControl contentArea;
     protected System.Web.UI.Timer UpdateTimer;
 }

@@ -59,10 +59,10 @@ public partial class content_Default : Page {
                 LoadPageVariables();
 
                 // Check for valid trial or production license.
-                if (Convert.ToDouble(Global.Product_Expiration) <= 0)
+                if (string.IsNullOrEmpty(Global.Product_Expiration) || Convert.ToDouble(Global.Product_Expiration) <= 0)
                 {
-                    // A null expiration converts to 0 above and is reported as an "ELSATRA Server"
-                    // parameter error, not as an expired product.
+                    // A missing expiration is reported as an "ELSATRA Server" parameter error, not
+                    // as an expired product.
                     if (string.IsNullOrEmpty(Global.Product_Expiration))
                     {
                         ProductError("ELSATRA Server");
@@ -518,6 +518,7 @@ public partial class content_Default : Page {
         NewDevice.SessionID = strSessionID;
         NewDevice.UserName = HttpContext.Current.User.Identity.Name;
         Session.Add("Device", NewDevice);
+        Session["DeviceName"] = NewDevice.DeviceName;
 
         Global.LogEntry.Write(string.Format("*************************** Begin New Session Instance: DeviceName={0}", NewDevice.DeviceName));
 
@@ -653,12 +654,11 @@ public partial class content_Default : Page {
         // a final PostPage of "-2".
         if (strErrType.ToLower().Equals("elsatra server"))
         {
+            // ConnectionError sets the retry state (PostPage); the product text replaces its message.
+            this.ConnectionError();
             lblMessage.Text = "Received invalid connection parameter from ELSATRA Server.  <br/><br/> ";
             lblMessage.Text += "Please verify the ELSATRA Server control panel is running and your version of ELSATRA Server is up to date.";
             Global.LogEntry.Write(string.Format("content_Default.ProductError(): Product Invalid Param Error: {0}", lblMessage.Text));
-            // ConnectionError rewrites lblMessage and PostPage, so the text set just above is
-            // replaced.
-            this.ConnectionError();
         }
         else if (strErrType.ToLower().Equals("expiration"))
         {

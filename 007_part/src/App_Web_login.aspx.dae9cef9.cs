@@ -38,6 +38,8 @@ public class Account_Login : System.Web.UI.Page, System.Web.SessionState.IRequir
     protected void LoginUser_LoggedIn(object sender, System.EventArgs e) {
         _ = (System.Web.UI.WebControls.TextBox)LoginUser.FindControl("UserName");
         System.Web.Security.Membership.GetUser(LoginUser.UserName);
+        // The rights content/Default.aspx reads: Admin for a user in the Admin role, where roles are configured.
+        Session["UserRights"] = System.Web.Security.Roles.Enabled && System.Web.Security.Roles.IsUserInRole(LoginUser.UserName, "Admin") ? "Admin" : "User";
         // The return URL is used as the destination only when IsLocalUrl accepts it; otherwise the
         // Login control keeps its configured destination.
         if (Request.QueryString["ReturnUrl"] != null && IsLocalUrl(Request.QueryString["ReturnUrl"])) {
