@@ -19,6 +19,8 @@ http {
   client_body_temp_path $run/tmp; fastcgi_temp_path $run/tmp; proxy_temp_path $run/tmp;
   uwsgi_temp_path $run/tmp; scgi_temp_path $run/tmp;
   fastcgi_buffering off; fastcgi_read_timeout 600s;
+  # Post bodies (page view state) stay in memory: the workers may not write to this root-only run folder
+  client_body_buffer_size 1m;
   server {
     listen $listen;
     root $site;

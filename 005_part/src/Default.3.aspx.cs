@@ -537,6 +537,8 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
         dictDeviceInfo.Add("Device Description:", pageSelectedDevice.DeviceDescription);
         dictDeviceInfo.Add("Device Location:", pageSelectedDevice.DeviceLocation);
         dictDeviceInfo.Add("Device IP:", pageSelectedDevice.DeviceIP);
+        // The root menu's "Device Information" promises the media status too (Root_Click runs it).
+        dictDeviceInfo.Add("Media Status", "State, type, position and volume of the media playing");
         string strDeviceType = pageSelectedDevice.DeviceType ?? "Web Controller";
         if (strDeviceType.ToUpper() == "XBOX360") strDeviceType = "Media Center";
         Global.LogEntry.Write(string.Format("MobileDevice_Default.Load_Root_Menu(): strDeviceType={0}", strDeviceType));

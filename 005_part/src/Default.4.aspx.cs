@@ -525,6 +525,18 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
 
         Global.LogEntry.Write(string.Format("MobileDevice_Default.Text_Message_Click(): Entered "));
 
+        // A user picked from the text message list is messaged as the selected device; the one
+        // selected before is kept in LastDevice, which UpdatePageItems restores on leaving.
+        DeviceStructure partner = Global._alActiveDeviceList.Values.FirstOrDefault(d => sender is LinkButton && d.UserName == ((LinkButton)sender).ID);
+        if (pageMenu[pageMenu.Count - 1].MenuType == "TEXT_MESSAGE_LIST_MENU" && partner != null)
+        {
+            Session["LastDevice"] = pageSelectedDevice.DeviceID;
+            pageSelectedDevice = partner;
+            UpdateSelectedDevice();
+            btnMessaging_Click(sender, e);
+            return;
+        }
+
         string txtSendText = txtMessage.Text;
         if (!string.IsNullOrEmpty(txtSendText))
         {

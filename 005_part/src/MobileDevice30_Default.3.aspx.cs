@@ -294,18 +294,27 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
     }
 
     /// <summary>
-    /// Takes the status replies to this device's requests (Session["RequestOutBucket"]) from
-    /// Global.ResponseInBucket into MediaInfo[device].MediaStatus; an answered PLAY_MEDIA_PATH lowers
-    /// QueuedCommands.
+    /// Takes the replies to the requests this page sent (Session["RequestOutBucket"], matched by
+    /// addressee and sequence) from Global.ResponseInBucket into MediaInfo[device].MediaStatus; an
+    /// answered PLAY_MEDIA_PATH lowers QueuedCommands. Empty values read as the server reads them.
     /// </summary>
     protected void CheckResponseInBucket()
     {
         List<string> sent = Session["RequestOutBucket"] == null ? new List<string>() : new List<string>((List<string>)Session["RequestOutBucket"]);
-        List<MessagePair> mine;
+        List<MessagePair> mine = new List<MessagePair>();
         lock (Global._BigLock)
         {
-            mine = Global.ResponseInBucket.Where(m => m.MessageTS != null && Convert.ToInt32(m.MessageTS.DeviceToID) == pageDevice.DeviceID).ToList();
-            Global.ResponseInBucket.RemoveAll(mine.Contains);
+            foreach (MessagePair message in Global.ResponseInBucket.ToList())
+            {
+                string request = sent.FirstOrDefault(s => s.Split('/').Length > 3 && message.MessageTS != null
+                    && Convert.ToByte(s.Split('/')[1].Split(':')[0]) == Convert.ToByte(message.MessageTS.DeviceToID)
+                    && Convert.ToByte(s.Split('/')[2]) == Convert.ToByte(message.MessageTS.Sequence));
+                if (request == null)
+                    continue;
+                sent.Remove(request);
+                mine.Add(message);
+                Global.ResponseInBucket.Remove(message);
+            }
         }
         MediaStatusItem status = Global.MediaInfo[pageDevice.DeviceID].MediaStatus;
         foreach (MessagePair message in mine)
@@ -313,16 +322,15 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
             string value = (message.MessageTS.MsgParams ?? "").TrimEnd(':');
             switch (message.MessageTS.Message)
             {
-                case "MEDIA_STATE": status.State = value; status.StateLoaded = true; break;
-                case "MEDIA_TYPE": status.Type = value; status.TypeLoaded = true; break;
-                case "MEDIA_POSITION": status.Position = value; status.PositionLoaded = true; break;
+                case "MEDIA_STATE": status.State = value == "" ? "Idle" : value; status.StateLoaded = true; break;
+                case "MEDIA_TYPE": status.Type = value == "" ? "Not Available" : value; status.TypeLoaded = true; break;
+                case "MEDIA_POSITION": status.Position = value == "" ? "Not Available" : value; status.PositionLoaded = true; break;
                 case "VOLUME_LEVEL":
                 case "VOLUME_LEVEL_SET": status.Volume = value; status.VolumeLoaded = true; break;
                 case "DISC_INFO":
-                case "MEDIA_INFO": status.Info = value; status.InfoLoaded = true; break;
+                case "MEDIA_INFO": status.Info = message.MessageTS.MsgParams; status.InfoLoaded = true; break;
                 case "MEDIA_PATH_PLAYING": QueuedCommands = Math.Max(QueuedCommands - 1, 0); break;
             }
-            sent.RemoveAll(s => s.Split('/').Length > 2 && s.Split('/')[2] == message.MessageTS.Sequence);
         }
         Session["RequestOutBucket"] = sent;
     }

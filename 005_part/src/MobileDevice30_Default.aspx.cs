@@ -633,8 +633,8 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
             pageRequestOutBucket = new List<string>();
         }
 
-        // Initialize the media status values before making the requests
-        Global.MediaInfo[pageDevice.DeviceID] = new Global.MediaInfoStructure();
+        // Initialize the media status values before making the requests (the messages and lists stay)
+        Global.MediaInfo[pageDevice.DeviceID].MediaStatus = new Global.MediaStatusItem();
 
         string currentMediaCMD = string.Empty;
         string requestPacketID = string.Empty;

@@ -604,6 +604,8 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
 
         Global.LogEntry.Write(string.Format("MobileDevice_Default.Device_Info_Click() Entered: "));
         LinkButton objBtn = (LinkButton)sender;
+        // Root_Click acts on the labels it knows ("Media Status"); the other rows only show values.
+        Root_Click(sender, e);
     }
 
     protected void Media_Types_Click(object sender, EventArgs e)

@@ -139,9 +139,9 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, IRequiresSessi
                 }
 
                 // DISPLAY ADDITIONAL SOFT BUTTONS
-                if (this.FindControl("txtGoUrl") != null)
-                    Go_Url_Click(sender, e);
-                else if ((!txtSearch.Text.Equals("Search...")) && (!txtSearch.Text.Trim().Equals(string.Empty)))
+                // The Send URL box is made during Load, before its posted text is read, so only its
+                // Send button (Menu_Click) sends the URL; here it would send "http://" on every postback.
+                if ((!txtSearch.Text.Equals("Search...")) && (!txtSearch.Text.Trim().Equals(string.Empty)))
                     Media_Search_Click(sender, e);
             }
         }
@@ -327,6 +327,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, IRequiresSessi
             if (Session["LastDevice"] != null)
             {
                 pageSelectedDevice = Global._alActiveDeviceList[(byte)Session["LastDevice"]];
+                Session["SelectedDevice"] = pageSelectedDevice;
                 Session["LastDevice"] = null;
             }
 
@@ -373,6 +374,12 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, IRequiresSessi
                 Session["Menu"] = new List<MenuItem>(pageMenu);
                 break;
             case "DEVICE_INFO":
+                // Load_Device_Info_Page's rows are menu buttons; Display_Device_Info draws its own.
+                if (pageMenu[p].ButtonItems.Count > 0)
+                {
+                    contentArea.Controls.Clear();
+                    Display_Menu_Items();
+                }
                 break;
             default: // IS STANDARD MEDIA BROWSE MENU?
                 contentArea.Controls.Clear();

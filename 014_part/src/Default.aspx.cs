@@ -8,6 +8,6 @@ public partial class streams_Default : System.Web.UI.Page
     protected void Page_Load(object sender, EventArgs e)
     {
         // Response.Redirect ends the response here, so nothing after this runs.
-        Response.Redirect(Global.MYAVBOX_DOMAIN);
+        Response.Redirect(string.Format("http://{0}", Global.MYAVBOX_DOMAIN));
     }
 }
