@@ -31,6 +31,8 @@ http {
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
       fastcgi_param PATH_INFO "";
     }
+    # The playlist files the pages hand to the player (~/playlists), from the site's data folder
+    location /playlists/ { alias "/usr/share/ELSATRA/ELSATRA Web Server/playlists/"; }
   }
 }
 CONF

@@ -128,9 +128,10 @@ public class TranscodeEngine
         Directory.CreateDirectory(Path.GetDirectoryName(OutputVideo.VideoPath));
         Directory.CreateDirectory(streamDir);
 
+        // A copy, not a link: Mono names a process after the file it runs (a link's target)
         string ffmpeg = Path.Combine(tempDir, FFMPEG_NAME);
         if (!File.Exists(ffmpeg))
-            Process.Start("ln", string.Format("-sf \"{0}\" \"{1}\"", FindProgram("ffmpeg"), ffmpeg)).WaitForExit();
+            Process.Start("cp", string.Format("\"{0}\" \"{1}\"", FindProgram("ffmpeg"), ffmpeg)).WaitForExit();
 
         string args = string.Format("-y -i {0} -vf scale={1}:{2} -c:v {3} -preset veryfast -b:v {4} -c:a aac -b:a {5} ",
             Quote(InputVideo.VideoPath), OutputVideo.Width, OutputVideo.Height, OutputVideo.VideoCodec, OutputVideo.VideoBitRate, OutputVideo.AudioBitRate);

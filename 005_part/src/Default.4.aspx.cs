@@ -422,7 +422,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
         existingUrl = GetXMLElement((string)Session["AudioPlaylistPath"], "link");
 
         string guid = string.Empty;
-        if (existingUrl.Equals("http://www.playlist-share.example") || string.IsNullOrEmpty(existingUrl))  // No link so upload 
+        if (existingUrl.Equals("http://www.homemedia.example") || string.IsNullOrEmpty(existingUrl))  // No link so upload 
         {
             existingUrl = string.Empty;
         }
@@ -502,8 +502,12 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
         Session["MediaSelected"] = pageMediaSelected;
 
         string tmpMediaType = Global.MediaInfo[pageDevice.DeviceID].MediaType.ToUpper();
+        // A new playlist name; the messages sent to this device stay
+        MediaInfoStructure oldInfo = Global.MediaInfo[pageDevice.DeviceID];
         Global.MediaInfo[pageDevice.DeviceID] = new MediaInfoStructure();
         Global.MediaInfo[pageDevice.DeviceID].MediaType = tmpMediaType;
+        Global.MediaInfo[pageDevice.DeviceID].TextQueue = oldInfo.TextQueue;
+        Global.MediaInfo[pageDevice.DeviceID].MediaQueue = oldInfo.MediaQueue;
 
         if (jsonResponseList.ContainsKey("jp_Load"))
         {

@@ -211,7 +211,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
                             //  or changing to a new media type
                             if (!jsonResponseList.ContainsKey("jp_Load"))
                             {
-                                jsonResponseList.Add("jp_Load", String.Format("{0}/{1}?cache={2}", Page.ResolveUrl(Path.Combine(Global.COMMON_APP_PATH, "playlists")), Path.GetFileName((string)Context.Session["AudioPlaylistPath"]), Generate.RandomAlphaNumeric(5)));
+                                jsonResponseList.Add("jp_Load", String.Format("{0}/{1}?cache={2}", Page.ResolveUrl("~/playlists"), Path.GetFileName((string)Context.Session["AudioPlaylistPath"]), Generate.RandomAlphaNumeric(5)));
                                 jsonResponseList.Add("jp_MediaType", Global.MediaInfo[pageDevice.DeviceID].MediaType.ToUpper());
                                 GenerateJPlayerPlaylist(0);
                             }
@@ -331,7 +331,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
         UpdateXMLPlaylist(ffmpegPID);
         // Get the song index in the video array to push into the playlist
         string playlistFile = Path.Combine(Path.Combine(Global.COMMON_APP_PATH, "playlists"), Path.GetFileName((string)Session["AudioPlaylistPath"]));
-        GenerateJSONResponse("jp_Load", String.Format("{0}/{1}?cache={2}", Page.ResolveUrl(Path.Combine(Global.COMMON_APP_PATH, "playlists")), Path.GetFileName((string)Session["AudioPlaylistPath"]), Generate.RandomAlphaNumeric(5)));
+        GenerateJSONResponse("jp_Load", String.Format("{0}/{1}?cache={2}", Page.ResolveUrl("~/playlists"), Path.GetFileName((string)Session["AudioPlaylistPath"]), Generate.RandomAlphaNumeric(5)));
         GenerateJSONResponse("jp_MediaType", Global.MediaInfo[pageDevice.DeviceID].MediaType.ToUpper());
         //  Use jp_Add, jPlayer should refresh using playlist Cache
         GenerateJPlayerPlaylist(0);
@@ -572,7 +572,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
         }
 
         string sURL = String.Format("{0}/{1}?cache={2}",
-            Page.ResolveUrl(Path.Combine(Global.COMMON_APP_PATH, "playlists")),
+            Page.ResolveUrl("~/playlists"),
             Path.GetFileName((string)Context.Session["AudioPlaylistPath"]),
             Generate.RandomAlphaNumeric(5));
         string sRedirect = String.Format("{0}?autostart=true&repeat=always&backcolor=222222&frontcolor=ffffff&cache={1}",

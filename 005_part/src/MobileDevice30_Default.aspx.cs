@@ -230,8 +230,8 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
         string localPAD = Path.Combine(Global.COMMON_APP_PATH, "playlists");
         string currentPlaylist = Path.Combine(localPAD, playlistFile);
 
-        // The old file's channel link is read before Save replaces the file. It is empty when no
-        // file exists yet or when it cannot be read.
+        // The old file's channel link (its share link once shared) is read before Save replaces the
+        // file and is kept. It is empty when no file exists yet or when it cannot be read.
         string currentLink = GetXMLElement(currentPlaylist, "link");
 
         string handlerFolder = "AudioHandler";
@@ -242,7 +242,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
             new XAttribute("version", "2.0"),
             new XElement("channel",
                 new XElement("title", "ELSATRA Music Playlist"),
-                new XElement("link", "http://www.homemedia.example"),
+                new XElement("link", string.IsNullOrEmpty(currentLink) ? "http://www.homemedia.example" : currentLink),
                 new XElement("description", "ELSATRA is a software system designed to provide media access and control of home media."),
                 new XElement("id", currentLink)
                 )

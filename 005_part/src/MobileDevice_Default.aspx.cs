@@ -228,7 +228,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
             // The random five-character cache value makes each playlist URL unique, so the browser
             // fetches the file again instead of reusing a cached copy.
             jsonResponseList.Add("jp_Load", string.Format("{0}/{1}?cache={2}",
-                this.Page.ResolveUrl(System.IO.Path.Combine(Global.COMMON_APP_PATH, "playlists")),
+                this.Page.ResolveUrl("~/playlists"),
                 System.IO.Path.GetFileName((string)Context.Session["AudioPlaylistPath"]),
                 Utility.Common.Generate.RandomAlphaNumeric(5)));
 
@@ -838,7 +838,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
             if (pageDevice.DeviceID.Equals(pageSelectedDevice.DeviceID))
             {
                 GenerateJSONResponse("jp_Load", string.Format("{0}/{1}?cache={2}",
-                    this.Page.ResolveUrl(System.IO.Path.Combine(Global.COMMON_APP_PATH, "playlists")),
+                    this.Page.ResolveUrl("~/playlists"),
                     System.IO.Path.GetFileName((string)Context.Session["AudioPlaylistPath"]),
                     Utility.Common.Generate.RandomAlphaNumeric(5)));
                 GenerateJSONResponse("jp_SetPlayerView", "3");

@@ -437,7 +437,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, IRequiresSessi
                 {
                     // The random suffix makes each URL unique, so the browser fetches the playlist
                     // again instead of using its cached copy.
-                    jsonResponseList.Add("jp_Load", string.Format("{0}/{1}?cache={2}", this.Page.ResolveUrl(Path.Combine(Global.COMMON_APP_PATH, "playlists")), Path.GetFileName((string)Context.Session["AudioPlaylistPath"]), Generate.RandomAlphaNumeric(5))); // "?cache=" PLAYS THE TRACK INSTEAD OF THE CACHED COPY
+                    jsonResponseList.Add("jp_Load", string.Format("{0}/{1}?cache={2}", this.Page.ResolveUrl("~/playlists"), Path.GetFileName((string)Context.Session["AudioPlaylistPath"]), Generate.RandomAlphaNumeric(5))); // "?cache=" PLAYS THE TRACK INSTEAD OF THE CACHED COPY
                     jsonResponseList.Add("jp_MediaType", Global.MediaInfo[pageDevice.DeviceID].MediaType.ToUpper());
 
                     GenerateJPlayerPlaylist(0);

@@ -12,7 +12,7 @@ public partial class content_mobile_2_0_PlayMedia : System.Web.UI.Page
     {
         string btnID;
 
-        int ffmpeg_id = Convert.ToInt16(Request.QueryString["ffmpegPID"]);
+        int ffmpeg_id = Convert.ToInt32(Request.QueryString["ffmpegPID"]);
         btnID = Request.QueryString["ButtonID"];
 
         //image will always be folder.jpg, but need to construct path to one.

@@ -23,10 +23,6 @@
     <script type="text/javascript" src="../../js/mbascript.js"></script>
     <script type="text/javascript" src="mplayer.js"></script>
     <script type="text/javascript" src='play_media.js'></script>
-    <script type="text/javascript">
-        //Pass ids to JS file
-        window.videoPath = document.getElementById('<%= domVideoPath.ClientID %>').value;
-    </script>
 </head>
 <body id="Body1" runat="server">
     <form id="form1" runat="server">
@@ -54,5 +50,15 @@
             </div>
         </div>
     </form>
+    <script type="text/javascript">
+        //Pass ids to JS file (after the form, which holds them)
+        window.videoPath = document.getElementById('<%= domVideoPath.ClientID %>').value;
+        // The player: an HTML5 video of the stream, with the cover art as its poster
+        var video = document.createElement('video');
+        video.src = window.videoPath;
+        video.poster = document.getElementById('<%= domImagePath.ClientID %>').value;
+        video.controls = video.autoplay = video.muted = true;
+        document.getElementById('<%= jsmediaplayer.ClientID %>').appendChild(video);
+    </script>
 </body>
 </html>
