@@ -288,6 +288,10 @@ namespace ELSATRA.Tests
 
                 browser.Click("By Title");
                 Assert.Equal(new[] { "Alien", "Brazil", "Heat" }, browser.Menu());
+                // A title is played on the picked device by its name (the text of its menu button),
+                // which the server finds in its library
+                browser.Click("Brazil");
+                Assert.Contains(Path.Combine("PagesMovies", "Brazil", "Brazil.mp4"), hall.ReadUntil("PLAY_MEDIA:"));
                 browser.Click("btnNavBack");
                 browser.Click("By Folder");
                 Assert.Equal(new[] { "Alien", "Brazil", "Heat" }, browser.Menu());
