@@ -42,9 +42,10 @@ namespace ELSATRA.Tests
             WaitFor(() => WebGlobal._dataSetLoaded && WebGlobal._devicesLoaded ? "" : null);
             MediaCenter.ReadUntil("CONNECTED");
             string id = MediaCenter.Request("/00/02/REGISTER:??:Den PC:Media Center:Den:Desc:caps:127.0.0.1:", "REGISTERED").Split(':')[2];
-            MediaCenterDevice = WaitFor(() => WebGlobal._alActiveDeviceList.Values.FirstOrDefault(d => d.DeviceID.ToString() == id));
+            // The site hears of the Media Center with the device list that comes after a registration of its own
             Anna = Register("anna");
             Ben = Register("ben");
+            MediaCenterDevice = WaitFor(() => WebGlobal._alActiveDeviceList.Values.FirstOrDefault(d => d.DeviceID.ToString() == id));
         }
 
         public static T WaitFor<T>(Func<T> value) where T : class

@@ -35,6 +35,33 @@
         </div>
         <p id="message"></p>
         <div id="contentArea" runat="server"></div>
+        <div id="remotePad" style="display: none">
+            <asp:ImageMap ID="ButtonControlInterface" runat="server" ImageUrl="images/ELSATRA-Remote-Pad-240x320.png" Width="240" Height="320"
+                AlternateText="Remote control" HotSpotMode="PostBack" OnClick="Remote_Button_Click">
+                <asp:RectangleHotSpot PostBackValue="BACK" AlternateText="Back" Left="0" Top="0" Right="80" Bottom="40" />
+                <asp:RectangleHotSpot PostBackValue="UP" AlternateText="Up" Left="80" Top="0" Right="160" Bottom="40" />
+                <asp:RectangleHotSpot PostBackValue="HOME" AlternateText="Home" Left="160" Top="0" Right="240" Bottom="40" />
+                <asp:RectangleHotSpot PostBackValue="LEFT" AlternateText="Left" Left="0" Top="40" Right="80" Bottom="80" />
+                <asp:RectangleHotSpot PostBackValue="ENTER" AlternateText="OK" Left="80" Top="40" Right="160" Bottom="80" />
+                <asp:RectangleHotSpot PostBackValue="RIGHT" AlternateText="Right" Left="160" Top="40" Right="240" Bottom="80" />
+                <asp:RectangleHotSpot PostBackValue="PAGE_UP" AlternateText="Pg Up" Left="0" Top="80" Right="80" Bottom="120" />
+                <asp:RectangleHotSpot PostBackValue="DOWN" AlternateText="Down" Left="80" Top="80" Right="160" Bottom="120" />
+                <asp:RectangleHotSpot PostBackValue="PAGE_DOWN" AlternateText="Pg Dn" Left="160" Top="80" Right="240" Bottom="120" />
+                <asp:RectangleHotSpot PostBackValue="VOL_UP" AlternateText="Vol +" Left="0" Top="120" Right="80" Bottom="160" />
+                <asp:RectangleHotSpot PostBackValue="ELSATRA" AlternateText="ELSATRA" Left="80" Top="120" Right="160" Bottom="160" />
+                <asp:RectangleHotSpot PostBackValue="CH_UP" AlternateText="Ch +" Left="160" Top="120" Right="240" Bottom="160" />
+                <asp:RectangleHotSpot PostBackValue="VOL_DOWN" AlternateText="Vol -" Left="0" Top="160" Right="80" Bottom="200" />
+                <asp:RectangleHotSpot PostBackValue="SELECT" AlternateText="Select" Left="80" Top="160" Right="160" Bottom="200" />
+                <asp:RectangleHotSpot PostBackValue="CH_DOWN" AlternateText="Ch -" Left="160" Top="160" Right="240" Bottom="200" />
+                <asp:RectangleHotSpot PostBackValue="REWIND" AlternateText="Rew" Left="0" Top="200" Right="80" Bottom="240" />
+                <asp:RectangleHotSpot PostBackValue="PLAY" AlternateText="Play" Left="80" Top="200" Right="160" Bottom="240" />
+                <asp:RectangleHotSpot PostBackValue="FAST_FORWARD" AlternateText="FF" Left="160" Top="200" Right="240" Bottom="240" />
+                <asp:RectangleHotSpot PostBackValue="SKIP_REWIND" AlternateText="|<<" Left="0" Top="240" Right="80" Bottom="280" />
+                <asp:RectangleHotSpot PostBackValue="PAUSE" AlternateText="Pause" Left="80" Top="240" Right="160" Bottom="280" />
+                <asp:RectangleHotSpot PostBackValue="SKIP_FORWARD" AlternateText=">>|" Left="160" Top="240" Right="240" Bottom="280" />
+                <asp:RectangleHotSpot PostBackValue="STOP" AlternateText="Stop" Left="80" Top="280" Right="160" Bottom="320" />
+            </asp:ImageMap>
+        </div>
         <asp:Table ID="tblMenu" runat="server" />
         <div id="messaging" style="display: none">
             <asp:TextBox ID="txtMessage" runat="server" TextMode="MultiLine" />
@@ -84,6 +111,9 @@
             });
         }
         if (command.ShowMessaging == 'True' || command.ShowMessaging == 'Reset') $('messaging').style.display = 'block';
+        // The remote pad stays up across postbacks (its own keys too) until the page hides it.
+        if (command.bToggleRemoteControlPad) sessionStorage.remotePad = command.bToggleRemoteControlPad;
+        if (sessionStorage.remotePad == 'True') $('remotePad').style.display = 'block';
         if (command.ScrollTop == 'True') window.scrollTo(0, 0);
         else if (command.LastPosition) window.scrollTo(0, Number(command.LastPosition));
     </script>
