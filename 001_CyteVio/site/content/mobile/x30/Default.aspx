@@ -117,5 +117,6 @@
         if (command.ScrollTop == 'True') window.scrollTo(0, 0);
         else if (command.LastPosition) window.scrollTo(0, Number(command.LastPosition));
     </script>
+    <script type="text/javascript" src="player.js"></script>
 </body>
 </html>
