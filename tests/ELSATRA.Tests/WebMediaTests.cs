@@ -160,6 +160,8 @@ namespace ELSATRA.Tests
             finally
             {
                 Call(page, "RemoveActiveStreams");
+                if (context.Session["AudioPlaylistPath"] != null)
+                    File.Delete((string)context.Session["AudioPlaylistPath"]);
                 HttpContext.Current = null;
             }
             Assert.False(WebGlobal.ActiveStreams.ContainsKey(pid));
