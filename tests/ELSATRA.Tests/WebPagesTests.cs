@@ -170,11 +170,18 @@ namespace ELSATRA.Tests
             return Post("/Account/Login.aspx", Input("UserName"), user, Input("Password"), password, Input("LoginButton"), "Log In");
         }
 
-        /// <summary>content/Default.aspx as its script posts it: screen size and platform.</summary>
+        /// <summary>content/Default.aspx as its script posts it: screen size and platform, posted again
+        /// a second later while PostPage is "0".</summary>
         public string Register()
         {
             Get("/content/Default.aspx");
-            return Post("/content/Default.aspx", "PageWidth", "480", "PageHeight", "800", "PlatType", "Linux");
+            string page = Post("/content/Default.aspx", "PageWidth", "480", "PageHeight", "800", "PlatType", "Linux");
+            for (int i = 0; i < 10 && Hidden("PostPage") == "0"; i++)
+            {
+                System.Threading.Thread.Sleep(1000);
+                page = Post("/content/Default.aspx", "PageWidth", "480", "PageHeight", "800", "PlatType", "Linux");
+            }
+            return page;
         }
 
         public string Hidden(string id)
