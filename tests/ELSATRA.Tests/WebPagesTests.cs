@@ -170,18 +170,11 @@ namespace ELSATRA.Tests
             return Post("/Account/Login.aspx", Input("UserName"), user, Input("Password"), password, Input("LoginButton"), "Log In");
         }
 
-        /// <summary>content/Default.aspx as its script posts it: screen size and platform, posted again
-        /// a second later while PostPage is "0".</summary>
+        /// <summary>content/Default.aspx as its script posts it: screen size and platform.</summary>
         public string Register()
         {
             Get("/content/Default.aspx");
-            string page = Post("/content/Default.aspx", "PageWidth", "480", "PageHeight", "800", "PlatType", "Linux");
-            for (int i = 0; i < 10 && Hidden("PostPage") == "0"; i++)
-            {
-                System.Threading.Thread.Sleep(1000);
-                page = Post("/content/Default.aspx", "PageWidth", "480", "PageHeight", "800", "PlatType", "Linux");
-            }
-            return page;
+            return Post("/content/Default.aspx", "PageWidth", "480", "PageHeight", "800", "PlatType", "Linux");
         }
 
         public string Hidden(string id)
@@ -220,6 +213,12 @@ namespace ELSATRA.Tests
             PagesBrowser browser = new PagesBrowser();
             browser.LogIn(user, "secret");
             browser.Register();
+            // The page's script posts again while PostPage is "0" (a second later) or "-1" (five)
+            for (int i = 0; i < 30 && (browser.Hidden("PostPage") == "0" || browser.Hidden("PostPage") == "-1"); i++)
+            {
+                Thread.Sleep(browser.Hidden("PostPage") == "0" ? 1000 : 5000);
+                browser.Post("/content/Default.aspx");
+            }
             Assert.Equal("10", browser.Hidden("PostPage"));
             browser.Get("/content/mobile/Default.aspx");
             browser.Post("/content/mobile/Default.aspx");
