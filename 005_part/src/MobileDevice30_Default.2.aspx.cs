@@ -395,8 +395,8 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
                 int iWait = 0;
                 bool bFailed = false;
 
-                // Wait until the file exists
-                while (!System.IO.File.Exists(transcoder.OutputVideo.VideoPath) && iWait < 300 && !bFailed)
+                // Wait until the file exists and the transcoder has exposed its process
+                while ((!System.IO.File.Exists(transcoder.OutputVideo.VideoPath) || transcoder.FFmpegProcess == null) && iWait < 300 && !bFailed)
                 {
 
                     if (transcoder.FFmpegProcess != null)
@@ -413,6 +413,8 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
                     Thread.Sleep(100);
                     iWait++;
                 }
+                if (transcoder.FFmpegProcess != null)
+                    ffmpegPID = transcoder.FFmpegProcess.Id;
                 // First, update the ActiveStreamsCAB with transcoder, output video AND PID
                 StreamType s = new StreamType();
                 s.Device = pageDevice.DeviceID;

@@ -131,8 +131,10 @@ namespace ELSATRA.Tests
         [Fact]
         public void TranscodeStartsOrReusesAStreamThatTheVideoHandlerSendsWhileFfmpegWritesIt()
         {
-            string clip = Path.Combine(ServerHost.MediaDirectory, "Video", "clip.mp4");
-            Process.Start("ffmpeg", "-v error -y -f lavfi -i testsrc=duration=40:size=320x240:rate=25 -f lavfi -i sine=duration=40 -shortest -c:v libx264 -preset ultrafast -c:a aac \"" + clip + "\"").WaitForExit();
+            // A live playlist: ffmpeg goes on writing until the test ends the playlist, however fast it is
+            string clip = Path.Combine(ServerHost.MediaDirectory, "Video", "clip.m3u8");
+            Process.Start("ffmpeg", "-v error -y -f lavfi -i testsrc=duration=4:size=320x240:rate=25 -f lavfi -i sine=duration=4 -shortest -c:v libx264 -preset ultrafast -c:a aac -f hls -hls_list_size 0 \"" + clip + "\"").WaitForExit();
+            File.WriteAllLines(clip, File.ReadAllLines(clip).Where(l => l != "#EXT-X-ENDLIST"));
             HttpContext context = Context(new Request("content/mobile/x30/Default.aspx", ""));
             web::MobileDevice30_Default page = Page("VIDEO");
             Set(page, "pageMediaSelected", new Dictionary<byte, List<MediaInfoType>> { { 100, new List<MediaInfoType> { Item(clip) } } });
@@ -146,6 +148,7 @@ namespace ELSATRA.Tests
                 Process ffmpeg = Process.GetProcessesByName("ffmpeg-ELSATRA").Single(p => web::Utility.Common.Processes.ParentProcessUtilities.GetParentProcess(p.Id).Id == pid);
 
                 web::VideoInfo output = WebGlobal.ActiveStreams[pid].Transcoder.OutputVideo;
+                File.AppendAllText(clip, "#EXT-X-ENDLIST\n");
                 Request request = new Request("content/mobile/x30/VideoHandler/" + Path.GetFileName(output.VideoPath), "ButtonID=MEDIA_BROWSE_3000," + pid);
                 byte[] body = Serve(new web::VideoContextHandler(), request);
                 Assert.True(ffmpeg.HasExited);
@@ -159,6 +162,7 @@ namespace ELSATRA.Tests
             }
             finally
             {
+                File.AppendAllText(clip, "#EXT-X-ENDLIST\n");
                 Call(page, "RemoveActiveStreams");
                 if (context.Session["AudioPlaylistPath"] != null)
                     File.Delete((string)context.Session["AudioPlaylistPath"]);
