@@ -254,7 +254,8 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
 
     /// <summary>
     /// Takes this device's requests from Global.RequestInBucket: texts go to its TextQueue, media sent
-    /// to it (PLAY_MEDIA_PATH) to its MediaQueue.
+    /// to it (PLAY_MEDIA_PATH, or PLAY_MEDIA with the path the server resolved) to its MediaQueue;
+    /// a request with no sender reads as from 0.
     /// </summary>
     protected void CheckRequestInBucket()
     {
@@ -271,7 +272,8 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
             Global.MediaInfo[pageDevice.DeviceID] = new MediaInfoStructure();
         foreach (MessagePair message in mine)
         {
-            byte from = Convert.ToByte(message.MessageTS.DeviceFromID ?? "0");
+            byte from;
+            byte.TryParse(message.MessageTS.DeviceFromID, out from);
             string text = (message.MessageTS.MsgParams ?? "").TrimEnd(':');
             if (message.MessageTS.Message == TEXT_MESSAGE_COMMAND)
             {
@@ -281,7 +283,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
                 pane.isOutgoing = false;
                 Global.MediaInfo[pageDevice.DeviceID].TextQueue.Add(pane);
             }
-            else if (message.MessageTS.Message == "PLAY_MEDIA_PATH")
+            else if (message.MessageTS.Message == "PLAY_MEDIA_PATH" || message.MessageTS.Message == "PLAY_MEDIA")
             {
                 MediaQItem item = new MediaQItem();
                 item.DeviceID = from;

@@ -206,6 +206,29 @@ namespace ELSATRA.Tests
         }
 
         [Fact]
+        public void TitlePickedWithTheBrowserAsTargetIsQueuedInItsMediaMessages()
+        {
+            Browser anna = Open(site.Anna, site.Anna);
+            foreach (string label in new[] { "Play Media", "Movies", "By Title", "Alien" })
+                anna.Click(anna.Key(label), label);
+            // The server sends the resolved path back to the browser's own device, which has no sender
+            string path = Path.Combine(ServerHost.MediaDirectory, "Movie", "Alien", "Alien.mp4");
+            Assert.NotNull(WebControl.WaitFor(() => { anna.Post("UpdateTimer"); return WebGlobal.MediaInfo[site.Anna.DeviceID].MediaQueue.FirstOrDefault(q => q.Path == path); }));
+            Assert.Same(site.Anna, anna["Device"]);
+        }
+
+        [Fact]
+        public void UpdateMediaListsFetchesTheSitesCataloguesAgain()
+        {
+            ServerHost.MediaFile("Movie", "Ran", "Ran.mp4");
+            Browser anna = Open(site.Anna, site.Anna);
+            anna.Click(anna.Key("Play Media"), "Play Media");
+            anna.Click(anna.Key("Update Media Lists"), "Update Media Lists");
+            // The server's rescan answers MEDIA_LIST_UPDATED; the site's title lists then hold the new movie
+            Assert.NotNull(WebControl.WaitFor(() => WebGlobal._movieList.Values.FirstOrDefault(m => m.DisplayName == "Ran")));
+        }
+
+        [Fact]
         public void RemotePadSendsEachKeyToTheSelectedDevice()
         {
             Browser anna = Open(site.Anna, site.MediaCenterDevice);
