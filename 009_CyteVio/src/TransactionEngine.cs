@@ -170,6 +170,8 @@ namespace CyteVio
                     return;
 
                 case "PLAY_MEDIA_PATH":
+                case "PLAY_MEDIA":
+                    // PLAY_MEDIA arrives with the full path the server resolved.
                     // A path may hold ':' (a drive letter), so the parameters are joined again.
                     string tmpParams = "";
                     for (int i = 0; i < arrRequestParams.Length - 1; i++)

@@ -103,6 +103,12 @@ namespace ELSATRA.Tests
                     Assert.Matches(@"^/\d+/03/00:MEDIA_PATH_PLAYING:00:/\d+$", reply);
                     Assert.True(WaitFor(() => { lock (output) return output.Contains("PlayMedia: Video " + media + " (addToQueue=False)"); }), string.Join("\n", output));
 
+                    // A title picked by name: the server sends the add-in its full path
+                    reply = remote.Request(string.Format("/{0}:{1}/05/PLAY_MEDIA:Alien:", addInId, remoteId), string.Format("/{0}/05/", addInId));
+                    Assert.Matches(@"^/\d+/05/00:MEDIA_PLAYING:00:/\d+$", reply);
+                    media = Path.Combine(ServerHost.MediaDirectory, "Movie", "Alien", "Alien.mp4");
+                    Assert.True(WaitFor(() => { lock (output) return output.Contains("PlayMedia: Video " + media + " (addToQueue=False)"); }), string.Join("\n", output));
+
                     reply = remote.Request(string.Format("/{0}:{1}/04/DISCONNECT:", addInId, remoteId), string.Format("/{0}/04/", addInId));
                     Assert.Matches(@"^/\d+/04/00:DISCONNECTED:00:/\d+$", reply);
                     Assert.True(WaitFor(() => AddInConnection() == null), "add-in still connected");
