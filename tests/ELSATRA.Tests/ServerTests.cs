@@ -52,6 +52,8 @@ namespace ELSATRA.Tests
                 Assert.StartsWith("/00/", device.ReadUntil("CONNECTED"));
                 string reply = device.Request("/00/02/REGISTER:??:Lounge PC:Media Center:Lounge:Desc:caps:127.0.0.1:", "REGISTERED");
                 Assert.Matches(@"^/00/02/00:REGISTERED:\d+:Lounge PC:Media Center:Lounge:Desc:caps:127\.0\.0\.1:00:/\d+$", reply);
+                // The ControlPanel's known devices show it as registered
+                Assert.Contains(Global.alDBDeviceList.Cast<ConnectionStructure>(), c => c.DeviceName == "Lounge PC" && c.DeviceLocation == "Lounge");
             }
         }
 
@@ -83,7 +85,10 @@ namespace ELSATRA.Tests
             {
                 string id = Register(device, "Lounge PC", "Media Center");
                 Assert.Matches(@"^/00/03/00:PROTOCOL:1\.0\.0\.0:00:/\d+$", device.Request("/00/03/GET_PROTOCOL:", "PROTOCOL"));
-                Assert.Matches(@"^/00/04/00:TIME:\d{4}(:\d\d){5}:[+-]\d\d:\d\d:00:/\d+$", device.Request("/00/04/GET_TIME:", "TIME"));
+                DateTime before = DateTime.Now.AddSeconds(-1);
+                string time = device.Request("/00/04/GET_TIME:", "TIME");
+                Assert.Matches(@"^/00/04/00:TIME:\d{4}(:\d\d){5}:[+-]\d\d:\d\d:00:/\d+$", time);
+                Assert.InRange(DateTime.ParseExact(time.Substring(15, 19), "yyyy:MM:dd:HH:mm:ss", null), before, DateTime.Now);
                 Assert.Matches(@"^/00/05/00:NUM_ZONES:\d+:00:/\d+$", device.Request("/00/05/GET_NUM_ZONES:", "NUM_ZONES"));
                 string devices = device.Request("/00/06/GET_AVAILABLE_DEVICES:", "AVAILABLE_DEVICES");
                 Assert.Contains("0", devices.Split(':'));
@@ -170,11 +175,13 @@ namespace ELSATRA.Tests
         public void BrowsingAMovieFolderFetchesItsMetadataAndPoster()
         {
             string folder = Media("Movie", "Alien");
+            File.Delete(Path.Combine(folder, "folder.jpg"));
             using (ProtocolClient device = new ProtocolClient())
             {
                 device.ReadUntil("CONNECTED");
+                // The first browse fetches the poster and names it as the cover art
                 string reply = MultiPart(device, "/00/02/BROWSE_MOVIE_LIST:Alien:", "MOVIE_BROWSE_LIST");
-                Assert.StartsWith("PLAY_MEDIA_PATH|Alien|" + Path.Combine(folder, "Alien.mp4") + "|", reply);
+                Assert.StartsWith("PLAY_MEDIA_PATH|Alien|" + Path.Combine(folder, "Alien.mp4") + "|" + Path.Combine(folder, "folder.jpg") + "|", reply);
                 Assert.Contains("<Title>Alien</Title>", reply);
             }
             Assert.Contains("<Directors>Ridley Scott</Directors>", File.ReadAllText(Path.Combine(folder, "metadata.xml")));

@@ -470,6 +470,7 @@ namespace EvreTor
 					if (bDBUpdate)
 					{
 						daDeviceList.Update(dsELSATRA.DeviceList);
+						SetDeviceList();
 					}
 				}
 				catch (Exception e)

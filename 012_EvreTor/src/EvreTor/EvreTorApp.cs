@@ -996,7 +996,7 @@ namespace EvreTor
                         break;
                     case "GET_TIME":
                         DateTime CurrTime = DateTime.Now;
-                        String strServerTime = String.Format("{0:yyyy}:{1:MM}:{2:dd}:{3:hh}:{4:mm}:{5:ss}:{6:zzz}", CurrTime, CurrTime, CurrTime, CurrTime, CurrTime, CurrTime, CurrTime);
+                        String strServerTime = String.Format("{0:yyyy}:{1:MM}:{2:dd}:{3:HH}:{4:mm}:{5:ss}:{6:zzz}", CurrTime, CurrTime, CurrTime, CurrTime, CurrTime, CurrTime, CurrTime);
                         strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:{5}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], strServerTime, SERVER_ID);
                         break;
                     case "GET_NETWORK_SETTINGS":
@@ -1539,6 +1539,8 @@ namespace EvreTor
                                 if (tmpResponseList.Count == 1 && message == "MOVIE" && tmpResponseList[0].IndexOf("PLAY_MEDIA_PATH") == 0)
                                 {
                                     metadataXML = GetMovieMetaData(tmpResponseList[0]);
+                                    if (tmpResponseList[0].EndsWith("|"))
+                                        tmpResponseList[0] += GetCoverArtPath(tmpResponseList[0].Split('|')[2], WEB_ID_START);
                                     tmpResponseList[0] += String.Format("|{0}", metadataXML);
                                 }
                                 foreach(String itm in tmpResponseList)
