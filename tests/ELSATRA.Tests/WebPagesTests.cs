@@ -15,8 +15,8 @@ using Xunit;
 namespace ELSATRA.Tests
 {
     /// <summary>
-    /// The served site started by the server as it starts it (start-up GET, then the keep-alive ping
-    /// that carries the licence values), with a users database and a movie library the tests make.
+    /// The served site started by the server as it starts it (the start-up GET carries the licence
+    /// values), with a users database and a movie library the tests make.
     /// </summary>
     public class PagesSite : IDisposable
     {
@@ -56,7 +56,6 @@ namespace ELSATRA.Tests
             for (int i = 0; i < 100 && (WebServer() == null || !WebServer().DeviceEventsEnabled); i++)
                 Thread.Sleep(200);
             Thread.Sleep(1000);
-            KeepAlivePing();
         }
 
         private static void Sql(DbConnection db, string sql, params string[] values)

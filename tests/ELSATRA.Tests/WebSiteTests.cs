@@ -204,4 +204,91 @@ namespace ELSATRA.Tests
             }
         }
     }
+
+    /// <summary>
+    /// The server's start-up request and keep-alive pings answered by the site's own AppStart page
+    /// in this process, which sees the server as a local caller or as one from the LAN.
+    /// </summary>
+    public class AppStartTests
+    {
+        private class AppStartRequest : System.Web.Hosting.SimpleWorkerRequest
+        {
+            public readonly MemoryStream Body = new MemoryStream();
+            private readonly string caller;
+
+            public AppStartRequest(string query, string caller) : base("AppStart.aspx", query, TextWriter.Null)
+            {
+                this.caller = caller;
+            }
+
+            public override string GetRemoteAddress() { return caller; }
+            public override void SendResponseFromMemory(byte[] data, int length) { Body.Write(data, 0, length); }
+        }
+
+        private static void Set(object o, string field, object value)
+        {
+            typeof(System.Web.UI.Page).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(o, value);
+        }
+
+        [Theory]
+        [InlineData("127.0.0.1")]
+        [InlineData("192.168.1.20")]
+        public void SiteGetsTheLicenceAtStartUpAndEachKeepAliveItsDeviceList(string caller)
+        {
+            ServerHost.Start();
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            AppDomain.CurrentDomain.SetData(".appPath", ServerHost.DataDirectory);
+            System.Collections.Generic.List<string> answers = new System.Collections.Generic.List<string>();
+            HttpListener site = new HttpListener();
+            site.Prefixes.Add("http://127.0.0.1:8768/");
+            site.Start();
+            new Thread(() =>
+            {
+                while (site.IsListening)
+                {
+                    HttpListenerContext ctx;
+                    try { ctx = site.GetContext(); } catch (Exception) { return; }
+                    AppStartRequest request = new AppStartRequest(ctx.Request.Url.Query.TrimStart('?'), caller);
+                    HttpContext.Current = new HttpContext(request);
+                    web::ELSATRAAppStart page = new web::ELSATRAAppStart();
+                    Set(page, "_context", HttpContext.Current);
+                    Set(page, "_request", HttpContext.Current.Request);
+                    Set(page, "_response", HttpContext.Current.Response);
+                    page.GetType().GetMethod("Page_Load", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(page, new object[] { page, EventArgs.Empty });
+                    HttpContext.Current.Response.Flush();
+                    lock (answers)
+                        answers.Add(System.Text.Encoding.ASCII.GetString(request.Body.ToArray()));
+                    ctx.Response.OutputStream.Write(request.Body.ToArray(), 0, (int)request.Body.Length);
+                    ctx.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+            Global.WEBSERVER_START_URL = "http://127.0.0.1:8768/AppStart.aspx?Device=ELSATRA&AppID=";
+            Global.bWebCapable = true;
+            EvreTorApp.StartLocalPinger();
+            WebGlobal.Product_Expiration = null;
+            try
+            {
+                EvreTorApp.StartLocalWebServer();
+                Assert.True(Global.bLocalWebServerStarted);
+                Assert.Equal(Global.Product_Expiration, WebGlobal.Product_Expiration);
+                for (int i = 0; i < 300 && !(WebGlobal._deviceRegistered && WebGlobal._dataSetLoaded && WebGlobal._devicesLoaded); i++)
+                    Thread.Sleep(100);
+                // Two keep-alive periods: each answers the page's current challenge, if any, and gets the site's device list
+                for (int ping = 0; ping < 2; ping++)
+                {
+                    typeof(EvreTorApp).GetMethod("PingLocalWebServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
+                    lock (answers)
+                        Assert.StartsWith("DeviceList=", answers.Last());
+                }
+            }
+            finally
+            {
+                Global.bWebCapable = false;
+                EvreTorApp.LocalPinger.Stop();
+                site.Stop();
+                HttpContext.Current = null;
+                WebGlobal.StopClient();
+            }
+        }
+    }
 }

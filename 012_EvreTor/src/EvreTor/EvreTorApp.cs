@@ -325,7 +325,7 @@ namespace EvreTor
                 try
                 {
                     Global.LogEntry.Write(String.Format("StartLocalWebServer: Pinging: {0}", Global.WEBSERVER_PING_INSTANCE_ID));
-                    String result = client.DownloadString(Global.WEBSERVER_PING_INSTANCE_ID);
+                    String result = client.DownloadString(String.Format("{0}&Expiration={1}&Users={2}", Global.WEBSERVER_PING_INSTANCE_ID, Global.Product_Expiration, Global.Product_Users));
                     if (result != null)
                     {
                         strStatus = Regex.Split(result, "\r\n");
@@ -375,8 +375,14 @@ namespace EvreTor
                 try
                 {
                     System.Net.WebClient client = new System.Net.WebClient();
-                    String result = client.DownloadString(String.Format("{0}&ChallengeResponse={1}&Expiration={2}&Users={3}", Global.WEBSERVER_PING_INSTANCE_ID,
+                    // A site that challenges its caller renews the challenge after each answer, so each ping answers the current one
+                    String result = client.DownloadString(String.Format("{0}&Expiration={1}&Users={2}", Global.WEBSERVER_PING_INSTANCE_ID, Global.Product_Expiration, Global.Product_Users));
+                    if (result.ToUpper().Contains("CHALLENGE"))
+                    {
+                        strencChallengeID = EncrypDecrypClass.GetEncryptedByteString(Regex.Split(result, "\r\n")[0].Replace("Challenge=", ""));
+                        result = client.DownloadString(String.Format("{0}&ChallengeResponse={1}&Expiration={2}&Users={3}", Global.WEBSERVER_PING_INSTANCE_ID,
                                                             strencChallengeID, Global.Product_Expiration, Global.Product_Users));
+                    }
 
                     strStatus = Regex.Split(result, "\r\n");
                     Global.LogEntry.Write(String.Format("PingLocalWebServer: returned: {0}", result.Substring(0, Math.Min(50, result.Length))));
