@@ -240,6 +240,22 @@ namespace ELSATRA.Tests
         }
 
         [Fact]
+        public void RegisterPageAddsAUserWhoThenLogsIn()
+        {
+            PagesBrowser browser = new PagesBrowser();
+            browser.Get("/Account/Register.aspx?ReturnUrl=");
+            string[] form = { browser.Input("UserName"), "anna", browser.Input("$Password"), "secret2", browser.Input("ConfirmPassword"), "secret2",
+                browser.Input("Email"), "nina@example.org", browser.Input("StepNextButtonButton"), "Create User" };
+            Assert.Contains("Please enter a different user name.", browser.Post("/Account/Register.aspx?ReturnUrl=", form));
+            form[1] = "nina";
+            Assert.Contains("Your account has been successfully created.", browser.Post("/Account/Register.aspx?ReturnUrl=", form));
+            browser.Post("/Account/Register.aspx?ReturnUrl=", browser.Input("ContinueButtonButton"), "Continue");
+            Assert.Equal("/Account/Login.aspx?ReturnUrl=", browser.Location);
+            browser.LogIn("nina", "secret2");
+            Assert.Equal("/content/Default.aspx", browser.Location);
+        }
+
+        [Fact]
         public void RegisteringTheBrowserAddsItToTheServerAndTheControllerShowsTheRootMenu()
         {
             PagesBrowser browser = Controller("anna");
