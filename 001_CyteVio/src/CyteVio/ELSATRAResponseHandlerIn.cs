@@ -263,6 +263,17 @@ namespace CyteVio {
                 case "EVENTS_DISABLED":
                     break;
 
+                // The server has scanned its media folders again: the catalogues are emptied and
+                // GenerateMediaListRequest asks for each of them again.
+                case "MEDIA_LIST_UPDATED":
+                    Global._movieList = new Dictionary<string, Global.MediaInfoType>();
+                    Global._musicList = new Dictionary<string, Global.MediaInfoType>();
+                    Global._pictureList = new Dictionary<string, Global.MediaInfoType>();
+                    Global._videoList = new Dictionary<string, Global.MediaInfoType>();
+                    Global._recordedTVList = new Dictionary<string, Global.MediaInfoType>();
+                    GenerateMediaListRequest();
+                    break;
+
                 default:
                     Global.LogEntry.Write(String.Format("ELSATRAResponseHandlerIn.ProcessResponse(): ***ERROR - Unhandled response *** --> {0}", tsResponse.Message));
                     break;
