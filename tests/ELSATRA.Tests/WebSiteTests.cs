@@ -225,11 +225,6 @@ namespace ELSATRA.Tests
             public override void SendResponseFromMemory(byte[] data, int length) { Body.Write(data, 0, length); }
         }
 
-        private static void Set(object o, string field, object value)
-        {
-            typeof(System.Web.UI.Page).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(o, value);
-        }
-
         [Theory]
         [InlineData("127.0.0.1")]
         [InlineData("192.168.1.20")]
@@ -250,11 +245,8 @@ namespace ELSATRA.Tests
                     try { ctx = site.GetContext(); } catch (Exception) { return; }
                     AppStartRequest request = new AppStartRequest(ctx.Request.Url.Query.TrimStart('?'), caller);
                     HttpContext.Current = new HttpContext(request);
-                    web::ELSATRAAppStart page = new web::ELSATRAAppStart();
-                    Set(page, "_context", HttpContext.Current);
-                    Set(page, "_request", HttpContext.Current.Request);
-                    Set(page, "_response", HttpContext.Current.Response);
-                    page.GetType().GetMethod("Page_Load", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(page, new object[] { page, EventArgs.Empty });
+                    web::ELSATRAAppStart page = Browser.Take(new web::ELSATRAAppStart());
+                    Browser.Call(page, "Page_Load", page, EventArgs.Empty);
                     HttpContext.Current.Response.Flush();
                     lock (answers)
                         answers.Add(System.Text.Encoding.ASCII.GetString(request.Body.ToArray()));
@@ -276,7 +268,7 @@ namespace ELSATRA.Tests
                 // Two keep-alive periods: each answers the page's current challenge, if any, and gets the site's device list
                 for (int ping = 0; ping < 2; ping++)
                 {
-                    typeof(EvreTorApp).GetMethod("PingLocalWebServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
+                    PagesSite.KeepAlivePing();
                     lock (answers)
                         Assert.StartsWith("DeviceList=", answers.Last());
                 }
