@@ -102,16 +102,19 @@ namespace ALREBEX
                 Console.WriteLine("A Cryptographic error occurred: {0}", exp.Message);
                 encrypStream.Close();
                 encrypStream.Dispose();
+                return (null);
             }
             catch (UnauthorizedAccessException exp)
             {
                 Console.WriteLine("A memory access error occurred: {0}", exp.Message);
+                return (null);
             }
             catch (Exception exp)
             {
                 Console.WriteLine("A Cryptographic error occurred: {0}", exp.Message);
                 encrypStream.Close();
                 encrypStream.Dispose();
+                return (null);
             }
             byte[] clearByte = encrypStream.ToArray();
             try
@@ -150,7 +153,7 @@ namespace ALREBEX
         /// <param name="FileName">The name of file that we will be saving the encrypted data too.</param>
         /// <param name="Key">The byte array representation of the production key that you have created for this version of the application/library.</param>
         /// <param name="IV">The byte array representation of the production initialization vector that you have created for this version of the application/library.</param>
-        public void EncryptTextToFile(String Data, String FileName, Byte[] Key, Byte[] IV)
+        public bool EncryptTextToFile(String Data, String FileName, Byte[] Key, Byte[] IV)
         {
             //We need to create an output stream tied to our output file
             FileStream fileStream = null;
@@ -168,6 +171,7 @@ namespace ALREBEX
             catch (Exception exp)
             {
                 Console.WriteLine("An error occurred while opening the file stream: {0}", exp.Message);
+                return (false);
             }
             try
             {
@@ -180,16 +184,19 @@ namespace ALREBEX
                 Console.WriteLine("A Cryptographic error occurred: {0}", exp.Message);
                 fileStream.Close();
                 fileStream.Dispose();
+                return (false);
             }
             catch (UnauthorizedAccessException exp)
             {
                 Console.WriteLine("A file access error occurred: {0}", exp.Message);
+                return (false);
             }
             catch (Exception exp)
             {
                 Console.WriteLine("A Cryptographic error occurred: {0}", exp.Message);
                 fileStream.Close();
                 fileStream.Dispose();
+                return (false);
             }
             //And finally to a stream writer
             try
@@ -203,12 +210,14 @@ namespace ALREBEX
                 fileStream.Close();
                 fileStream.Dispose();
                 // All streams are closed and the file is encrypted
+                return (true);
             }
             catch (Exception exp)
             {
                 Console.WriteLine("An error occurred while opening the streamreader: {0}", exp.Message);
                 fileStream.Close();
                 fileStream.Dispose();
+                return (false);
             }
         }
         /// <summary>
@@ -338,6 +347,8 @@ namespace ALREBEX
 
                 System.IO.StreamReader readStream = new System.IO.StreamReader(theResponse.GetResponseStream());
                 String response = readStream.ReadToEnd();
+                readStream.Close();
+                theResponse.Close();
                 return (response);
             }
             catch

@@ -677,7 +677,7 @@ namespace ALREBEX
 
             if (string.IsNullOrEmpty(strValue))
             {
-                myReg.SubKey = @"SOFTWARE\Wow6432Node\ELSATRA\Setup";
+                myReg.SubKey = subkey.Replace(@"SOFTWARE\", @"SOFTWARE\Wow6432Node\");
                 strValue = myReg.Read(strKey);
             }
 

@@ -16,6 +16,7 @@ using Microsoft.Win32;
 using Xunit;
 using Launcher = alrebex::ALREBEX.Launcher;
 using ServerCrypto = ELSATRA.Security.EncrypDecrypClass;
+using Crypto = alrebex::ALREBEX.EncrypDecrypClass;
 
 namespace ELSATRA.Tests
 {
@@ -201,6 +202,29 @@ namespace ELSATRA.Tests
                 WebRequest.DefaultWebProxy = oldProxy;
                 service.Stop();
             }
+        }
+
+        [Fact]
+        public void DecryptGivesNullWhenKeyIsWrongOrOfWrongLength()
+        {
+            byte[] key = Enumerable.Range(1, 24).Select(i => (byte)i).ToArray(), iv = new byte[8];
+            byte[] cipher = Crypto.EncryptText("192.168.1.20\r\n2013-05-01 10:00", key, iv);
+            Assert.Equal("192.168.1.20\r\n2013-05-01 10:00", Crypto.Decrypt(cipher, key, iv));
+
+            Assert.Null(Crypto.Decrypt(cipher, Enumerable.Range(2, 24).Select(i => (byte)i).ToArray(), iv));
+            Assert.Null(Crypto.Decrypt(cipher, new byte[] { 1, 2, 3, 4, 5 }, iv));
+        }
+
+        [Fact]
+        public void EncryptTextToFileTellsWhetherTheFileWasWritten()
+        {
+            byte[] key = Enumerable.Range(1, 24).Select(i => (byte)i).ToArray(), iv = new byte[8];
+            Crypto crypto = new Crypto();
+            Assert.True(crypto.EncryptTextToFile("text", Path.Combine(dir, "enc.bin"), key, iv));
+            Assert.Equal("text" + Environment.NewLine, crypto.DecryptTextFromFile(Path.Combine(dir, "enc.bin"), key, iv));
+
+            Assert.False(crypto.EncryptTextToFile("text", Path.Combine(dir, "missing", "enc.bin"), key, iv));
+            Assert.False(crypto.EncryptTextToFile("text", Path.Combine(dir, "enc.bin"), new byte[] { 1, 2, 3, 4, 5 }, iv));
         }
     }
 }
