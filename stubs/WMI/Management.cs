@@ -1,4 +1,4 @@
-// Stand-in for WMI (System.Management), which Mono does not implement: only the searcher, the objects and the classes Utility.SystemSettings reads. Answers from this machine's own facts (operating system, boot time, processors, memory, disks, processes, /sys/class/dmi where present) and with empty values or no instances elsewhere.
+// Stand-in for WMI (System.Management), which Mono does not implement: only the searcher, the objects and the classes Utility.SystemSettings reads. Answers from this machine's own facts (operating system, boot time, processors, memory, disks, processes, installed Debian packages, /sys/class/dmi where present) and with empty values or no instances elsewhere.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -41,6 +41,14 @@ namespace System.Management
         public IEnumerator GetEnumerator()
         {
             return objects.GetEnumerator();
+        }
+    }
+
+    public static class ManagementDateTimeConverter
+    {
+        public static string ToDmtfDateTime(DateTime date)
+        {
+            return ManagementObjectSearcher.CimDate(date);
         }
     }
 
@@ -123,7 +131,14 @@ namespace System.Management
                         }
                     }
                     break;
-                // Win32_Product, Win32_NTLogEvent, Win32_PnPEntity, Win32_PnPSignedDriver,
+                case "WIN32_PRODUCT":
+                    // One product for each Debian package, installed when its file list was written.
+                    if (Directory.Exists("/var/lib/dpkg/info"))
+                        foreach (string file in Directory.GetFiles("/var/lib/dpkg/info", "*.list"))
+                            list.Add(Instance("Name", Path.GetFileNameWithoutExtension(file), "Version", "",
+                                "InstallDate", File.GetLastWriteTime(file).ToString("yyyyMMdd", CultureInfo.InvariantCulture), "InstallDate2", CimDate(File.GetLastWriteTime(file))));
+                    break;
+                // Win32_NTLogEvent, Win32_PnPEntity, Win32_PnPSignedDriver,
                 // Win32_PhysicalMemoryArray, BatteryCycleCount: nothing here answers them.
             }
             return new ManagementObjectCollection(list);
@@ -163,7 +178,7 @@ namespace System.Management
         }
 
         /// <summary>CIM_DATETIME: yyyymmddHHMMSS.mmmmmm followed by the UTC offset in minutes.</summary>
-        static string CimDate(DateTime local)
+        internal static string CimDate(DateTime local)
         {
             int offset = (int)TimeZone.CurrentTimeZone.GetUtcOffset(local).TotalMinutes;
             return local.ToString("yyyyMMddHHmmss.ffffff", CultureInfo.InvariantCulture) + (offset < 0 ? "-" : "+") + Math.Abs(offset).ToString("000");

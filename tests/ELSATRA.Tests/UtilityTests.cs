@@ -87,6 +87,14 @@ namespace ELSATRA.Tests
             Assert.InRange(float.Parse(record.Groups[2].Value), 0f, (float)me.TotalProcessorTime.TotalSeconds + 1f);
         }
 
+        /// <summary>A software entry marked &lt;date&gt; gives that WMI datetime property as a date.</summary>
+        [Fact]
+        public void SoftwareInstallDate()
+        {
+            SystemSettings settings = new SystemSettings { SWTypes = new[] { "Name", "<date>InstallDate2" } };
+            Assert.Matches(@"^[^\r\n]+\r\n\d\d/\d\d/\d{4} \d\d:\d\d:\d\d\r\n\r\n", settings.GetSoftwareInfo());
+        }
+
         [Fact]
         public void VirtualDirectoryCreatedAndDeleted()
         {

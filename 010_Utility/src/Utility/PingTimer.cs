@@ -55,7 +55,8 @@ namespace Utility
 
 		public void Start()
 		{
-			// interval is in milliseconds
+			// interval is in milliseconds; the timer started before is released first
+			timer.Dispose();
 			timer = new System.Timers.Timer(minutes * 1000.0);
 			timer.AutoReset = true;
 			// The handler is attached only here, so changing Elapsed later has no effect on a

@@ -65,11 +65,13 @@ namespace Utility.Logging
 
 					// CreateText overwrites any existing file, so each restart discards earlier
 					// entries.
-					StreamWriter logFile = File.CreateText(System.IO.Path.Combine(path, filename + ".txt"));
-					logFile.WriteLine("God is.");
-					logFile.WriteLine("Log started at: "
-										+ dtLogStart.ToString("F"));
-					logFile.Close();
+					using (StreamWriter logFile = File.CreateText(System.IO.Path.Combine(path, filename + ".txt")))
+					{
+						logFile.WriteLine("God is.");
+						logFile.WriteLine("Log started at: "
+											+ dtLogStart.ToString("F"));
+						logFile.Close();
+					}
 				}
 				catch
 				{
@@ -98,9 +100,11 @@ namespace Utility.Logging
 				try
 				{
 					// AppendText creates the file if it does not exist
-					StreamWriter logFile = File.AppendText(System.IO.Path.Combine(path, filename + ".txt"));
-					logFile.WriteLine(string.Format("{0:F}: {1}", dtNow, strLogMessage));
-					logFile.Close();
+					using (StreamWriter logFile = File.AppendText(System.IO.Path.Combine(path, filename + ".txt")))
+					{
+						logFile.WriteLine(string.Format("{0:F}: {1}", dtNow, strLogMessage));
+						logFile.Close();
+					}
 				}
 				catch(SecurityException ex_security)
 				{

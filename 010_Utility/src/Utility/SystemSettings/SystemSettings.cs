@@ -354,10 +354,10 @@ namespace Utility.SystemSettings
                     try
                     {
                         // Entries prefixed "<date>" name a WMI datetime property. The prefix is
-                        // stripped for the lookup whose value is rendered with format 5.
+                        // stripped for both lookups, and the value is rendered with format 5.
                         if (s.Contains("<date>"))
                         {
-                            if (queryObj.GetPropertyValue(s).ToString() != "")
+                            if (queryObj.GetPropertyValue(s.Replace("<date>", "")).ToString() != "")
                                 tempData += DateTimetoString(queryObj.GetPropertyValue(s.Replace("<date>","")).ToString(), 5) + "\r\n";
                             else
                                 tempData += "Not provided\r\n";
@@ -388,10 +388,9 @@ namespace Utility.SystemSettings
             // Thirty days before the local current time.
             DateTime epoch = DateTime.Now - new TimeSpan(30, 00, 00, 00);
 
-            // The cut-off is written into the WQL text through DateTime.ToString() with the
-            // current culture, so the query compares against exactly that text. Every event type
-            // except Information is returned.
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_NTLogEvent Where TimeWritten >= '" + epoch + "' and Type <> 'Information'");
+            // The cut-off is written into the WQL text as a WMI datetime (DMTF), whatever the
+            // current culture. Every event type except Information is returned.
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_NTLogEvent Where TimeWritten >= '" + ManagementDateTimeConverter.ToDmtfDateTime(epoch) + "' and Type <> 'Information'");
             foreach (ManagementObject queryObj in searcher.Get())
             {
                 // Same layout rule as GetSoftwareInfo: one line per EventTypes entry, and a blank
@@ -675,8 +674,8 @@ namespace Utility.SystemSettings
         }
 
         /// <summary>
-        /// Reads MS_SystemInformation from root\wmi. Any exception is logged and then
-        /// Application.Exit is called, but the method still returns the partial text to its caller.
+        /// Reads MS_SystemInformation from root\wmi. Any exception is logged, and the method
+        /// returns the partial text to its caller.
         /// </summary>
         public string GetProductInfo()
         {
@@ -705,7 +704,6 @@ namespace Utility.SystemSettings
             {
                 ErrorHandler(Exp);
                 retVal += "Not provided\r\n";
-                Application.Exit();
             }
             return retVal;
         }
