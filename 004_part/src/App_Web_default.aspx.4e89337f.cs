@@ -97,7 +97,7 @@ public class shared_public_Default : System.Web.UI.Page, System.Web.SessionState
                     mediaInfo.CoverArtPath = (string)element.Element("coverart");
                     mediaInfo.DisplayName = (string)element.Element("title");
                     mediaInfo.Path = (string)element.Element("path");
-                    string strLink = (string)element.Element("link");
+                    string strLink = (string)element.Element("link") ?? string.Empty;
                     // IndexOf returns -1 when there is no '?', so the whole link is then treated
                     // as the query string. For "play.aspx?x=1&item=42" this gives "x=1&item=42".
                     string strQueryString = strLink.Substring(strLink.IndexOf("?") + 1);
@@ -116,8 +116,8 @@ public class shared_public_Default : System.Web.UI.Page, System.Web.SessionState
                     Dictionary<string, string> itemDic = new Dictionary<string, string>();
                     itemDic.Add("title", mediaInfo.DisplayName);
                     // The media link is keyed by the path's extension without its dot, lowercased:
-                    // "Movie.MP4" gives "mp4".
-                    itemDic.Add(Path.GetExtension(mediaInfo.Path).Substring(1).ToLower(), strLink);
+                    // "Movie.MP4" gives "mp4", and a path without an extension gives "".
+                    itemDic.Add(Path.GetExtension(mediaInfo.Path).TrimStart('.').ToLower(), strLink);
                     itemDic.Add("poster", mediaInfo.CoverArtPath);
                     itemDic.Add("itemnum", showID);
                     items.Add(itemDic);

@@ -305,5 +305,21 @@ namespace ELSATRA.Tests
                 serve.WaitForExit(10000);
             }
         }
+
+        [Fact]
+        public void ASharedPlaylistListsAnItemWhosePathHasNoExtension()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(file, "<rss><channel><item><title>Song</title><path>/media/Song</path><link>./AudioHandler/playlist?ID=x&amp;item=0</link></item></channel></rss>");
+            try
+            {
+                List<Dictionary<string, string>> items = (List<Dictionary<string, string>>)Call(new web::shared_public_Default(), "GetRSSPlaylistItems", file);
+                Assert.Equal("0", Assert.Single(items)["itemnum"]);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }
