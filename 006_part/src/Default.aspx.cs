@@ -84,7 +84,7 @@ public partial class content_Default : Page {
                     string strRights = (string)Session["UserRights"];
                     // Over the limit, an admin does not get an error. SignOutUser asks the server
                     // to disconnect the oldest user device, and the request carries on.
-                    if (strRights.ToUpper().Equals("ADMIN"))
+                    if (strRights != null && strRights.ToUpper().Equals("ADMIN"))
                     {
                         // Shortcut logic to validate the currently visiting device for the user, bypassing stale devices not yet disconnected.
                         this.SignOutUser();
@@ -397,11 +397,11 @@ public partial class content_Default : Page {
             {
                 if (strBit.ToUpper().Contains("ANDROID"))
                 {
-                    // Only the first character of the version is read. For "Android 4.4.2" that is
-                    // 4, which selects M2TS with HLS. A non-digit first character throws. If
+                    // The major version, before the first ".", is read. For "Android 4.4.2" that is
+                    // 4, which selects M2TS with HLS. A non-number major version throws. If
                     // several parts mention Android, the last one wins.
                     string strOS = strBit.ToUpper().Replace("ANDROID", "").Trim();
-                    int iOSBit = Convert.ToInt16(strOS.Substring(0, 1));
+                    int iOSBit = Convert.ToInt16(strOS.Split('.')[0]);
                     if (iOSBit >= 4)
                     {
                         Session["VideoFormat"] = (object)"M2TS";

@@ -86,6 +86,19 @@ namespace ELSATRA.Tests
         }
     }
 
+    /// <summary>A request from a browser that names itself by this user agent.</summary>
+    public class AgentRequest : Request
+    {
+        private readonly string agent;
+
+        public AgentRequest(string agent) : base("content/Default.aspx", "") { this.agent = agent; }
+
+        public override string GetKnownRequestHeader(int index)
+        {
+            return index == HeaderUserAgent ? agent : base.GetKnownRequestHeader(index);
+        }
+    }
+
     public class Browser
     {
         public readonly Device Device;
@@ -305,6 +318,17 @@ namespace ELSATRA.Tests
             web::streams_Default streams = Browser.Take(new web::streams_Default());
             Browser.Call(streams, "Page_Load", null, EventArgs.Empty);
             Assert.Equal("http://" + WebGlobal.MYAVBOX_DOMAIN, HttpContext.Current.Response.RedirectLocation);
+        }
+
+        [Fact]
+        public void AnAndroidTenBrowserIsGivenHlsVideo()
+        {
+            HttpContext.Current = new HttpContext(new AgentRequest("Mozilla/5.0 (Linux; Android 10; K) Chrome/120"));
+            SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new HttpSessionStateContainer("android", new SessionStateItemCollection(),
+                new HttpStaticObjectsCollection(), 20, false, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+            Browser.Call(Browser.Take(new web::content_Default()), "GetUserAgentParams");
+            Assert.Equal("HLS", HttpContext.Current.Session["VideoPlayer"]);
+            HttpContext.Current = null;
         }
     }
 }
