@@ -44,7 +44,8 @@ public partial class content_mobile_SpeedDetect : System.Web.UI.Page
         TimeSpan difference = end - start;
         // For example, 2048 KB is 16,777,216 bits; delivered in 0.5 s, that gives 33,554,432 bits
         // per second.
-        int converted = (int)((speed * 1024 * 8) / difference.TotalSeconds);
+        // A flush within the clock's resolution (no time measured) counts as the fastest speed.
+        int converted = (int)Math.Min(int.MaxValue, (speed * 1024 * 8) / difference.TotalSeconds);
         return converted;
     }
 }
