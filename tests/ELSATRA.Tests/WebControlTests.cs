@@ -330,5 +330,20 @@ namespace ELSATRA.Tests
             Assert.Equal("HLS", HttpContext.Current.Session["VideoPlayer"]);
             HttpContext.Current = null;
         }
+
+        [Fact]
+        public void PlayMediaPageTakesAStreamWhoseTranscoderPidIsAbove32767()
+        {
+            HttpContext.Current = new HttpContext(new Request("content/mobile_2_0/play_media.aspx", "ffmpegPID=40000&ButtonID=MEDIA_BROWSE_3000"));
+            WebGlobal.ActiveStreams[40000] = new WebGlobal.StreamType { Transcoder = new web::VideoTranscoder(HttpContext.Current) };
+            WebGlobal.ActiveStreams[40000].Transcoder.OutputVideo.VideoPath = "/stream/clip.mp4";
+            web::content_mobile_2_0_PlayMedia page = Browser.Take(new web::content_mobile_2_0_PlayMedia());
+            foreach (string field in new[] { "domVideoPath", "domImagePath", "imgBack" })
+                page.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(page, field == "imgBack" ? (Control)new ImageButton() : new HiddenField());
+            Browser.Call(page, "Page_Load", page, EventArgs.Empty);
+            Assert.StartsWith("VideoHandler/clip.mp4?ButtonID=MEDIA_BROWSE_3000,40000&", ((HiddenField)page.GetType().GetField("domVideoPath", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page)).Value);
+            WebGlobal.ActiveStreams.Remove(40000);
+            HttpContext.Current = null;
+        }
     }
 }
