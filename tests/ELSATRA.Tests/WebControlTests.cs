@@ -86,6 +86,19 @@ namespace ELSATRA.Tests
         }
     }
 
+    /// <summary>A request from a browser that names itself by this user agent.</summary>
+    public class AgentRequest : Request
+    {
+        private readonly string agent;
+
+        public AgentRequest(string agent) : base("content/Default.aspx", "") { this.agent = agent; }
+
+        public override string GetKnownRequestHeader(int index)
+        {
+            return index == HeaderUserAgent ? agent : base.GetKnownRequestHeader(index);
+        }
+    }
+
     public class Browser
     {
         public readonly Device Device;
@@ -305,6 +318,32 @@ namespace ELSATRA.Tests
             web::streams_Default streams = Browser.Take(new web::streams_Default());
             Browser.Call(streams, "Page_Load", null, EventArgs.Empty);
             Assert.Equal("http://" + WebGlobal.MYAVBOX_DOMAIN, HttpContext.Current.Response.RedirectLocation);
+        }
+
+        [Fact]
+        public void AnAndroidTenBrowserIsGivenHlsVideo()
+        {
+            HttpContext.Current = new HttpContext(new AgentRequest("Mozilla/5.0 (Linux; Android 10; K) Chrome/120"));
+            SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new HttpSessionStateContainer("android", new SessionStateItemCollection(),
+                new HttpStaticObjectsCollection(), 20, false, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+            Browser.Call(Browser.Take(new web::content_Default()), "GetUserAgentParams");
+            Assert.Equal("HLS", HttpContext.Current.Session["VideoPlayer"]);
+            HttpContext.Current = null;
+        }
+
+        [Fact]
+        public void PlayMediaPageTakesAStreamWhoseTranscoderPidIsAbove32767()
+        {
+            HttpContext.Current = new HttpContext(new Request("content/mobile_2_0/play_media.aspx", "ffmpegPID=40000&ButtonID=MEDIA_BROWSE_3000"));
+            WebGlobal.ActiveStreams[40000] = new WebGlobal.StreamType { Transcoder = new web::VideoTranscoder(HttpContext.Current) };
+            WebGlobal.ActiveStreams[40000].Transcoder.OutputVideo.VideoPath = "/stream/clip.mp4";
+            web::content_mobile_2_0_PlayMedia page = Browser.Take(new web::content_mobile_2_0_PlayMedia());
+            foreach (string field in new[] { "domVideoPath", "domImagePath", "imgBack" })
+                page.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(page, field == "imgBack" ? (Control)new ImageButton() : new HiddenField());
+            Browser.Call(page, "Page_Load", page, EventArgs.Empty);
+            Assert.StartsWith("VideoHandler/clip.mp4?ButtonID=MEDIA_BROWSE_3000,40000&", ((HiddenField)page.GetType().GetField("domVideoPath", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page)).Value);
+            WebGlobal.ActiveStreams.Remove(40000);
+            HttpContext.Current = null;
         }
     }
 }
