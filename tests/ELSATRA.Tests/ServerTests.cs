@@ -336,6 +336,9 @@ namespace ELSATRA.Tests
                     device.Request("/00/04/BROWSE_MUSIC_LIST:ROOT:0:0:", "MUSIC_BROWSE_LIST"));
                 Assert.Matches(@"^/00/05/00:MUSIC_BY_ARTIST:BROWSE_MUSIC_LIST\|Artist B\|Artist B\|[^#]*###MEDIA###",
                     device.Request("/00/05/BROWSE_MUSIC_BY_ARTIST:ROOT:1:1:", "MUSIC_BY_ARTIST"));
+                // A page runs from its start item to its end item
+                Assert.Matches(@"^/00/06/00:MUSIC_BY_ARTIST:BROWSE_MUSIC_LIST\|Artist A\|Artist A\|[^#]*###MEDIA###BROWSE_MUSIC_LIST\|Artist B\|Artist B\|",
+                    device.Request("/00/06/BROWSE_MUSIC_BY_ARTIST:ROOT:0:1:", "MUSIC_BY_ARTIST"));
             }
         }
 

@@ -2246,9 +2246,12 @@ namespace EvreTor
 
                 // Request response:
                 System.IO.Stream _WebStream = _WebResponse.GetResponseStream();
+                System.IO.MemoryStream _ImageStream = new System.IO.MemoryStream();
+                _WebStream.CopyTo(_ImageStream);
+                _ImageStream.Position = 0;
 
-                // Create Image:
-                _tmpImage = System.Drawing.Image.FromStream(_WebStream);
+                // Create Image (from a copy that stays open while the image lives):
+                _tmpImage = System.Drawing.Image.FromStream(_ImageStream);
 
                 // Close connection:
                 _WebResponse.Close();
