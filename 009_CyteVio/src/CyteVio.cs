@@ -710,9 +710,9 @@ namespace CyteVio
         } 
 
         /// <summary>
-        /// This loop never exits. Every 30 seconds it clears the shared message, request and
-        /// response lists and the device list. When the client is disconnected, it also starts a
-        /// new TransactionClient thread and waits for it to connect.
+        /// This loop never exits. Every 30 seconds, when the client is disconnected, it clears the
+        /// shared message, request and response lists and the device list, starts a new
+        /// TransactionClient thread and waits for it to connect.
         /// </summary>
         public static void StartClient()
         {
@@ -720,13 +720,20 @@ namespace CyteVio
             // if this is the first call or the server connection is lost
             while (true)
             {
-                // The lists are cleared on every pass, including while the client is connected, so
-                // anything queued and not handled within a 30-second cycle is dropped.
-                ELSATRAMessageHandler._alMessageList.Clear();
-                ELSATRARequestHandlerIn._alRequestListIn.Clear();
-                ELSATRARequestHandlerOut._alRequestListOut.Clear();
-                ELSATRAResponseHandlerIn.responseList.Clear();
-                _alActiveDeviceList.Clear();
+                // The lists are cleared only before a new connection, under the locks the
+                // handler threads take, so nothing queued on a live connection is dropped.
+                if (!_connectedToServer)
+                {
+                    lock (_BigLock)
+                    lock (ELSATRAMessageHandler.MessageLock)
+                    {
+                        ELSATRAMessageHandler._alMessageList.Clear();
+                        ELSATRARequestHandlerIn._alRequestListIn.Clear();
+                        ELSATRARequestHandlerOut._alRequestListOut.Clear();
+                        ELSATRAResponseHandlerIn.responseList.Clear();
+                        _alActiveDeviceList.Clear();
+                    }
+                }
 
                 //while not connected
                 if (!_connectedToServer)

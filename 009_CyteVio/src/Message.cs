@@ -499,7 +499,8 @@ namespace CyteVio
                         break;
                     case PROPERTY_DATA:
                         // Only display names are sent, so FullPath always comes back empty. An
-                        // empty Data value still adds one item with an empty name.
+                        // empty Data value is an empty list.
+                        if (pValue.Length > 0)
                         foreach (string item in pValue.Split(LIST_ITEM_DELIMITER))
                         {
                             pKey = string.Empty;
@@ -528,9 +529,9 @@ namespace CyteVio
                 rawMessage.Append(PROPERTY_SEPARATOR);
                 rawMessage.Append(PROPERTY_DATA);
                 rawMessage.Append(ATTRIBUTE_SEPARATOR);
-                // An empty list makes _data[0] throw. The exception is logged and an empty string
-                // is returned instead of a message.
-                rawMessage.Append(_data[0].DisplayName);
+                // An empty list leaves Data empty.
+                if (_data.Count > 0)
+                    rawMessage.Append(_data[0].DisplayName);
 
                 for (int i = 1; i <= _data.Count - 1; i++)
                 {

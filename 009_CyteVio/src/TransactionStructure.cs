@@ -294,7 +294,8 @@ namespace CyteVio
                     }
                     strTransRemainer += strtransintermediate[strtransintermediate.Length - 1];
                     // If the rejoined body ends in ":", there is no checksum and it is stored
-                    // whole as MsgParams. Otherwise the text after the last "/" is the checksum.
+                    // whole as MsgParams. Otherwise the text after the last "/" is the checksum
+                    // and the text before it is MsgParams.
                     if (strTransRemainer.LastIndexOf(":") == strTransRemainer.Length - 1)
                     {
                         tsTransStruct.MsgParams = strTransRemainer;
@@ -303,6 +304,7 @@ namespace CyteVio
                     {
                         tsTransStruct.Checksum = strTransRemainer.Substring(strTransRemainer.LastIndexOf("/") + 1);
                         strTransRemainer = strTransRemainer.Substring(0, strTransRemainer.LastIndexOf("/"));
+                        tsTransStruct.MsgParams = strTransRemainer;
                     }
                     if (!boolIsMessage)
                     {

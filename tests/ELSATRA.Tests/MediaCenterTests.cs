@@ -154,6 +154,22 @@ namespace ELSATRA.Tests
             files.Add(new CyteVio.FileListMessage.FileItem(@"D:\b.mp4", "b"));
             CyteVio.FileListMessage fileList = new CyteVio.FileListMessage(new CyteVio.FileListMessage(CyteVio.FileListMessage.ResponseCode.Success, files).Serialize());
             Assert.Equal(new[] { "a", "b" }, fileList.Data.ConvertAll(f => f.DisplayName));
+
+            CyteVio.FileListMessage emptyList = new CyteVio.FileListMessage(new CyteVio.FileListMessage(CyteVio.FileListMessage.ResponseCode.Failure, new List<CyteVio.FileListMessage.FileItem>()).Serialize());
+            Assert.Equal(CyteVio.FileListMessage.ResponseCode.Failure, emptyList.ResponseIndicator);
+            Assert.Empty(emptyList.Data);
+        }
+
+        [Fact]
+        public void CommandWithChecksumKeepsItsParameters()
+        {
+            // The parser logs its fields; the add-in's log is not set up in this process.
+            CyteVio.Application.LogEntry.EnableLog = false;
+            CyteVio.TransactionStructure request = new CyteVio.TransactionStructure();
+            Assert.True(CyteVio.TransactionStructure.xtransactionDeConstructor("/00/02/REGISTER:??:Test Remote:Media Center:/1234", ref request));
+            Assert.Equal("REGISTER", request.Message);
+            Assert.Equal("??:Test Remote:Media Center:", request.MsgParams);
+            Assert.Equal("1234", request.Checksum);
         }
     }
 }
