@@ -370,5 +370,97 @@ namespace ELSATRA.Tests
                 }
             }
         }
+
+        /// <summary>An ArrayList that notes each enumeration or removal made without TCPConnection.BigLock.</summary>
+        private class LockCheckedList : System.Collections.ArrayList
+        {
+            public readonly System.Collections.Concurrent.ConcurrentQueue<string> Unlocked = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
+            public override System.Collections.IEnumerator GetEnumerator()
+            {
+                if (!Monitor.IsEntered(TCPConnection.BigLock))
+                    Unlocked.Enqueue("enumerated in " + new System.Diagnostics.StackFrame(1).GetMethod().Name);
+                return base.GetEnumerator();
+            }
+
+            public override void Remove(object obj)
+            {
+                if (!Monitor.IsEntered(TCPConnection.BigLock))
+                    Unlocked.Enqueue("changed in " + new System.Diagnostics.StackFrame(1).GetMethod().Name);
+                base.Remove(obj);
+            }
+        }
+
+        [Fact]
+        public void PendingRequestsAreMatchedAndRemovedUnderTheLock()
+        {
+            using (ProtocolClient player = new ProtocolClient())
+            using (ProtocolClient remote = new ProtocolClient())
+            {
+                string p = Register(player, "Player", "Media Center");
+                string r = Register(remote, "Remote", "Media Center");
+                LockCheckedList list = new LockCheckedList();
+                lock (TCPConnection.BigLock)
+                {
+                    list.AddRange(ELSATRARequestHandlerIn.requestList);
+                    ELSATRARequestHandlerIn.requestList = list;
+                }
+                try
+                {
+                    // A reply routed to the requester, an error reply, then the server's own replies
+                    remote.Send(string.Format("/{0}:{1}/11/STOP:", p, r));
+                    player.ReadUntil("/11/");
+                    player.Send(string.Format("/{0}/11/00:STOP_PRESSED:00:", p));
+                    Assert.Equal(string.Format("/{0}/11/00:STOP_PRESSED:00:", p), remote.ReadUntil("/11/"));
+                    remote.Send(string.Format("/{0}:{1}/12/STOP:", p, r));
+                    player.ReadUntil("/12/");
+                    player.Send(string.Format("/{0}/12/20:Device in standby:STATUS_STANDBY_ERR:0:", p));
+                    Assert.Contains(":STATUS_STANDBY_ERR:", remote.ReadUntil("/12/"));
+                    // A connection handles its lines in order, so the second answer means the first is done.
+                    player.Request("/00/13/GET_PROTOCOL:", "/13/");
+                    player.Request("/00/14/GET_PROTOCOL:", "/14/");
+                    Assert.Equal("", string.Join("; ", list.Unlocked));
+                }
+                finally
+                {
+                    lock (TCPConnection.BigLock)
+                    {
+                        ELSATRARequestHandlerIn.requestList = new System.Collections.ArrayList(list);
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void ServerRequestsWithoutASequenceGetOneOnTheWayToTheDevice()
+        {
+            using (ProtocolClient player = new ProtocolClient())
+            {
+                string p = Register(player, "Player", "Media Center");
+                new ELSATRARequestHandlerOut(string.Format("/{0}/??/STOP:", p));
+                string request = player.ReadUntil("STOP");
+                Assert.Matches(string.Format(@"^/{0}/\d\d/STOP:$", p), request);
+                // The device's reply matches the request, which the server then takes off its list.
+                string sequence = request.Split('/')[2];
+                player.Send(string.Format("/{0}/{1}/00:STOP_PRESSED:00:", p, sequence));
+                player.Request("/00/03/GET_PROTOCOL:", "/03/");
+                lock (TCPConnection.BigLock)
+                    Assert.DoesNotContain(ELSATRARequestHandlerIn.requestList.Cast<TransactionStructure>(), t => t.DeviceToID == p && t.Sequence == sequence);
+            }
+        }
+
+        [Fact]
+        public void UpdateInfoIsReadFromItsNodeBelowTheRoot()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "updates-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(file, "<updates>\n  <EvreTor>\n    <version>2.1.0.0</version>\n    <url>http://127.0.0.1/setup.exe</url>\n  </EvreTor>\n</updates>\n");
+            Utility.WebPostRequest.WebUpdate update = new Utility.WebPostRequest.WebUpdate { ElementNode = "EvreTor", XMLURL = file };
+            Thread reader = new Thread(update.GetWebUpdateInfo) { IsBackground = true };
+            reader.Start();
+            Assert.True(reader.Join(TimeSpan.FromMinutes(1)), "the update info reader did not finish");
+            Assert.Equal(new Version(2, 1, 0, 0), update.NewVersion);
+            Assert.Equal("http://127.0.0.1/setup.exe", update.URL);
+            File.Delete(file);
+        }
     }
 }

@@ -266,7 +266,11 @@ namespace AVBOXTCPServer
 
                 //Remove any open requests from the requestList
                 LogEntry.Write(String.Format("AVBOXTCPConnection.Disconnect(): {0}", "Removing open requests from requestList"));
-                ArrayList tempRQList = new ArrayList(ELSATRARequestHandlerIn.requestList);
+                ArrayList tempRQList;
+                lock (BigLock)
+                {
+                    tempRQList = new ArrayList(ELSATRARequestHandlerIn.requestList);
+                }
                 foreach (TransactionStructure transTemp in tempRQList)
                 {
                     if(transTemp.Connector == connector)
@@ -557,6 +561,7 @@ namespace AVBOXTCPServer
                 for (int i = 1; i < 10; i++)
                 {
                     bool sequenceIDAvailable = true;
+                    lock (BigLock)
                     foreach (TransactionStructure trans in ELSATRARequestHandlerIn.requestList)
                     {
                         if (trans != null && trans.DeviceToID == strDeviceID && trans.Sequence.ToString() == String.Format("{0:00}", i))

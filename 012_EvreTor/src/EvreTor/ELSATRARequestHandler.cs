@@ -352,6 +352,7 @@ namespace EvreTor
 			if (tsRequest.Sequence == "??")
 			{
 				tsRequest.Sequence = GetNextRequestSequenceID();
+				strRequest = Regex.Replace(strRequest, "^(/[^/]*/)[?][?]/", "${1}" + tsRequest.Sequence + "/");
 			}
 			new ELSATRARequestHandlerIn(strRequest, ref tsRequest, null);
 		}
@@ -457,7 +458,10 @@ namespace EvreTor
 						Global.LogEntry.Write(String.Format("ELSATRAResponseHandlerIn.ELSATRAResponseHandlerIn(): Successfully routed Response: {0} to Device {1}", strMessage, tsRequest.DeviceToID));
 
 						// The request stays in the list when the send fails.
-						ELSATRARequestHandlerIn.requestList.Remove(tsRequest);
+						lock(TCPConnection.BigLock)
+						{
+							ELSATRARequestHandlerIn.requestList.Remove(tsRequest);
+						}
 					}
 					else 
 					{
@@ -562,7 +566,10 @@ namespace EvreTor
 			}
 			// Removing a structure that is not in the list has no effect, so an unmatched response
 			// leaves requestList unchanged.
-			ELSATRARequestHandlerIn.requestList.Remove(GetRequestFromList(strResponse, ref tsResponse));
+			lock(TCPConnection.BigLock)
+			{
+				ELSATRARequestHandlerIn.requestList.Remove(GetRequestFromList(strResponse, ref tsResponse));
+			}
 		}
 
 
@@ -584,6 +591,7 @@ namespace EvreTor
 			{
 				sRequestParam = _DBlink.GetFieldData("CommandList", "Command", message, "ResponseParameters");
 
+				lock(TCPConnection.BigLock)
 				foreach (TransactionStructure tsRequest in ELSATRARequestHandlerIn.requestList)
 				{
 					string[] request = System.Text.RegularExpressions.Regex.Split(tsRequest.Message, ":");
@@ -674,6 +682,7 @@ namespace EvreTor
 
 			// The list is changed while it is being enumerated, so the loop must break right after
 			// Remove; going on to the next entry would make the ArrayList enumerator throw.
+			lock(TCPConnection.BigLock)
 			foreach (TransactionStructure tsRequest in ELSATRARequestHandlerIn.requestList)
 			{
 				// The try is per entry, so one entry with a bad id does not stop the scan.

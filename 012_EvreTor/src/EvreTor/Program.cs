@@ -121,6 +121,7 @@ namespace EvreTor
 				else
 				{
 					// A device's error reply goes back to the connection that sent the request.
+					lock (AVBOXTCPServer.TCPConnection.BigLock)
 					foreach (TransactionStructure tsRequest in ELSATRARequestHandlerIn.requestList)
 					{
 						if (tsRequest.DeviceToID == tsMessage.DeviceToID && tsRequest.Sequence == tsMessage.Sequence)

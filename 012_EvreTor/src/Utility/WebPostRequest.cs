@@ -137,7 +137,7 @@ namespace Utility
 						
 		                while ((reader.NodeType == XmlNodeType.Element) && (reader.Name != elementNode && reader.Name != null))
 		                {
-		                    reader.MoveToNextAttribute();
+		                    reader.ReadToFollowing(elementNode);
 		                }
 						
 		                if ((reader.NodeType == XmlNodeType.Element) && (reader.Name == elementNode))
