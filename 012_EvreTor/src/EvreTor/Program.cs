@@ -18,7 +18,7 @@ namespace EvreTor
 		static void Main(string[] args)
 		{
 			Assembly execAssembly = Assembly.GetExecutingAssembly();
-			appGuid				  = execAssembly.GetType().GUID.ToString();
+			appGuid				  = typeof(Program).GUID.ToString();
 
 			System.Threading.Mutex mutex = new System.Threading.Mutex(false, @"Global\" + appGuid);
 			

@@ -182,6 +182,8 @@ namespace EvreTor
 	            catch (Exception ex)
 	            {
 		            Console.WriteLine("Exception: " + ex);
+                    // A reply body that cannot be parsed is no reply, so no status is kept for it.
+                    tsTransStruct.Status = "";
                     return bReturn;
 	            }
                 finally
