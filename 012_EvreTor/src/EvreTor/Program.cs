@@ -18,7 +18,7 @@ namespace EvreTor
 		static void Main(string[] args)
 		{
 			Assembly execAssembly = Assembly.GetExecutingAssembly();
-			appGuid				  = execAssembly.GetType().GUID.ToString();
+			appGuid				  = typeof(Program).GUID.ToString();
 
 			System.Threading.Mutex mutex = new System.Threading.Mutex(false, @"Global\" + appGuid);
 			
@@ -121,6 +121,7 @@ namespace EvreTor
 				else
 				{
 					// A device's error reply goes back to the connection that sent the request.
+					lock (AVBOXTCPServer.TCPConnection.BigLock)
 					foreach (TransactionStructure tsRequest in ELSATRARequestHandlerIn.requestList)
 					{
 						if (tsRequest.DeviceToID == tsMessage.DeviceToID && tsRequest.Sequence == tsMessage.Sequence)
