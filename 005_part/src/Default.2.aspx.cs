@@ -443,7 +443,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
             {
                 elementButton.Click += new EventHandler(Trailer_Click);
             }
-            elementButton.Text = TrailerUrl;
+            elementButton.Text = HttpUtility.HtmlEncode(TrailerUrl);
             elementTailer.Controls.Add(elementButton);
             divmdcontainer.Controls.Add(elementTailer);
 

@@ -81,7 +81,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
         // Get the OperatingSystem
         int indx = Request.UserAgent.IndexOf("(") + 1;
         int fin = Request.UserAgent.IndexOf(")");
-        String so = Request.UserAgent.Substring(indx, fin - indx);
+        String so = (fin > indx) ? Request.UserAgent.Substring(indx, fin - indx) : Request.UserAgent;
         if(so.ToUpper().Contains("ANDROID"))
         {
             platformInfo.Browser = "Android";
@@ -91,7 +91,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
                 if (userKeyString.ToUpper().Contains("ANDROID"))
                 {
                     string version = userKeyString.ToUpper().Replace("ANDROID", "").Trim();
-                    int major = Convert.ToInt16(version.Substring(0, 1));
+                    int major = Convert.ToInt16(version.Split('.')[0]);
                     if (major >= 3)
                     {
                         platformInfo.Version = 3.0f;
@@ -367,7 +367,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
     protected void Trailer_Click(object sender, EventArgs e)
     {
         LinkButton thisButton = (LinkButton)this.FindControl("lbTrailer");
-        string url = thisButton.Text;
+        string url = HttpUtility.HtmlDecode(thisButton.Text);
         string prmCommand = "GO_URL";
         string prmSeqno = ELSATRARequestHandlerOut.GetNextRequestSequenceID();
 

@@ -720,9 +720,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
             {
                 // Bypass web.config
                 bool bDelete = true;
-                // The name has its extension stripped first, so "web.config" only matches a file
-                // named like "web.config.xml".
-                if (Path.GetFileNameWithoutExtension(file).ToLower().Equals("web.config"))
+                if (Path.GetFileName(file).ToLower().Equals("web.config"))
                     bDelete = false;
                 else
                 {

@@ -103,10 +103,11 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
             itemIndex = 0;
             foreach (Global.MediaInfoType media in pageMediaSelected[pageDevice.DeviceID])
             {
-                // Keys here are MEDIA_QUEUE_0, MEDIA_QUEUE_1, and so on, unlike the plain numeric
-                // keys of the other overload.
-                itemPath = "MEDIA_QUEUE" + "_" + itemIndex;
-                tempMediaList.Add(itemPath, media);
+                // Keys are the slot numbers as strings, as in the other overload; a slot set to
+                // null by a removal is skipped.
+                itemPath = itemIndex.ToString();
+                if (media != null)
+                    tempMediaList.Add(itemPath, media);
                 itemIndex++;
             }
         }

@@ -145,10 +145,11 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, IRequiresSessi
                     Media_Search_Click(sender, e);
             }
         }
-        catch (Exception ex)
+        catch (Exception ex) when (!(ex is System.Threading.ThreadAbortException))
         {
             // Any failure while building the page is logged and the browser is sent back to the
-            // content start page, so the client never keeps a half-built state.
+            // content start page, so the client never keeps a half-built state. A redirect's own
+            // end of the request passes through.
             Global.LogEntry.Write("***********************************************************");
             Global.LogEntry.Write("Page_Load(): GENERAL ERROR ********************************");
             Global.LogEntry.Write("***********************************************************");
@@ -696,10 +697,11 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, IRequiresSessi
 
         HtmlGenericControl ul = new HtmlGenericControl("ul");
 
-        // Every button must have a media item with the same key, because the lookup throws on a
-        // missing key.
+        // Buttons without a media item of the same key (as Display_Menu_Items allows) are not listed.
         foreach (KeyValuePair<string, string> kvp in pageMenu[p].ButtonItems)
         {
+            if (!pageMenu[p].MediaItems.ContainsKey(kvp.Key))
+                continue;
             HtmlGenericControl li = new HtmlGenericControl("li");
                 
             li.Style.Add(HtmlTextWriterStyle.Height, "30px");

@@ -42,6 +42,7 @@ namespace ELSATRA.Tests
         {
             public readonly MemoryStream Body = new MemoryStream();
             public int Status = 200;
+            public string Agent = "Mozilla/5.0 (X11; Linux x86_64) Chrome/120";
             private readonly string range;
 
             public Request(string page, string query, string range = null) : base(page, query, TextWriter.Null)
@@ -51,7 +52,7 @@ namespace ELSATRA.Tests
 
             public override string GetKnownRequestHeader(int index)
             {
-                return index == HeaderUserAgent ? "Mozilla/5.0 (X11; Linux x86_64) Chrome/120" : index == HeaderRange ? range : null;
+                return index == HeaderUserAgent ? Agent : index == HeaderRange ? range : null;
             }
 
             public override void SendStatus(int statusCode, string statusDescription) { Status = statusCode; }
@@ -221,6 +222,53 @@ namespace ELSATRA.Tests
                 File.Delete(file);
                 HttpContext.Current = null;
             }
+        }
+
+        [Fact]
+        public void TheQueuesPlaylistSkipsARemovedSongAndThePlayerLoadsIt()
+        {
+            Context(new Request("content/mobile/x30/Default.aspx", ""));
+            web::MobileDevice30_Default page = Page("MUSIC");
+            Set(page, "pageMediaSelected", new Dictionary<byte, List<MediaInfoType>> { { 100, new List<MediaInfoType> { Item(ServerHost.MediaFile("Music", "Artist A", "Album 1", "Song A.mp3")), null, Item(ServerHost.MediaFile("Music", "Artist B", "Album 2", "Song B.mp3")) } } });
+            try
+            {
+                Call(page, "UpdateXMLPlaylist");
+                Call(page, "GenerateJPlayerPlaylist", 0);
+                string playlist = ((HiddenField)page.GetType().GetField("JSPlaylist", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page)).Value;
+                Assert.Contains("'title':'Song A'", playlist);
+                Assert.Contains("'itemnum':'2'", playlist);
+            }
+            finally
+            {
+                if (HttpContext.Current.Session["AudioPlaylistPath"] != null)
+                    File.Delete((string)HttpContext.Current.Session["AudioPlaylistPath"]);
+                HttpContext.Current = null;
+            }
+        }
+
+        [Fact]
+        public void TheOrphanCleanUpKeepsTheTranscoderTempFoldersWebConfig()
+        {
+            Context(new Request("content/mobile/x30/Default.aspx", ""));
+            web::MobileDevice30_Default page = Page("VIDEO");
+            string temp = Path.Combine(ServerHost.DataDirectory, "content", "mobile", "x30", "transcoder", "temp");
+            Directory.CreateDirectory(temp);
+            File.WriteAllText(Path.Combine(temp, "web.config"), "<configuration />");
+            File.WriteAllText(Path.Combine(temp, "orphan.mp4"), "");
+            Call(page, "RemoveOrphanedVideoFiles");
+            HttpContext.Current = null;
+            Assert.False(File.Exists(Path.Combine(temp, "orphan.mp4")));
+            Assert.True(File.Exists(Path.Combine(temp, "web.config")));
+        }
+
+        [Fact]
+        public void AnAndroid10BrowserIsTakenForTheNewerPlatform()
+        {
+            Context(new Request("content/mobile/x30/Default.aspx", "") { Agent = "Mozilla/5.0 (Linux; Android 10; Pixel 3) AppleWebKit/537.36 Chrome/120 Mobile" });
+            web::PlatformInfoType platform = (web::PlatformInfoType)Call(Page("VIDEO"), "GetPlatformInfo");
+            HttpContext.Current = null;
+            Assert.Equal("Android", platform.Browser);
+            Assert.Equal(3.0f, platform.Version);
         }
 
         [Fact]

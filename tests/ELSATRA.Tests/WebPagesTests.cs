@@ -326,7 +326,23 @@ namespace ELSATRA.Tests
                 Assert.Equal(new[] { "Alien" }, browser.Menu());
                 Assert.Contains("In space no one can hear you scream.", browser.Page);
                 Assert.Contains("Directed by:  Ridley Scott", browser.Page);
+                // The trailer link shows its address as text, and a click sends it to the picked device
+                Assert.Contains(">http://www.youtube.com/v/alien1979tr?autoplay=1&amp;hd=1</a>", browser.Page);
+                browser.Click("lbTrailer");
+                Assert.Contains("/GO_URL:http://www.youtube.com/v/alien1979tr?autoplay=1&hd=1:", hall.ReadUntil("GO_URL:"));
             }
+        }
+
+        [Fact]
+        public void AControllerRequestWithoutARegisteredDeviceGoesToTheStartPageWithoutAnError()
+        {
+            string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ELSATRA", "ELSATRA Web Server", "Logs", "ELSATRAWebServer.txt");
+            PagesBrowser browser = new PagesBrowser();
+            browser.LogIn("anna", "secret");
+            string before = File.ReadAllText(log);
+            browser.Get("/content/mobile/x30/Default.aspx");
+            Assert.Equal("/content/Default.aspx", browser.Location);
+            Assert.DoesNotContain("GENERAL ERROR", File.ReadAllText(log).Substring(before.Length));
         }
     }
 }
