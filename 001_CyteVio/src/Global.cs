@@ -1373,7 +1373,7 @@ public static class Global
             tcItem.VerticalAlign = VerticalAlign.Middle;
 
 
-            string strSrcUrl = string.Format("VideoHandler/{0}?ButtonID={1}&autostart=true&nocache={2}&transcodeto={3}", Path.GetFileName(mInfo.Path), strID, Utility.Common.Generate.RandomAlphaNumeric(15));
+            string strSrcUrl = string.Format("VideoHandler/{0}?ButtonID={1}&autostart=true&nocache={2}&transcodeto={3}", Path.GetFileName(mInfo.Path), strID, Utility.Common.Generate.RandomAlphaNumeric(15), screenWidth);
             string strHTML;
             strHTML = "";
             strHTML += "<embed ";
@@ -2958,7 +2958,7 @@ public static class Global
 
         // This will pull back the MC commands ("MC" is the DB designator) for Xbox and MediaCenter
         // So if selected Media device is "XBox360", it will convert type to "MediaCenter" and pull back the right exposed MC commands from the db
-        if (type.ToUpper() == "XBOX360")
+        if (type != null && type.ToUpper() == "XBOX360")
             type = "Media Center";
 
         AC = DBlink.GetColumnData(@"iPhoneCommands", @"Command");

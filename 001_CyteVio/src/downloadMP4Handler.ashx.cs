@@ -23,6 +23,10 @@ public class MP4DownloadHandler : RangeRequestHandlerBase
 
         string videoPath = GetFilePath(context);
 
+        // No file is named without a ButtonID or a menu to find it in
+        if (videoPath == string.Empty)
+            return null;
+
         FileInfo info = new FileInfo(videoPath);
 
         Global.LogEntry.Write(string.Format("MP4DownloadHandler.GetRequestedFileInfo(): FileInfo.Exists={0}", info.Exists.ToString()));
@@ -107,13 +111,13 @@ public class MP4DownloadHandler : RangeRequestHandlerBase
         }
 
 
-        if (bWeHaveButtonId)
+        if (bWeHaveButtonId && context.Session["Menu"] != null)
         {
             MenuCollection = new List<Global.MenuItem>((List<Global.MenuItem>)context.Session["Menu"]);
         }
 
 
-        if (bWeHaveButtonId)
+        if (MenuCollection != null && MenuCollection.Count > 0)
         {
             int itemCollCount = (MenuCollection.Count - 1);
             Global.MediaInfoType MediaDetails = (Global.MediaInfoType)MenuCollection[itemCollCount].MediaItems[buttonName];

@@ -306,5 +306,22 @@ namespace ELSATRA.Tests
             Browser.Call(streams, "Page_Load", null, EventArgs.Empty);
             Assert.Equal("http://" + WebGlobal.MYAVBOX_DOMAIN, HttpContext.Current.Response.RedirectLocation);
         }
+
+        [Fact]
+        public void MobileCommandsOfASelectedDeviceMissingFromTheDataSetAreNone()
+        {
+            // A browser whose selected device has left the site's device list
+            Device browser = new Device { DeviceName = "WCgone (gone)", SelectedDeviceID = 250 };
+            WebGlobal._instanceList.Add(browser);
+            try
+            {
+                WebGlobal.LoadMobileDeviceCommands(browser.DeviceName);
+                Assert.Empty(WebGlobal._MobileDeviceCommandList);
+            }
+            finally
+            {
+                WebGlobal._instanceList.Remove(browser);
+            }
+        }
     }
 }

@@ -305,5 +305,13 @@ namespace ELSATRA.Tests
                 serve.WaitForExit(10000);
             }
         }
+
+        [Fact]
+        public void AndroidVideoRowOfAMediaItemPlaysItThroughTheVideoHandler()
+        {
+            WebGlobal.MobileMediaItem row = new WebGlobal.MobileMediaItem();
+            row.InitVideoItemAndroid("MEDIA_BROWSE_3000", Item("/media/Movie/Alien.mp4"), 800);
+            Assert.Contains("file=VideoHandler/Alien.mp4?ButtonID=MEDIA_BROWSE_3000&", row.TCItem.Text);
+        }
     }
 }

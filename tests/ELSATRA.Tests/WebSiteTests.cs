@@ -137,6 +137,9 @@ namespace ELSATRA.Tests
             }
             using (HttpWebResponse response = site.Get(path, r => r.Headers["If-None-Match"] = etag))
                 Assert.Equal(HttpStatusCode.NotModified, response.StatusCode);
+            // A ButtonID in a session that holds no menu names no file
+            using (HttpWebResponse response = site.Get("/content/MediaHandler/Rango.mp4?ButtonID=MEDIA_BROWSE_3000"))
+                Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
         }
 
         [Fact]
@@ -202,6 +205,21 @@ namespace ELSATRA.Tests
                 HttpContext.Current = null;
                 WebGlobal.StopClient();
             }
+        }
+
+        [Fact]
+        public void WebUpdateReadsTheVersionUnderTheNamedElement()
+        {
+            string xml = Path.GetTempFileName();
+            File.WriteAllText(xml, "<updates><app><version>2.1</version><url>http://127.0.0.1/setup.exe</url></app></updates>");
+            Type type = typeof(WebGlobal).Assembly.GetType("Utility.WebPostRequest.WebUpdate");
+            object update = Activator.CreateInstance(type);
+            type.GetProperty("XMLURL").SetValue(update, xml);
+            type.GetProperty("ElementNode").SetValue(update, "app");
+            // The root element has no attributes
+            Assert.True(System.Threading.Tasks.Task.Run(() => type.GetMethod("GetWebUpdateInfo").Invoke(update, null)).Wait(60000));
+            Assert.Equal(new Version(2, 1), type.GetProperty("NewVersion").GetValue(update));
+            Assert.Equal("http://127.0.0.1/setup.exe", type.GetProperty("URL").GetValue(update));
         }
     }
 
@@ -281,6 +299,22 @@ namespace ELSATRA.Tests
                 HttpContext.Current = null;
                 WebGlobal.StopClient();
             }
+        }
+
+        [Fact]
+        public void ChallengeDecryptsOnlyWithItsKeyAndAFileKeepsOnlyItsLastText()
+        {
+            byte[] key = Enumerable.Range(1, 24).Select(i => (byte)i).ToArray(), iv = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 };
+            string challenge = web::ELSATRA.Security.EncrypDecrypClass.GetEncryptedByteString("AB12cd34", key, iv);
+            Assert.Equal("AB12cd34", web::ELSATRA.Security.EncrypDecrypClass.DecryptByteString(challenge, key, iv));
+            Assert.Null(web::ELSATRA.Security.EncrypDecrypClass.DecryptByteString(challenge, key.Reverse().ToArray(), iv));
+
+            // A shorter text written over a longer one
+            string file = Path.GetTempFileName();
+            web::ELSATRA.Security.EncrypDecrypClass crypto = new web::ELSATRA.Security.EncrypDecrypClass();
+            crypto.EncryptTextToFile(new string('x', 100), file, key, iv);
+            crypto.EncryptTextToFile("short", file, key, iv);
+            Assert.Equal("short" + Environment.NewLine, crypto.DecryptTextFromFile(file, key, iv));
         }
     }
 }

@@ -137,16 +137,21 @@ namespace ELSATRA.Security
 				Console.WriteLine("A Cryptographic error occurred: {0}", cre.Message);
                 memStream.Close();
                 memStream.Dispose();
+
+				return null;
 			}//try
 			catch (UnauthorizedAccessException ue)
 			{
 				Console.WriteLine("A memory access error occurred: {0}", ue.Message);
+				return null;
 			}//try
 			catch(Exception e)
 			{
 				Console.WriteLine("A Cryptographic error occurred: {0}", e.Message);
                 memStream.Close();
                 memStream.Dispose();
+
+				return null;
 			}//try
 
             byte[] clearText = memStream.ToArray();
@@ -200,7 +205,7 @@ namespace ELSATRA.Security
 			FileStream fStreamWrite = null; 
 			try
 			{
-                fStreamWrite = File.Open(FileName, FileMode.OpenOrCreate);
+                fStreamWrite = File.Open(FileName, FileMode.Create);
 			}
 			catch(Exception e)
 			{
@@ -266,7 +271,7 @@ namespace ELSATRA.Security
 
 			try
 			{
-                fStreamRead = File.Open(FileName, FileMode.OpenOrCreate);                       
+                fStreamRead = File.Open(FileName, FileMode.Open);                       
             }
 			catch(Exception e)
 			{

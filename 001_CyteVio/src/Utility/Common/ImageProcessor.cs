@@ -161,10 +161,10 @@ namespace Utility.Common
             m_imgHeight = (int)(m_oImgHeight * m_size);
 
             m_Bitmap = new System.Drawing.Bitmap(m_imgWidht, m_imgHeight, m_pxlFormat);
-            m_Bitmap.SetResolution(m_vertRes, m_horiRes);
+            m_Bitmap.SetResolution(m_horiRes, m_vertRes);
 
-            // The returned bitmap is the same object kept in m_Bitmap, and the Graphics drawing on
-            // it stays in m_Graphics.
+            // The returned bitmap is the same object kept in m_Bitmap; the Graphics drawing on it
+            // is disposed once it has drawn.
             m_Graphics = System.Drawing.Graphics.FromImage((System.Drawing.Image)m_Bitmap);
             m_Graphics.InterpolationMode = m_interpolationMode;
             m_Graphics.CompositingQuality = m_compositingQuality;
@@ -178,6 +178,8 @@ namespace Utility.Common
             imgAttribute.SetWrapMode(System.Drawing.Drawing2D.WrapMode.TileFlipXY);
             // Draws the whole source rectangle into the scaled destination rectangle.
             m_Graphics.DrawImage(m_currentImage, rect, 0, 0, m_oImgWidht, m_oImgHeight, System.Drawing.GraphicsUnit.Pixel, imgAttribute);
+            m_Graphics.Dispose();
+            imgAttribute.Dispose();
 
             return m_Bitmap;
         }

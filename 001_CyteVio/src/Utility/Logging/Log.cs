@@ -33,11 +33,15 @@ namespace Utility.Logging
                     string NomeLog = System.IO.Path.Combine(path, filename + ".txt") ;
                  
                     // A missing file or one created over three days ago is truncated by
-                    // CreateText; otherwise the new lines are appended.
+                    // CreateText, the old one dated anew, since truncating keeps its creation time;
+                    // otherwise the new lines are appended.
                     if (!System.IO.File.Exists(NomeLog ))
                         swLog = System.IO.File.CreateText(NomeLog);
                     else if (System.IO.File.GetCreationTimeUtc(NomeLog).AddDays(3) < DateTime.UtcNow)
+                    {
+                        System.IO.File.SetCreationTimeUtc(NomeLog, DateTime.UtcNow);
                         swLog = System.IO.File.CreateText(NomeLog);
+                    }
                     else
                         swLog = System.IO.File.AppendText(NomeLog);
 

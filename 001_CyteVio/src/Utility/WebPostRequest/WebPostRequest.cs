@@ -52,9 +52,8 @@ namespace Utility.WebPostRequest
 
                 theResponse = (HttpWebResponse)theRequest.GetResponse();
 
-                StreamReader sr = new StreamReader(theResponse.GetResponseStream());
-
-                return sr.ReadToEnd();
+                using (StreamReader sr = new StreamReader(theResponse.GetResponseStream()))
+                    return sr.ReadToEnd();
             }
             catch
             {

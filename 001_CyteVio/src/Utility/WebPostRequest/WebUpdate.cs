@@ -48,7 +48,8 @@ namespace Utility.WebPostRequest {
                 string elementName = "";
 
                 while ((xmlReader.NodeType == XmlNodeType.Element) && (xmlReader.Name != elementNode) && (xmlReader.Name != null)) {
-                    xmlReader.MoveToNextAttribute();
+                    xmlReader.Read();
+                    xmlReader.MoveToContent();
                 }
                     
 
