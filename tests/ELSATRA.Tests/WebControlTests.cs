@@ -345,5 +345,22 @@ namespace ELSATRA.Tests
             WebGlobal.ActiveStreams.Remove(40000);
             HttpContext.Current = null;
         }
+
+        [Fact]
+        public void MobileCommandsOfASelectedDeviceMissingFromTheDataSetAreNone()
+        {
+            // A browser whose selected device has left the site's device list
+            Device browser = new Device { DeviceName = "WCgone (gone)", SelectedDeviceID = 250 };
+            WebGlobal._instanceList.Add(browser);
+            try
+            {
+                WebGlobal.LoadMobileDeviceCommands(browser.DeviceName);
+                Assert.Empty(WebGlobal._MobileDeviceCommandList);
+            }
+            finally
+            {
+                WebGlobal._instanceList.Remove(browser);
+            }
+        }
     }
 }
