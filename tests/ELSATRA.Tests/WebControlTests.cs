@@ -306,5 +306,36 @@ namespace ELSATRA.Tests
             Browser.Call(streams, "Page_Load", null, EventArgs.Empty);
             Assert.Equal("http://" + WebGlobal.MYAVBOX_DOMAIN, HttpContext.Current.Response.RedirectLocation);
         }
+
+        [Fact]
+        public void RequestLeftWithoutSequenceGetsOneAndItsReplyClearsIt()
+        {
+            new web::CyteVio.ELSATRARequestHandlerOut("/00/??/GET_TIME:");
+            // The server's TIME reply is matched to the listed request by its sequence and takes it off the list
+            Assert.NotNull(WebControl.WaitFor(() =>
+            {
+                lock (web::CyteVio.ELSATRAMessageHandler.MessageLock)
+                    return web::CyteVio.ELSATRARequestHandlerOut._alRequestListOut.Cast<string>().Any(r => r.Contains("GET_TIME")) ? null : "";
+            }));
+        }
+
+        [Fact]
+        public void RequestKeepsItsParametersBeforeAChecksumAndABadChecksumIsAChecksumError()
+        {
+            string request = "/00/12/PING:a:b:";
+            request += string.Format("/{0}", web::CyteVio.ELSATRAProtocolStatus.GenerateChecksum(request));
+            web::CyteVio.TransactionStructure ts = new web::CyteVio.TransactionStructure();
+            Assert.True(web::CyteVio.TransactionStructure.transactionDeConstructor(request, ref ts));
+            Assert.Equal("a:b:", ts.MsgParams);
+            Assert.Equal(web::CyteVio.ELSATRAProtocolStatus.STATUS_SUCCESS, web::CyteVio.ELSATRAProtocolStatus.GetProtocolStatusCode(ref request, ref ts));
+            // A checksum above 255, and a request whose parameters lack their closing colon
+            foreach (string bad in new[] { "/00/12/PING:a:b:/300", "/00/12/PING:a" })
+            {
+                string message = bad;
+                ts = new web::CyteVio.TransactionStructure();
+                web::CyteVio.TransactionStructure.transactionDeConstructor(message, ref ts);
+                Assert.Equal(web::CyteVio.ELSATRAProtocolStatus.STATUS_CHECKSUM_ERR, web::CyteVio.ELSATRAProtocolStatus.GetProtocolStatusCode(ref message, ref ts));
+            }
+        }
     }
 }

@@ -40,7 +40,13 @@ namespace CyteVio
                         Global.LogEntry.Write(String.Format("ELSATRAMessageHandler.MessageEngine(): {0}", "New message detected in queue"));
                     // One queued entry may hold several messages, or part of a binary payload,
                     // separated by CRLF.
-                    String[] strSplit = Regex.Split(_alMessageList[0].ToString(), "\r\n");
+                    // The network thread adds to the queue under Global._BigLock, so the head is
+                    // read and removed under it too.
+                    String[] strSplit;
+                    lock (Global._BigLock)
+                    {
+                        strSplit = Regex.Split(_alMessageList[0].ToString(), "\r\n");
+                    }
                     foreach (String msg in strSplit) //process all response, request, et al in middle of ProcessCommand so we spend minimal time inside Lock
                     {//this means that we need to watch out for others trying to grab lock while we process
                         if (msg != "")
@@ -122,8 +128,11 @@ namespace CyteVio
                     }
                     // Only the head entry is removed, after all its lines are handled; entries
                     // added meanwhile stay queued.
-                    if (_alMessageList.Count > 0)
-                        _alMessageList.RemoveAt(0);
+                    lock (Global._BigLock)
+                    {
+                        if (_alMessageList.Count > 0)
+                            _alMessageList.RemoveAt(0);
+                    }
                 }
                 System.Threading.Thread.Sleep(100);
                 // The server has dropped us but the transaction thread still runs, so a DISCONNECT
@@ -231,6 +240,8 @@ namespace CyteVio
             if (tsRequest.Sequence == "??")
             {
                 tsRequest.Sequence = GetNextRequestSequenceID();
+                // The ID goes into the string that is sent and listed too, so the reply matches it.
+                strRequest = Regex.Replace(strRequest, @"^(/[^/]*/)\?\?/", "${1}" + tsRequest.Sequence + "/");
             }
             status = ELSATRAProtocolStatus.GetProtocolStatusCode(ref strRequest, ref tsRequest);
             if (status == (byte)Global.StatusType.OK)
@@ -253,9 +264,13 @@ namespace CyteVio
             }
         }
 
+        // The last ID looked at; each call goes on from it, so an ID just handed out, whose request
+        // is not yet in the outgoing list, is not handed out again until the other 49 are passed.
+        private static int lastRequestSequenceID = 0;
+
         /// <summary>
-        /// Returns the lowest two-digit ID from 01 to 50 not used by any request in the outgoing
-        /// list, e.g. with 01 and 02 in use it returns "03".
+        /// Returns the next two-digit ID after the last one handed out, cycling 01 to 50, that no
+        /// request in the outgoing list uses, e.g. after "02" with 03 in use it returns "04".
         /// </summary>
         public static String GetNextRequestSequenceID()
         {
@@ -265,14 +280,17 @@ namespace CyteVio
             for (int iRIDType = 1; iRIDType < 51; iRIDType++)
             {
                 Boolean yes = false;
-                // The lock is held for one candidate at a time, so another thread may take the
-                // same ID between the check and the add.
+                String candidateID;
+                // Each candidate is taken and checked under the lock, so two threads never get
+                // the same one.
                 lock (ELSATRAMessageHandler.MessageLock)
                 {
+                    lastRequestSequenceID = lastRequestSequenceID % 50 + 1;
+                    candidateID = string.Format("{0:00}", lastRequestSequenceID);
                     foreach (String strRequest in _alRequestListOut)
                     {
                         TransactionStructure.transactionDeConstructor(strRequest, ref tsRequest);
-                        if (tsRequest.Sequence.ToString() == string.Format("{0:00}", iRIDType))
+                        if (tsRequest.Sequence.ToString() == candidateID)
                         {
                             yes = true;
                             break;
@@ -280,7 +298,7 @@ namespace CyteVio
                     }
                 }
                 if (!yes)
-                    return string.Format("{0:00}", iRIDType);
+                    return candidateID;
             }
             {//if we get here, it means our loop is all used up
                 lock (ELSATRAMessageHandler.MessageLock)

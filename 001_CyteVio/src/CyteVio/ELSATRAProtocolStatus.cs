@@ -90,7 +90,7 @@ namespace CyteVio {
                 Global.DBlink.GetStatusDetails(status, ref avps);
             string strMessage = string.Format(@"/{0}/{1}/{2}:{3}:{4}", tsRequest.DeviceToID, tsRequest.Sequence, string.Format("{0:00}", avps.StatusCode),
                 avps.StatusCodeName, ELSATRAProtocolStatus.TERM_END);
-            strMessage += string.Format("/{0:00}", ELSATRAProtocolStatus.GenerateChecksum(strMessage).ToString());
+            strMessage += string.Format("/{0:00}", ELSATRAProtocolStatus.GenerateChecksum(strMessage));
             Global.ResponseDisplayQueue.Add(strMessage);
         }
 
@@ -98,10 +98,12 @@ namespace CyteVio {
             bool validChecksum = true;
             string[] aryMessage = Regex.Split(strMessage, "/");
             // A message with no checksum passes. Otherwise the sum of everything before the last
-            // '/' must equal the fifth '/' field.
+            // '/' must equal the fifth '/' field; a missing fifth field or one that is no number
+            // from 0 to 255 fails.
             if (tsMessage.Checksum != "") {
                 string strCheckPartial = strMessage.Substring(0, strMessage.LastIndexOf("/"));
-                if (Convert.ToByte(GenerateChecksum(strCheckPartial)) != Convert.ToByte(aryMessage[4]))
+                byte sentChecksum;
+                if (aryMessage.Length < 5 || !byte.TryParse(aryMessage[4], out sentChecksum) || Convert.ToByte(GenerateChecksum(strCheckPartial)) != sentChecksum)
                     validChecksum = false;
             }
             return validChecksum;

@@ -123,12 +123,13 @@ namespace CyteVio {
                     deviceInfoTracker.Clear();
                     ArrayList tmpList = new ArrayList();
                     // Pending GET_DEVICE_INFO requests from an earlier listing are dropped,
-                    // because every listed device is requested again below.
-                    foreach (string tmpStr in ELSATRARequestHandlerOut._alRequestListOut) {
-                        if (!tmpStr.ToUpper().Contains("DEVICE_INFO"))
-                            tmpList.Add(tmpStr);
-                    }
+                    // because every listed device is requested again below. The list is read and
+                    // replaced under one lock, so a request added meanwhile is kept.
                     lock (ELSATRAMessageHandler.MessageLock) {
+                        foreach (string tmpStr in ELSATRARequestHandlerOut._alRequestListOut) {
+                            if (!tmpStr.ToUpper().Contains("DEVICE_INFO"))
+                                tmpList.Add(tmpStr);
+                        }
                         ELSATRARequestHandlerOut._alRequestListOut = new ArrayList(tmpList);
                     }
                     foreach (string str in strArg) {

@@ -112,6 +112,7 @@ namespace CyteVio {
                     else {
                         tsTransStruct.Checksum = str.Substring(str.LastIndexOf(@"/") + 1);
                         str = str.Substring(0, str.LastIndexOf(@"/"));
+                        tsTransStruct.MsgParams = str;
                     }
 
                     // A response tail is 'params:term:', so the term is the second-to-last field
@@ -126,7 +127,7 @@ namespace CyteVio {
                 }
                 catch(Exception ex) {
                     Console.WriteLine(@"Exception: " + ex);
-                    return blnParseSuccess;
+                    return false;
                 }
             }
             return blnParseSuccess;
