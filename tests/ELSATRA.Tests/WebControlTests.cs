@@ -86,19 +86,6 @@ namespace ELSATRA.Tests
         }
     }
 
-    /// <summary>A request from a browser that names itself by this user agent.</summary>
-    public class AgentRequest : Request
-    {
-        private readonly string agent;
-
-        public AgentRequest(string agent) : base("content/Default.aspx", "") { this.agent = agent; }
-
-        public override string GetKnownRequestHeader(int index)
-        {
-            return index == HeaderUserAgent ? agent : base.GetKnownRequestHeader(index);
-        }
-    }
-
     public class Browser
     {
         public readonly Device Device;
@@ -321,17 +308,6 @@ namespace ELSATRA.Tests
         }
 
         [Fact]
-        public void AnAndroidTenBrowserIsGivenHlsVideo()
-        {
-            HttpContext.Current = new HttpContext(new AgentRequest("Mozilla/5.0 (Linux; Android 10; K) Chrome/120"));
-            SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new HttpSessionStateContainer("android", new SessionStateItemCollection(),
-                new HttpStaticObjectsCollection(), 20, false, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
-            Browser.Call(Browser.Take(new web::content_Default()), "GetUserAgentParams");
-            Assert.Equal("HLS", HttpContext.Current.Session["VideoPlayer"]);
-            HttpContext.Current = null;
-        }
-
-        [Fact]
         public void PlayMediaPageTakesAStreamWhoseTranscoderPidIsAbove32767()
         {
             HttpContext.Current = new HttpContext(new Request("content/mobile_2_0/play_media.aspx", "ffmpegPID=40000&ButtonID=MEDIA_BROWSE_3000"));
@@ -360,6 +336,7 @@ namespace ELSATRA.Tests
             finally
             {
                 WebGlobal._instanceList.Remove(browser);
+            }
         }
 
         [Fact]

@@ -264,11 +264,17 @@ namespace ELSATRA.Tests
         [Fact]
         public void AnAndroid10BrowserIsTakenForTheNewerPlatform()
         {
-            Context(new Request("content/mobile/x30/Default.aspx", "") { Agent = "Mozilla/5.0 (Linux; Android 10; Pixel 3) AppleWebKit/537.36 Chrome/120 Mobile" });
+            HttpContext context = Context(new Request("content/mobile/x30/Default.aspx", "") { Agent = "Mozilla/5.0 (Linux; Android 10; Pixel 3) AppleWebKit/537.36 Chrome/120 Mobile" });
             web::PlatformInfoType platform = (web::PlatformInfoType)Call(Page("VIDEO"), "GetPlatformInfo");
+            // The registration page gives it HLS video
+            web::content_Default registration = new web::content_Default();
+            Set(registration, "_context", context);
+            Set(registration, "_request", context.Request);
+            Call(registration, "GetUserAgentParams");
             HttpContext.Current = null;
             Assert.Equal("Android", platform.Browser);
             Assert.Equal(3.0f, platform.Version);
+            Assert.Equal("HLS", context.Session["VideoPlayer"]);
         }
 
         [Fact]
