@@ -322,7 +322,7 @@ namespace ELSATRA.Tests
             string repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
             Process.Start("cp", string.Format("-r \"{0}\" \"{1}\"", Path.Combine(repo, "stubs", "PlaylistPortal"), portal)).WaitForExit();
             File.WriteAllText(Path.Combine(portal, "web.config"), File.ReadAllText(Path.Combine(portal, "web.config")).Replace("127.0.0.1:8080", ServedSite.Address));
-            ProcessStartInfo psi = new ProcessStartInfo("bash", string.Format("\"{0}\" 127.0.0.1:8092", Path.Combine(repo, "001_CyteVio", "serve.sh")));
+            ProcessStartInfo psi = new ProcessStartInfo("bash", string.Format("\"{0}\" 127.0.0.1:8092", Path.Combine(repo, "ELSATRAWeb", "serve.sh")));
             psi.UseShellExecute = false;
             psi.EnvironmentVariables["ELSATRA_SITE"] = portal;
             Process serve = Process.Start(psi);

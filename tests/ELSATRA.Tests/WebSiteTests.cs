@@ -16,7 +16,7 @@ using WebGlobal = web::Global;
 namespace ELSATRA.Tests
 {
     /// <summary>
-    /// The web site as its users get it: a copy of 001_CyteVio/site served by 001_CyteVio/serve.sh
+    /// The web site as its users get it: a copy of ELSATRAWeb/site served by ELSATRAWeb/serve.sh
     /// (nginx + fastcgi-mono-server4), with the real server (ServerHost) behind it.
     /// </summary>
     public class ServedSite : IDisposable
@@ -29,11 +29,11 @@ namespace ELSATRA.Tests
             ServerHost.Start();
             string repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
             string root = Path.Combine(ServerHost.DataDirectory, "site");
-            Process.Start("cp", string.Format("-r \"{0}\" \"{1}\"", Path.Combine(repo, "001_CyteVio", "site"), root)).WaitForExit();
+            Process.Start("cp", string.Format("-r \"{0}\" \"{1}\"", Path.Combine(repo, "ELSATRAWeb", "site"), root)).WaitForExit();
             Directory.CreateDirectory(Path.Combine(root, "test"));
             File.WriteAllBytes(Path.Combine(root, "test", "Rango.mp4"), Enumerable.Range(0, 1000).Select(i => (byte)i).ToArray());
 
-            ProcessStartInfo psi = new ProcessStartInfo("bash", string.Format("\"{0}\" {1}", Path.Combine(repo, "001_CyteVio", "serve.sh"), Address));
+            ProcessStartInfo psi = new ProcessStartInfo("bash", string.Format("\"{0}\" {1}", Path.Combine(repo, "ELSATRAWeb", "serve.sh"), Address));
             psi.UseShellExecute = false;
             psi.EnvironmentVariables["ELSATRA_SITE"] = root;
             serve = Process.Start(psi);
