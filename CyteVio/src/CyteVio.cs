@@ -759,7 +759,7 @@ namespace CyteVio
                                  _attemptToConnect = false;
                                  // The handler is created once per successful connection, and its
                                  // reference is not kept here.
-                                 ELSATRAMessageHandler xyz = new ELSATRAMessageHandler(_mainForm);
+                                 new ELSATRAMessageHandler(_mainForm);
                              }
                              else
                              {
