@@ -23,7 +23,7 @@ namespace CyteVio
         public ELSATRAResponseHandlerIn(ref string strResponse, ref TransactionStructure tsResponse)
         {
             Application.LogEntry.Write("ELSATRAResponseHandlerIn.ELSATRAResponseHandlerIn(): Entered");
-            if (Convert.ToByte(tsResponse.Status) == 0)
+            if (Convert.ToByte(tsResponse.Status) == ELSATRAProtocolStatus.STATUS_SUCCESS)
                 ProcessResponse(ref strResponse, ref tsResponse);
             else
                 ProcessError(ref strResponse, ref tsResponse);
