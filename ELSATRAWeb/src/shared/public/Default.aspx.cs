@@ -90,8 +90,8 @@ public class shared_public_Default : System.Web.UI.Page, System.Web.SessionState
             if (contextElement != null)
             {
                 // Descendants finds every "item" element at any depth, in document order.
-                IEnumerable<XElement> OpticalItems = contextElement.Descendants("item");
-                foreach (XElement element in OpticalItems)
+                IEnumerable<XElement> playlistItems = contextElement.Descendants("item");
+                foreach (XElement element in playlistItems)
                 {
                     Global.MediaInfoType mediaInfo = new Global.MediaInfoType();
                     mediaInfo.CoverArtPath = (string)element.Element("coverart");
@@ -103,13 +103,13 @@ public class shared_public_Default : System.Web.UI.Page, System.Web.SessionState
                     string strQueryString = strLink.Substring(strLink.IndexOf("?") + 1);
                     string[] qs = strQueryString.Split('&');
                     string showID = string.Empty;
-                    foreach (string lValue in qs)
+                    foreach (string queryPair in qs)
                     {
-                        if (lValue.Contains("item="))
+                        if (queryPair.Contains("item="))
                         {
                             // The first pair containing "item=" wins; showID stays empty when no
                             // pair matches.
-                            showID = lValue.Replace("item=", "");
+                            showID = queryPair.Replace("item=", "");
                             break;
                         }
                     }
