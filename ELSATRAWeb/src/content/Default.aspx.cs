@@ -120,8 +120,6 @@ public partial class content_Default : Page {
                         }
                     }
 
-                    var bTmp = Session["ContentPath"];
-
                     CheckDeviceRegistered();
 
                     if (thisRegistered)
@@ -346,13 +344,11 @@ public partial class content_Default : Page {
 
         var cDevice = (Global.DeviceStructure)Session["Device"];
 
-        var tmp = cDevice.UserName;
-
         lock (Global._BigLock)
         {
             // The DeviceID must already be a key in the shared list, or the indexer throws. The
             // write is done under _BigLock.
-            Global._alActiveDeviceList[cDevice.DeviceID].UserName = tmp; 
+            Global._alActiveDeviceList[cDevice.DeviceID].UserName = cDevice.UserName; 
         }
         //
         // Setup Device for messaging
@@ -404,12 +400,12 @@ public partial class content_Default : Page {
                     int iOSBit = Convert.ToInt16(strOS.Split('.')[0]);
                     if (iOSBit >= 4)
                     {
-                        Session["VideoFormat"] = (object)"M2TS";
+                        Session["VideoFormat"] = "M2TS";
                         Session["VideoPlayer"] = "HLS";
                     }
                     else
                     {
-                        Session["VideoFormat"] = (object)"FLV";
+                        Session["VideoFormat"] = "FLV";
                         Session["VideoPlayer"] = "JWPlayer";
                     }
                 }
@@ -421,12 +417,12 @@ public partial class content_Default : Page {
             // HLS.
             if (strDeviceAgent.ToUpper().Contains("IPHONE") || this.PlatType.Value.ToUpper().Contains("IPX"))
             {
-                Session["VideoFormat"] = (object)"M2TS";
+                Session["VideoFormat"] = "M2TS";
                 Session["VideoPlayer"] = "HLS";
             }
             else
             {
-                Session["VideoFormat"] = (object)"x264";
+                Session["VideoFormat"] = "x264";
                 Session["VideoPlayer"] = "JWPlayer";
             }
         }
