@@ -36,14 +36,13 @@ public class Account_Login : System.Web.UI.Page, System.Web.SessionState.IRequir
         LoginUser.FailureText = string.Empty;
     }
     protected void LoginUser_LoggedIn(object sender, System.EventArgs e) {
-        _ = (System.Web.UI.WebControls.TextBox)LoginUser.FindControl("UserName");
         System.Web.Security.Membership.GetUser(LoginUser.UserName);
         // The rights content/Default.aspx reads: Admin for a user in the Admin role, where roles are configured.
         Session["UserRights"] = System.Web.Security.Roles.Enabled && System.Web.Security.Roles.IsUserInRole(LoginUser.UserName, "Admin") ? "Admin" : "User";
         // The return URL is used as the destination only when IsLocalUrl accepts it; otherwise the
         // Login control keeps its configured destination.
         if (Request.QueryString["ReturnUrl"] != null && IsLocalUrl(Request.QueryString["ReturnUrl"])) {
-            LoginUser.DestinationPageUrl = Request.QueryString["ReturnUrl"].ToString();
+            LoginUser.DestinationPageUrl = Request.QueryString["ReturnUrl"];
         }
     }
     /// <summary>
@@ -58,7 +57,5 @@ public class Account_Login : System.Web.UI.Page, System.Web.SessionState.IRequir
             return url.Length == 1 || (url[1] != '/' && url[1] != '\\');
         }
         return url.Length > 1 && url[0] == '~' && url[1] == '/';
-    }
-    public Account_Login() {
     }
 }
