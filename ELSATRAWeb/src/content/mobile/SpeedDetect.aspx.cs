@@ -17,13 +17,13 @@ public partial class content_mobile_SpeedDetect : System.Web.UI.Page
  }
     private int CalculateSpeed()
     {
-        // Size of the filler in KB. The byte count (speed*1024) and the bit count in the result
+        // Size of the filler in KB. The byte count (sizeKB*1024) and the bit count in the result
         // both derive from it.
-        int speed = 1024*2; //KB
+        int sizeKB = 1024*2; //KB
         string data = "\n";
         string target = data;
         //Increase file size to get accurate reading for faster networks
-        for (int i = (((speed*1024) / data.Length)), j = data.Length; j < i; j += j)
+        for (int i = (((sizeKB*1024) / data.Length)), j = data.Length; j < i; j += j)
             target = target + target;
 
         // The first flush sends headers and this newline before timing starts, so the timed
@@ -45,7 +45,7 @@ public partial class content_mobile_SpeedDetect : System.Web.UI.Page
         // For example, 2048 KB is 16,777,216 bits; delivered in 0.5 s, that gives 33,554,432 bits
         // per second.
         // A flush within the clock's resolution (no time measured) counts as the fastest speed.
-        int converted = (int)Math.Min(int.MaxValue, (speed * 1024 * 8) / difference.TotalSeconds);
+        int converted = (int)Math.Min(int.MaxValue, (sizeKB * 1024 * 8) / difference.TotalSeconds);
         return converted;
     }
 }
