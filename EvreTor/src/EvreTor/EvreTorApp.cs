@@ -963,11 +963,11 @@ namespace EvreTor
                         strResponse += String.Format("/{0}", ELSATRAProtocolStatus.GenerateChecksum(strResponse));
                         if (!AVBOXTCPServer.TCPConnection.SendResponse(strResponse, tsRequest.Connector))
                             break;
-                        System.Threading.Thread.Sleep(MAX_SEQUENCE);
+                        System.Threading.Thread.Sleep(10);
                         if (AVBOXTCPServer.TCPConnection.SendXMLDataSet(DataConnection.dsELSATRA, tsRequest.Connector))
                         {
                             //all data and media has been sent.
-                            System.Threading.Thread.Sleep(MAX_SEQUENCE);
+                            System.Threading.Thread.Sleep(10);
                             strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], SERVER_ID);
                         }
                         else
@@ -1475,11 +1475,11 @@ namespace EvreTor
                                     }
                                 }
                                 strResponse = strListResponse;
-                                System.Threading.Thread.Sleep(MAX_SEQUENCE);
+                                System.Threading.Thread.Sleep(10);
                                 if (AVBOXTCPServer.TCPConnection.SendResponse(strResponse, tsRequest.Connector))
                                 {
                                     //all data and media has been sent.
-                                    System.Threading.Thread.Sleep(MAX_SEQUENCE);
+                                    System.Threading.Thread.Sleep(10);
                                     strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], SERVER_ID);
                                 }
                                 else
@@ -1546,7 +1546,7 @@ namespace EvreTor
                                 {
                                     metadataXML = GetMovieMetaData(tmpResponseList[0]);
                                     if (tmpResponseList[0].EndsWith("|"))
-                                        tmpResponseList[0] += GetCoverArtPath(tmpResponseList[0].Split('|')[2], WEB_ID_START);
+                                        tmpResponseList[0] += GetCoverArtPath(tmpResponseList[0].Split('|')[2], 100);
                                     tmpResponseList[0] += String.Format("|{0}", metadataXML);
                                 }
                                 foreach(String itm in tmpResponseList)
@@ -1554,11 +1554,11 @@ namespace EvreTor
                                     strListResponse += String.Format("{0}###MEDIA###", itm);
                                 }
                                 strResponse = strListResponse;
-                                System.Threading.Thread.Sleep(MAX_SEQUENCE);
+                                System.Threading.Thread.Sleep(10);
                                 if (AVBOXTCPServer.TCPConnection.SendResponse(strResponse, tsRequest.Connector))
                                 {
                                     //all data and media has been sent.
-                                    System.Threading.Thread.Sleep(MAX_SEQUENCE);
+                                    System.Threading.Thread.Sleep(10);
                                     strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], SERVER_ID);
                                 }
                                 else
@@ -1638,11 +1638,11 @@ namespace EvreTor
                                     strListResponse += String.Format("{0}###MEDIA###", itm);
                                 }
                                 strResponse = strListResponse;
-                                System.Threading.Thread.Sleep(MAX_SEQUENCE);
+                                System.Threading.Thread.Sleep(10);
                                 if (AVBOXTCPServer.TCPConnection.SendResponse(strResponse, tsRequest.Connector))
                                 {
                                     //all data and media has been sent.
-                                    System.Threading.Thread.Sleep(MAX_SEQUENCE);
+                                    System.Threading.Thread.Sleep(10);
                                     strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], SERVER_ID);
                                 }
                                 else
@@ -1761,14 +1761,14 @@ namespace EvreTor
             foreach (String strTmpPath in strItemList)
             {
                 String[] strParts = Regex.Split(strTmpPath, "\\|");
-                String strArtPath = (mediaType.Equals("Picture")) ? string.Empty : GetCoverArtPath(mediaPath, strParts[1], WEB_ID_START);
+                String strArtPath = (mediaType.Equals("Picture")) ? string.Empty : GetCoverArtPath(mediaPath, strParts[1], 100);
                 strReturnList.Add(String.Format("{0}|{1}|{2}", strCommand, strTmpPath, strArtPath));
             }
             strFileList.Sort();
             foreach (String strTmpPath in strFileList)
             {
                 String[] strParts = Regex.Split(strTmpPath, "\\|");
-                String strArtPath = (mediaType.Equals("Picture")) ? string.Empty : GetCoverArtPath(strParts[1], WEB_ID_START);
+                String strArtPath = (mediaType.Equals("Picture")) ? string.Empty : GetCoverArtPath(strParts[1], 100);
                 strReturnList.Add(String.Format("{0}|{1}|{2}", "PLAY_MEDIA_PATH", strTmpPath, strArtPath));
             }
             return strReturnList;
