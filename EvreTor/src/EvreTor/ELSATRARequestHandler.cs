@@ -267,13 +267,13 @@ namespace EvreTor
 			//Get list that contains file name
 			List<EvreTorApp.FileListMessage.FileItem> lMediaList = null;
 
-			string[] filePaths = new string[] { "Movie", "Music", "Picture", "Video", "Recorded TV" };
+			string[] mediaTypes = new string[] { "Movie", "Music", "Picture", "Video", "Recorded TV" };
 			string mediaPath = "";
 
 			// First determine type of media and store return message
-			foreach (string filePath in filePaths)
+			foreach (string mediaType in mediaTypes)
 			{
-				switch (filePath)
+				switch (mediaType)
 				{
 					case "Movie":
 						lMediaList = EvreTorApp.MovieList.Data;
@@ -595,9 +595,9 @@ namespace EvreTor
 				foreach (TransactionStructure tsRequest in ELSATRARequestHandlerIn.requestList)
 				{
 					string[] request = System.Text.RegularExpressions.Regex.Split(tsRequest.Message, ":");
-					string authMessage = tsRequest.Message + ":";
+					string requestCommand = tsRequest.Message + ":";
 
-					if ((sRequestParam == authMessage) &&
+					if ((sRequestParam == requestCommand) &&
 						(Convert.ToByte(tsResponse.DeviceToID) == Convert.ToByte(tsRequest.DeviceToID)) && 
 						(Convert.ToByte(tsResponse.Sequence) == Convert.ToByte(tsRequest.Sequence)))
 					{
@@ -688,9 +688,9 @@ namespace EvreTor
 				// The try is per entry, so one entry with a bad id does not stop the scan.
 				try
 				{
-					string authMessage = tsRequest.Message + ":";
+					string requestCommand = tsRequest.Message + ":";
 
-					if ((strRequestParam == authMessage) &&
+					if ((strRequestParam == requestCommand) &&
 						(Convert.ToByte(tsResponse.DeviceToID) == Convert.ToByte(tsRequest.DeviceToID)) && 
 						(Convert.ToByte(tsResponse.Sequence) == Convert.ToByte(tsRequest.Sequence)))
 					{
