@@ -1046,16 +1046,16 @@ namespace EvreTor
                         strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:{5}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], strDevCategory, SERVER_ID);
                         break;
                     case "GET_DEVICE_TYPE_NAME":
-                        String strDevName = "UNKNOWN";
+                        String strDevTypeName = "UNKNOWN";
                         foreach (ConnectionStructure conn in AVBOXTCPServer.TCPConnection.alActiveConnectionList)
                         {
                             if (conn.DeviceID == Convert.ToByte(commandParams[0]))
                             {
-                                strDevName = conn.DeviceType;
+                                strDevTypeName = conn.DeviceType;
                                 break;
                             }
                         }
-                        strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:{5}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], strDevName, SERVER_ID);
+                        strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:{5}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], strDevTypeName, SERVER_ID);
                         break;
                     case "SET_DEVICE_NAME":
                         ConnectionStructure connSndName = new ConnectionStructure();
@@ -1259,16 +1259,16 @@ namespace EvreTor
                         strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:{5}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], strDescription, SERVER_ID);
                         break;
                     case "GET_DEVICE_NAME":
-                        String strDevTypeName = "UNKNOWN";
+                        String strDevName = "UNKNOWN";
                         foreach (ConnectionStructure conn in AVBOXTCPServer.TCPConnection.alActiveConnectionList)
                         {
                             if(conn.DeviceID == Convert.ToByte(commandParams[0]))
                             {
-                                strDevTypeName = conn.DeviceName;
+                                strDevName = conn.DeviceName;
                                 break;
                             }
                         }
-                        strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:{5}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], strDevTypeName, SERVER_ID);
+                        strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:{5}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], strDevName, SERVER_ID);
                         break;
                     case "GET_DEVICE_IP":
                         String strDevIP = "UNKNOWN";
@@ -1914,7 +1914,7 @@ namespace EvreTor
             String strMediaName = String.Empty;
             String strMediaPath = String.Empty;
             TmdbConfiguration config_result;
-            List<MovieResult> movies_upcoming_result = new List<MovieResult>();
+            List<MovieResult> movies_search_result = new List<MovieResult>();
             MovieResult result = new MovieResult();
             Dictionary<String, String> dictMetaData = new Dictionary<String, String>();
             Tmdb Tmdb_api = new Tmdb("YOUR_TMDB_API_KEY");
@@ -1962,8 +1962,8 @@ namespace EvreTor
                         {
                             if (MovieSearch.results.Count == 0 || MovieSearch.results == null)
                                 return string.Empty;
-                            movies_upcoming_result = new List<MovieResult>(MovieSearch.results);
-                            foreach (MovieResult movie in movies_upcoming_result)
+                            movies_search_result = new List<MovieResult>(MovieSearch.results);
+                            foreach (MovieResult movie in movies_search_result)
                             {
                                 Global.LogEntry.Write(String.Format("EvreTor.GetMovieMetaData(): Title found.  Set TMDb movie ID: {0}", TmdbMovieId));
                                 TmdbMovieId = movie.id;
@@ -2295,7 +2295,7 @@ namespace EvreTor
 		    {
                 List<String> tmpList = new List<String>();
                 List<String> tmpAll = new List<String>();
-                List<String>  evenList = new List<String>();
+                List<String>  sortList = new List<String>();
         	    
                 DateTime dtStarted = DateTime.Now; // time starting.
                 tmpAll.AddRange(Directory.GetFiles(rootDirectory, "*.*", SearchOption.AllDirectories));
@@ -2329,10 +2329,10 @@ namespace EvreTor
                     length = item.LastIndexOf(".") - startPos;
                     displayName = item.Substring(startPos, length);
                     itemName    = item.Substring(startPos);
-                    evenList.Add(String.Format("{0}\u007c{1}\u007c{2}", itemName, displayName, item));
+                    sortList.Add(String.Format("{0}\u007c{1}\u007c{2}", itemName, displayName, item));
                 }
-                evenList.Sort();
-                foreach(String item in evenList)
+                sortList.Sort();
+                foreach(String item in sortList)
                 { 
                     String[] s = Regex.Split(item, "\\u007c");
 			        tmpMessage.Data.Add(new FileListMessage.FileItem(s[2], s[1], s[0]));
