@@ -187,7 +187,7 @@ namespace AVBOXTCPServer
             //split into ip and port strings
             string[] connInfo = ipAndPort.Split(new char[] { ':' });
             string strConnHost = Dns.GetHostEntry(connInfo[0]).HostName;
-            string strConnAddr = connInfo[0].ToString();
+            string strConnAddr = connInfo[0];
 
             //store the connection...
             ConnectionStructure cs = new ConnectionStructure();
@@ -206,8 +206,6 @@ namespace AVBOXTCPServer
             string seqID = GetNextRequestSequenceID("00");
             string strMsg = String.Format("/{0}/{1}/{2}", "00", seqID, "CONNECT:");
             new ELSATRAMessageHandler(strMsg, this);
-
-            bool bDevReg = cs.DeviceRegistered;
 
             LogEntry.Write(String.Format("AVBOXTCPConnection.OnConnect(): Connection established from: {0}:{1}", strConnAddr, strConnHost));
             LogEntry.Write(String.Format("AVBOXTCPConnection.OnConnect(): Total number of active connections: {0}", alActiveConnectionList.Count));
@@ -321,7 +319,7 @@ namespace AVBOXTCPServer
 
             foreach (ConnectionStructure cs in cleanUpConnList)
             {
-                if (Convert.ToByte(cs.DeviceID) != 0x00)
+                if (cs.DeviceID != 0x00)
                 {
                     if (cs.Connector == null)
                     {

@@ -380,10 +380,8 @@ namespace EvreTor
 					DataTable dt = dsELSATRA.Tables[TABLE_DEVICELIST];
 					DataColumnCollection columns = dt.Columns;
 
-					ArrayList alHeadings = new ArrayList();
 					DataRow dr;
 					bool bDBUpdate = false;
-					bool bKeyExist = false;
 
 					dr = dt.Rows.Find(newCS.DeviceID);
 
@@ -393,7 +391,6 @@ namespace EvreTor
 						dr["DeviceID"] = newCS.DeviceID;
 						dsELSATRA.Tables[TABLE_DEVICELIST].Rows.Add(dr);
 
-						bKeyExist = true;
 						bDBUpdate = true;
 					}
 

@@ -95,7 +95,7 @@ namespace EvreTor
 					// matches, nothing is sent and no error is raised.
 					foreach (ConnectionStructure conn in TCPConnection.alActiveConnectionList)
 					{
-						if (Convert.ToByte(conn.DeviceID) == Convert.ToByte(tsRequest.DeviceToID))
+						if (conn.DeviceID == Convert.ToByte(tsRequest.DeviceToID))
 						{
 							Global.LogEntry.Write(String.Format("ELSATRARequestHandlerIn.ProcessRequest(): {0} {1}", "Processing:", strRequest));
 							Global.LogEntry.Write(String.Format("ELSATRARequestHandlerIn.ProcessRequest(): {0} {1}", "Routing request to", conn.DeviceName));
@@ -594,7 +594,6 @@ namespace EvreTor
 				lock(TCPConnection.BigLock)
 				foreach (TransactionStructure tsRequest in ELSATRARequestHandlerIn.requestList)
 				{
-					string[] request = System.Text.RegularExpressions.Regex.Split(tsRequest.Message, ":");
 					string requestCommand = tsRequest.Message + ":";
 
 					if ((sRequestParam == requestCommand) &&

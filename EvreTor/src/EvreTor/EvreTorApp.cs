@@ -231,7 +231,7 @@ namespace EvreTor
                     System.Windows.Forms.MessageBox.Show(strMessage);
                 }
                 bRunServer = false;
-                TcpClient tcpClient = new TcpClient("127.0.0.1", PortNumber);
+                new TcpClient("127.0.0.1", PortNumber);
             }
             catch (Exception exc) 
             {
@@ -744,7 +744,7 @@ namespace EvreTor
                             {
                                 if (conn.Connector == tsRequest.Connector)
                                 {
-                                    if (Convert.ToByte(conn.DeviceID) == Convert.ToByte(commandParams[0]))
+                                    if (conn.DeviceID == Convert.ToByte(commandParams[0]))
                                     {
                                         tmpConn = conn;
                                     }
@@ -807,7 +807,7 @@ namespace EvreTor
                                         bFound = false;
                                         foreach (ConnectionStructure conn in AVBOXTCPServer.TCPConnection.alActiveConnectionList)
                                         {
-                                            if (Convert.ToByte(conn.DeviceID) == Convert.ToByte(newID))
+                                            if (conn.DeviceID == Convert.ToByte(newID))
                                             {
                                                 bFound = true;
                                                 newID++;
@@ -930,7 +930,7 @@ namespace EvreTor
                                 bRemove = false;
                                 foreach (ConnectionStructure conn in AVBOXTCPServer.TCPConnection.alActiveConnectionList)
                                 {
-                                    if (Convert.ToByte(conn.DeviceID) == Convert.ToByte(thisDevice.DeviceID))
+                                    if (conn.DeviceID == thisDevice.DeviceID)
                                     {
                                         AVBOXTCPServer.TCPConnection.alActiveConnectionList.Remove(conn);
                                         bRemove = true;
@@ -1072,8 +1072,7 @@ namespace EvreTor
                         AVBOXTCPServer.TCPConnection.alActiveConnectionList.Add(connSndName);
                         Global.DBlink.UpdateDeviceList(connSndName);
                         String strData3 = String.Format("{0}:{1}:{2}", strData[0], commandParams[0], commandParams[1]);
-                        String strResponse3 = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData3, SERVER_ID);
-                        strResponse = strResponse3;
+                        strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData3, SERVER_ID);
                         String strTmpResponse2 = String.Format("/{0}/{1}/{2}", SERVER_ID, SERVER_ID, "GET_AVAILABLE_DEVICES:");
                         new ELSATRAMessageHandler(strTmpResponse2, tsRequest.Connector);
                         break;
@@ -1092,8 +1091,7 @@ namespace EvreTor
                         AVBOXTCPServer.TCPConnection.alActiveConnectionList.Add(connSndFName);
                         Global.DBlink.UpdateDeviceList(connSndFName);
                         String strData4 = String.Format("{0}:{1}:{2}", strData[0], commandParams[0], commandParams[1]);
-                        String strResponse4 = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData4, SERVER_ID);
-                        strResponse = strResponse4;
+                        strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData4, SERVER_ID);
                         String strTmpResponse3 = String.Format("/{0}/{1}/{2}", SERVER_ID, SERVER_ID, "GET_AVAILABLE_DEVICES:");
                         new ELSATRAMessageHandler(strTmpResponse3, tsRequest.Connector);
                         break;
@@ -1112,8 +1110,7 @@ namespace EvreTor
                         AVBOXTCPServer.TCPConnection.alActiveConnectionList.Add(connSndType);
                         Global.DBlink.UpdateDeviceList(connSndType);
                         String strData5 = String.Format("{0}:{1}:{2}", strData[0], commandParams[0], commandParams[1]);
-                        String strResponse5 = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData5, SERVER_ID);
-                        strResponse = strResponse5;
+                        strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData5, SERVER_ID);
                         String strTmpResponse5 = String.Format("/{0}/{1}/{2}", SERVER_ID, SERVER_ID, "GET_AVAILABLE_DEVICES:");
                         new ELSATRAMessageHandler(strTmpResponse5, tsRequest.Connector);
                         break;
@@ -1132,8 +1129,7 @@ namespace EvreTor
                         AVBOXTCPServer.TCPConnection.alActiveConnectionList.Add(connSndLocation);
                         Global.DBlink.UpdateDeviceList(connSndLocation);
                         String strData6 = String.Format("{0}:{1}:{2}", strData[0], commandParams[0], commandParams[1]);
-                        String strResponse6 = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData6, SERVER_ID);
-                        strResponse = strResponse6;
+                        strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData6, SERVER_ID);
                         String strTmpResponse6 = String.Format("/{0}/{1}/{2}", SERVER_ID, SERVER_ID, "GET_AVAILABLE_DEVICES:");
                         new ELSATRAMessageHandler(strTmpResponse6, tsRequest.Connector);
                         break;
@@ -1152,8 +1148,7 @@ namespace EvreTor
                         AVBOXTCPServer.TCPConnection.alActiveConnectionList.Add(connSndDesc);
                         Global.DBlink.UpdateDeviceList(connSndDesc);
                         String strData7 = String.Format("{0}:{1}:{2}", strData[0], commandParams[0], commandParams[1]);
-                        String strResponse7 = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData7, SERVER_ID);
-                        strResponse = strResponse7;
+                        strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData7, SERVER_ID);
                         String strTmpResponse7 = String.Format("/{0}/{1}/{2}", SERVER_ID, SERVER_ID, "GET_AVAILABLE_DEVICES:");
                         new ELSATRAMessageHandler(strTmpResponse7, tsRequest.Connector);
                         break;
@@ -1172,8 +1167,7 @@ namespace EvreTor
                         AVBOXTCPServer.TCPConnection.alActiveConnectionList.Add(connSndCaps);
                         Global.DBlink.UpdateDeviceList(connSndCaps);
                         String strData8 = String.Format("{0}:{1}:{2}", strData[0], commandParams[0], commandParams[1]);
-                        String strResponse8 = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData8, SERVER_ID);
-                        strResponse = strResponse8;
+                        strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData8, SERVER_ID);
                         String strTmpResponse8 = String.Format("/{0}/{1}/{2}", SERVER_ID, SERVER_ID, "GET_AVAILABLE_DEVICES:");
                         new ELSATRAMessageHandler(strTmpResponse8, tsRequest.Connector);
                         break;
@@ -1192,8 +1186,7 @@ namespace EvreTor
                         AVBOXTCPServer.TCPConnection.alActiveConnectionList.Add(connSndIP);
                         Global.DBlink.UpdateDeviceList(connSndIP);
                         String strData9 = String.Format("{0}:{1}:{2}", strData[0], commandParams[0], commandParams[1]);
-                        String strResponse9 = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData9, SERVER_ID);
-                        strResponse = strResponse9;
+                        strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData9, SERVER_ID);
                         String strTmpResponse9 = String.Format("/{0}/{1}/{2}", SERVER_ID, SERVER_ID, "GET_AVAILABLE_DEVICES:");
                         new ELSATRAMessageHandler(strTmpResponse9, tsRequest.Connector);
                         break;
@@ -1605,7 +1598,6 @@ namespace EvreTor
                             }
                             MediaUpdateList.Add(mediaType);
 
-                            String strPath = String.Empty;
                             foreach (String path in MediaPath[mediaType])
                             {
                                 tmpResponseList.AddRange(GetMediaList(strMsg, path, mediaType, listType));
@@ -2004,7 +1996,7 @@ namespace EvreTor
                 String strPosterId = string.Empty;
                 if (!File.Exists(strPosterFile))
                 {
-                    String strPosterSize = config_result.images.poster_sizes.Contains("w185") ? "w185" : config_result.images.poster_sizes[((Int16)(config_result.images.poster_sizes.Count / 2))];
+                    String strPosterSize = config_result.images.poster_sizes.Contains("w185") ? "w185" : config_result.images.poster_sizes[config_result.images.poster_sizes.Count / 2];
                     String strPosterBaseUrl = Path.Combine(config_result.images.base_url, strPosterSize);
                     if (dictMetaData.ContainsKey("PosterID"))
                     {
@@ -2360,7 +2352,7 @@ namespace EvreTor
             }
             catch (Exception e)
             {
-                SplashScreen.SetStatus(e.Message.ToString());
+                SplashScreen.SetStatus(e.Message);
             }
         }
 

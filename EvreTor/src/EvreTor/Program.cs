@@ -17,7 +17,6 @@ namespace EvreTor
 		[STAThread]
 		static void Main(string[] args)
 		{
-			Assembly execAssembly = Assembly.GetExecutingAssembly();
 			appGuid				  = typeof(Program).GUID.ToString();
 
 			System.Threading.Mutex mutex = new System.Threading.Mutex(false, @"Global\" + appGuid);
