@@ -265,7 +265,7 @@ namespace EvreTor
             {
                 // IDs below 100 are looked up in the database. Any higher ID is accepted if a
                 // connection named "ELSATRA Web Server" is active, whatever the ID itself is.
-                if (Convert.ToByte(strDeviceID) < 100)
+                if (Convert.ToByte(strDeviceID) < EvreTorApp.WEB_ID_START)
                 {
                     Global.DBlink.GetDeviceDetails("DeviceID", strDeviceID, ref connectionInfo);
                 }

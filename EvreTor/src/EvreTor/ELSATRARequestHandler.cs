@@ -24,14 +24,14 @@ namespace EvreTor
 			// Validate newMessage and set Module to Handle Request
 			byte bStatus = ELSATRAProtocolStatus.GetProtocolStatusCode(ref strRequest, ref tsRequest);
 
-			if (bStatus == 0)
+			if (bStatus == ELSATRAProtocolStatus.STATUS_SUCCESS)
 			{
 				Global.LogEntry.Write(String.Format("ELSATRARequestHandlerIn.ELSATRARequestHandlerIn(): {0}", "Status 0x00, EvreTor to process"));
 				ProcessRequest(ref strRequest, ref tsRequest);
 			}
 			else
 			{
-				if (bStatus == 9)
+				if (bStatus == ELSATRAProtocolStatus.STATUS_REQUEST_INVALID)
 				{
 					//Reset DeviceToID to 00 for INVALID_COMM for check
 					string deviceTo = tsRequest.DeviceToID;
@@ -107,7 +107,7 @@ namespace EvreTor
 				}
 				else
 				{
-					ELSATRAProtocolStatus.ProcessError(ref strRequest, ref tsRequest, 7);
+					ELSATRAProtocolStatus.ProcessError(ref strRequest, ref tsRequest, ELSATRAProtocolStatus.STATUS_INVALID_MEDIA_NAME);
 				}
 			}
 		}
@@ -431,7 +431,7 @@ namespace EvreTor
 			{
 				// Only single-part messages (Term 0) addressed to the server are handled; other
 				// parts are logged and dropped.
-				if (Convert.ToByte(tsMessage.Term) == 0)
+				if (Convert.ToByte(tsMessage.Term) == ELSATRAProtocolStatus.TERM_END)
 				{
 					ProcessResponse(strMessage, ref tsMessage);
 				}

@@ -113,7 +113,7 @@ namespace EvreTor
 			}
 			else
 			{
-				if (Convert.ToByte(tsMessage.Status) == 0)
+				if (Convert.ToByte(tsMessage.Status) == ELSATRAProtocolStatus.STATUS_SUCCESS)
 				{
 					new ELSATRAResponseHandlerIn(strMessage, ref tsMessage, connector);
 				}
