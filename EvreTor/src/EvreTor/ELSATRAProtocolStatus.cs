@@ -459,9 +459,6 @@ namespace EvreTor
         {
             bool blnStatus = true;
 
-            ProtocolStructure
-                ps = new ProtocolStructure();
-
             char[] seperator = { ':' };
             string strCommandType;
             string[] strSubMessage = strRequest.Split(seperator);
@@ -488,7 +485,7 @@ namespace EvreTor
             return blnStatus;
         }
 
-        private static bool checkForDeviceConflict(string strTransaction)
+        private static bool checkForDeviceConflict(string strDeviceID)
         {
             bool blnStatus = true;
             return blnStatus;
