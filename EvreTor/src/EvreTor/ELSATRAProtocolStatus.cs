@@ -265,7 +265,7 @@ namespace EvreTor
             {
                 // IDs below 100 are looked up in the database. Any higher ID is accepted if a
                 // connection named "ELSATRA Web Server" is active, whatever the ID itself is.
-                if (Convert.ToByte(strDeviceID) < 100)
+                if (Convert.ToByte(strDeviceID) < EvreTorApp.WEB_ID_START)
                 {
                     Global.DBlink.GetDeviceDetails("DeviceID", strDeviceID, ref connectionInfo);
                 }
@@ -459,9 +459,6 @@ namespace EvreTor
         {
             bool blnStatus = true;
 
-            ProtocolStructure
-                ps = new ProtocolStructure();
-
             char[] seperator = { ':' };
             string strCommandType;
             string[] strSubMessage = strRequest.Split(seperator);
@@ -488,7 +485,7 @@ namespace EvreTor
             return blnStatus;
         }
 
-        private static bool checkForDeviceConflict(string strTransaction)
+        private static bool checkForDeviceConflict(string strDeviceID)
         {
             bool blnStatus = true;
             return blnStatus;

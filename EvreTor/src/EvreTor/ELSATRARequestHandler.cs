@@ -24,14 +24,14 @@ namespace EvreTor
 			// Validate newMessage and set Module to Handle Request
 			byte bStatus = ELSATRAProtocolStatus.GetProtocolStatusCode(ref strRequest, ref tsRequest);
 
-			if (bStatus == 0)
+			if (bStatus == ELSATRAProtocolStatus.STATUS_SUCCESS)
 			{
 				Global.LogEntry.Write(String.Format("ELSATRARequestHandlerIn.ELSATRARequestHandlerIn(): {0}", "Status 0x00, EvreTor to process"));
 				ProcessRequest(ref strRequest, ref tsRequest);
 			}
 			else
 			{
-				if (bStatus == 9)
+				if (bStatus == ELSATRAProtocolStatus.STATUS_REQUEST_INVALID)
 				{
 					//Reset DeviceToID to 00 for INVALID_COMM for check
 					string deviceTo = tsRequest.DeviceToID;
@@ -95,7 +95,7 @@ namespace EvreTor
 					// matches, nothing is sent and no error is raised.
 					foreach (ConnectionStructure conn in TCPConnection.alActiveConnectionList)
 					{
-						if (Convert.ToByte(conn.DeviceID) == Convert.ToByte(tsRequest.DeviceToID))
+						if (conn.DeviceID == Convert.ToByte(tsRequest.DeviceToID))
 						{
 							Global.LogEntry.Write(String.Format("ELSATRARequestHandlerIn.ProcessRequest(): {0} {1}", "Processing:", strRequest));
 							Global.LogEntry.Write(String.Format("ELSATRARequestHandlerIn.ProcessRequest(): {0} {1}", "Routing request to", conn.DeviceName));
@@ -107,7 +107,7 @@ namespace EvreTor
 				}
 				else
 				{
-					ELSATRAProtocolStatus.ProcessError(ref strRequest, ref tsRequest, 7);
+					ELSATRAProtocolStatus.ProcessError(ref strRequest, ref tsRequest, ELSATRAProtocolStatus.STATUS_INVALID_MEDIA_NAME);
 				}
 			}
 		}
@@ -267,13 +267,13 @@ namespace EvreTor
 			//Get list that contains file name
 			List<EvreTorApp.FileListMessage.FileItem> lMediaList = null;
 
-			string[] filePaths = new string[] { "Movie", "Music", "Picture", "Video", "Recorded TV" };
+			string[] mediaTypes = new string[] { "Movie", "Music", "Picture", "Video", "Recorded TV" };
 			string mediaPath = "";
 
 			// First determine type of media and store return message
-			foreach (string filePath in filePaths)
+			foreach (string mediaType in mediaTypes)
 			{
-				switch (filePath)
+				switch (mediaType)
 				{
 					case "Movie":
 						lMediaList = EvreTorApp.MovieList.Data;
@@ -431,7 +431,7 @@ namespace EvreTor
 			{
 				// Only single-part messages (Term 0) addressed to the server are handled; other
 				// parts are logged and dropped.
-				if (Convert.ToByte(tsMessage.Term) == 0)
+				if (Convert.ToByte(tsMessage.Term) == ELSATRAProtocolStatus.TERM_END)
 				{
 					ProcessResponse(strMessage, ref tsMessage);
 				}
@@ -594,10 +594,9 @@ namespace EvreTor
 				lock(TCPConnection.BigLock)
 				foreach (TransactionStructure tsRequest in ELSATRARequestHandlerIn.requestList)
 				{
-					string[] request = System.Text.RegularExpressions.Regex.Split(tsRequest.Message, ":");
-					string authMessage = tsRequest.Message + ":";
+					string requestCommand = tsRequest.Message + ":";
 
-					if ((sRequestParam == authMessage) &&
+					if ((sRequestParam == requestCommand) &&
 						(Convert.ToByte(tsResponse.DeviceToID) == Convert.ToByte(tsRequest.DeviceToID)) && 
 						(Convert.ToByte(tsResponse.Sequence) == Convert.ToByte(tsRequest.Sequence)))
 					{
@@ -688,9 +687,9 @@ namespace EvreTor
 				// The try is per entry, so one entry with a bad id does not stop the scan.
 				try
 				{
-					string authMessage = tsRequest.Message + ":";
+					string requestCommand = tsRequest.Message + ":";
 
-					if ((strRequestParam == authMessage) &&
+					if ((strRequestParam == requestCommand) &&
 						(Convert.ToByte(tsResponse.DeviceToID) == Convert.ToByte(tsRequest.DeviceToID)) && 
 						(Convert.ToByte(tsResponse.Sequence) == Convert.ToByte(tsRequest.Sequence)))
 					{

@@ -231,7 +231,7 @@ namespace EvreTor
                     System.Windows.Forms.MessageBox.Show(strMessage);
                 }
                 bRunServer = false;
-                TcpClient tcpClient = new TcpClient("127.0.0.1", PortNumber);
+                new TcpClient("127.0.0.1", PortNumber);
             }
             catch (Exception exc) 
             {
@@ -744,7 +744,7 @@ namespace EvreTor
                             {
                                 if (conn.Connector == tsRequest.Connector)
                                 {
-                                    if (Convert.ToByte(conn.DeviceID) == Convert.ToByte(commandParams[0]))
+                                    if (conn.DeviceID == Convert.ToByte(commandParams[0]))
                                     {
                                         tmpConn = conn;
                                     }
@@ -807,7 +807,7 @@ namespace EvreTor
                                         bFound = false;
                                         foreach (ConnectionStructure conn in AVBOXTCPServer.TCPConnection.alActiveConnectionList)
                                         {
-                                            if (Convert.ToByte(conn.DeviceID) == Convert.ToByte(newID))
+                                            if (conn.DeviceID == Convert.ToByte(newID))
                                             {
                                                 bFound = true;
                                                 newID++;
@@ -930,7 +930,7 @@ namespace EvreTor
                                 bRemove = false;
                                 foreach (ConnectionStructure conn in AVBOXTCPServer.TCPConnection.alActiveConnectionList)
                                 {
-                                    if (Convert.ToByte(conn.DeviceID) == Convert.ToByte(thisDevice.DeviceID))
+                                    if (conn.DeviceID == thisDevice.DeviceID)
                                     {
                                         AVBOXTCPServer.TCPConnection.alActiveConnectionList.Remove(conn);
                                         bRemove = true;
@@ -963,11 +963,11 @@ namespace EvreTor
                         strResponse += String.Format("/{0}", ELSATRAProtocolStatus.GenerateChecksum(strResponse));
                         if (!AVBOXTCPServer.TCPConnection.SendResponse(strResponse, tsRequest.Connector))
                             break;
-                        System.Threading.Thread.Sleep(MAX_SEQUENCE);
+                        System.Threading.Thread.Sleep(10);
                         if (AVBOXTCPServer.TCPConnection.SendXMLDataSet(DataConnection.dsELSATRA, tsRequest.Connector))
                         {
                             //all data and media has been sent.
-                            System.Threading.Thread.Sleep(MAX_SEQUENCE);
+                            System.Threading.Thread.Sleep(10);
                             strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], SERVER_ID);
                         }
                         else
@@ -1046,16 +1046,16 @@ namespace EvreTor
                         strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:{5}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], strDevCategory, SERVER_ID);
                         break;
                     case "GET_DEVICE_TYPE_NAME":
-                        String strDevName = "UNKNOWN";
+                        String strDevTypeName = "UNKNOWN";
                         foreach (ConnectionStructure conn in AVBOXTCPServer.TCPConnection.alActiveConnectionList)
                         {
                             if (conn.DeviceID == Convert.ToByte(commandParams[0]))
                             {
-                                strDevName = conn.DeviceType;
+                                strDevTypeName = conn.DeviceType;
                                 break;
                             }
                         }
-                        strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:{5}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], strDevName, SERVER_ID);
+                        strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:{5}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], strDevTypeName, SERVER_ID);
                         break;
                     case "SET_DEVICE_NAME":
                         ConnectionStructure connSndName = new ConnectionStructure();
@@ -1072,8 +1072,7 @@ namespace EvreTor
                         AVBOXTCPServer.TCPConnection.alActiveConnectionList.Add(connSndName);
                         Global.DBlink.UpdateDeviceList(connSndName);
                         String strData3 = String.Format("{0}:{1}:{2}", strData[0], commandParams[0], commandParams[1]);
-                        String strResponse3 = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData3, SERVER_ID);
-                        strResponse = strResponse3;
+                        strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData3, SERVER_ID);
                         String strTmpResponse2 = String.Format("/{0}/{1}/{2}", SERVER_ID, SERVER_ID, "GET_AVAILABLE_DEVICES:");
                         new ELSATRAMessageHandler(strTmpResponse2, tsRequest.Connector);
                         break;
@@ -1092,8 +1091,7 @@ namespace EvreTor
                         AVBOXTCPServer.TCPConnection.alActiveConnectionList.Add(connSndFName);
                         Global.DBlink.UpdateDeviceList(connSndFName);
                         String strData4 = String.Format("{0}:{1}:{2}", strData[0], commandParams[0], commandParams[1]);
-                        String strResponse4 = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData4, SERVER_ID);
-                        strResponse = strResponse4;
+                        strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData4, SERVER_ID);
                         String strTmpResponse3 = String.Format("/{0}/{1}/{2}", SERVER_ID, SERVER_ID, "GET_AVAILABLE_DEVICES:");
                         new ELSATRAMessageHandler(strTmpResponse3, tsRequest.Connector);
                         break;
@@ -1112,8 +1110,7 @@ namespace EvreTor
                         AVBOXTCPServer.TCPConnection.alActiveConnectionList.Add(connSndType);
                         Global.DBlink.UpdateDeviceList(connSndType);
                         String strData5 = String.Format("{0}:{1}:{2}", strData[0], commandParams[0], commandParams[1]);
-                        String strResponse5 = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData5, SERVER_ID);
-                        strResponse = strResponse5;
+                        strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData5, SERVER_ID);
                         String strTmpResponse5 = String.Format("/{0}/{1}/{2}", SERVER_ID, SERVER_ID, "GET_AVAILABLE_DEVICES:");
                         new ELSATRAMessageHandler(strTmpResponse5, tsRequest.Connector);
                         break;
@@ -1132,8 +1129,7 @@ namespace EvreTor
                         AVBOXTCPServer.TCPConnection.alActiveConnectionList.Add(connSndLocation);
                         Global.DBlink.UpdateDeviceList(connSndLocation);
                         String strData6 = String.Format("{0}:{1}:{2}", strData[0], commandParams[0], commandParams[1]);
-                        String strResponse6 = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData6, SERVER_ID);
-                        strResponse = strResponse6;
+                        strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData6, SERVER_ID);
                         String strTmpResponse6 = String.Format("/{0}/{1}/{2}", SERVER_ID, SERVER_ID, "GET_AVAILABLE_DEVICES:");
                         new ELSATRAMessageHandler(strTmpResponse6, tsRequest.Connector);
                         break;
@@ -1152,8 +1148,7 @@ namespace EvreTor
                         AVBOXTCPServer.TCPConnection.alActiveConnectionList.Add(connSndDesc);
                         Global.DBlink.UpdateDeviceList(connSndDesc);
                         String strData7 = String.Format("{0}:{1}:{2}", strData[0], commandParams[0], commandParams[1]);
-                        String strResponse7 = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData7, SERVER_ID);
-                        strResponse = strResponse7;
+                        strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData7, SERVER_ID);
                         String strTmpResponse7 = String.Format("/{0}/{1}/{2}", SERVER_ID, SERVER_ID, "GET_AVAILABLE_DEVICES:");
                         new ELSATRAMessageHandler(strTmpResponse7, tsRequest.Connector);
                         break;
@@ -1172,8 +1167,7 @@ namespace EvreTor
                         AVBOXTCPServer.TCPConnection.alActiveConnectionList.Add(connSndCaps);
                         Global.DBlink.UpdateDeviceList(connSndCaps);
                         String strData8 = String.Format("{0}:{1}:{2}", strData[0], commandParams[0], commandParams[1]);
-                        String strResponse8 = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData8, SERVER_ID);
-                        strResponse = strResponse8;
+                        strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData8, SERVER_ID);
                         String strTmpResponse8 = String.Format("/{0}/{1}/{2}", SERVER_ID, SERVER_ID, "GET_AVAILABLE_DEVICES:");
                         new ELSATRAMessageHandler(strTmpResponse8, tsRequest.Connector);
                         break;
@@ -1192,8 +1186,7 @@ namespace EvreTor
                         AVBOXTCPServer.TCPConnection.alActiveConnectionList.Add(connSndIP);
                         Global.DBlink.UpdateDeviceList(connSndIP);
                         String strData9 = String.Format("{0}:{1}:{2}", strData[0], commandParams[0], commandParams[1]);
-                        String strResponse9 = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData9, SERVER_ID);
-                        strResponse = strResponse9;
+                        strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData9, SERVER_ID);
                         String strTmpResponse9 = String.Format("/{0}/{1}/{2}", SERVER_ID, SERVER_ID, "GET_AVAILABLE_DEVICES:");
                         new ELSATRAMessageHandler(strTmpResponse9, tsRequest.Connector);
                         break;
@@ -1259,16 +1252,16 @@ namespace EvreTor
                         strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:{5}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], strDescription, SERVER_ID);
                         break;
                     case "GET_DEVICE_NAME":
-                        String strDevTypeName = "UNKNOWN";
+                        String strDevName = "UNKNOWN";
                         foreach (ConnectionStructure conn in AVBOXTCPServer.TCPConnection.alActiveConnectionList)
                         {
                             if(conn.DeviceID == Convert.ToByte(commandParams[0]))
                             {
-                                strDevTypeName = conn.DeviceName;
+                                strDevName = conn.DeviceName;
                                 break;
                             }
                         }
-                        strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:{5}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], strDevTypeName, SERVER_ID);
+                        strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:{5}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], strDevName, SERVER_ID);
                         break;
                     case "GET_DEVICE_IP":
                         String strDevIP = "UNKNOWN";
@@ -1475,11 +1468,11 @@ namespace EvreTor
                                     }
                                 }
                                 strResponse = strListResponse;
-                                System.Threading.Thread.Sleep(MAX_SEQUENCE);
+                                System.Threading.Thread.Sleep(10);
                                 if (AVBOXTCPServer.TCPConnection.SendResponse(strResponse, tsRequest.Connector))
                                 {
                                     //all data and media has been sent.
-                                    System.Threading.Thread.Sleep(MAX_SEQUENCE);
+                                    System.Threading.Thread.Sleep(10);
                                     strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], SERVER_ID);
                                 }
                                 else
@@ -1546,7 +1539,7 @@ namespace EvreTor
                                 {
                                     metadataXML = GetMovieMetaData(tmpResponseList[0]);
                                     if (tmpResponseList[0].EndsWith("|"))
-                                        tmpResponseList[0] += GetCoverArtPath(tmpResponseList[0].Split('|')[2], WEB_ID_START);
+                                        tmpResponseList[0] += GetCoverArtPath(tmpResponseList[0].Split('|')[2], 100);
                                     tmpResponseList[0] += String.Format("|{0}", metadataXML);
                                 }
                                 foreach(String itm in tmpResponseList)
@@ -1554,11 +1547,11 @@ namespace EvreTor
                                     strListResponse += String.Format("{0}###MEDIA###", itm);
                                 }
                                 strResponse = strListResponse;
-                                System.Threading.Thread.Sleep(MAX_SEQUENCE);
+                                System.Threading.Thread.Sleep(10);
                                 if (AVBOXTCPServer.TCPConnection.SendResponse(strResponse, tsRequest.Connector))
                                 {
                                     //all data and media has been sent.
-                                    System.Threading.Thread.Sleep(MAX_SEQUENCE);
+                                    System.Threading.Thread.Sleep(10);
                                     strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], SERVER_ID);
                                 }
                                 else
@@ -1605,7 +1598,6 @@ namespace EvreTor
                             }
                             MediaUpdateList.Add(mediaType);
 
-                            String strPath = String.Empty;
                             foreach (String path in MediaPath[mediaType])
                             {
                                 tmpResponseList.AddRange(GetMediaList(strMsg, path, mediaType, listType));
@@ -1638,11 +1630,11 @@ namespace EvreTor
                                     strListResponse += String.Format("{0}###MEDIA###", itm);
                                 }
                                 strResponse = strListResponse;
-                                System.Threading.Thread.Sleep(MAX_SEQUENCE);
+                                System.Threading.Thread.Sleep(10);
                                 if (AVBOXTCPServer.TCPConnection.SendResponse(strResponse, tsRequest.Connector))
                                 {
                                     //all data and media has been sent.
-                                    System.Threading.Thread.Sleep(MAX_SEQUENCE);
+                                    System.Threading.Thread.Sleep(10);
                                     strResponse = String.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, SERVER_ID, strData[0], SERVER_ID);
                                 }
                                 else
@@ -1761,14 +1753,14 @@ namespace EvreTor
             foreach (String strTmpPath in strItemList)
             {
                 String[] strParts = Regex.Split(strTmpPath, "\\|");
-                String strArtPath = (mediaType.Equals("Picture")) ? string.Empty : GetCoverArtPath(mediaPath, strParts[1], WEB_ID_START);
+                String strArtPath = (mediaType.Equals("Picture")) ? string.Empty : GetCoverArtPath(mediaPath, strParts[1], 100);
                 strReturnList.Add(String.Format("{0}|{1}|{2}", strCommand, strTmpPath, strArtPath));
             }
             strFileList.Sort();
             foreach (String strTmpPath in strFileList)
             {
                 String[] strParts = Regex.Split(strTmpPath, "\\|");
-                String strArtPath = (mediaType.Equals("Picture")) ? string.Empty : GetCoverArtPath(strParts[1], WEB_ID_START);
+                String strArtPath = (mediaType.Equals("Picture")) ? string.Empty : GetCoverArtPath(strParts[1], 100);
                 strReturnList.Add(String.Format("{0}|{1}|{2}", "PLAY_MEDIA_PATH", strTmpPath, strArtPath));
             }
             return strReturnList;
@@ -1914,7 +1906,7 @@ namespace EvreTor
             String strMediaName = String.Empty;
             String strMediaPath = String.Empty;
             TmdbConfiguration config_result;
-            List<MovieResult> movies_upcoming_result = new List<MovieResult>();
+            List<MovieResult> movies_search_result = new List<MovieResult>();
             MovieResult result = new MovieResult();
             Dictionary<String, String> dictMetaData = new Dictionary<String, String>();
             Tmdb Tmdb_api = new Tmdb("YOUR_TMDB_API_KEY");
@@ -1962,8 +1954,8 @@ namespace EvreTor
                         {
                             if (MovieSearch.results.Count == 0 || MovieSearch.results == null)
                                 return string.Empty;
-                            movies_upcoming_result = new List<MovieResult>(MovieSearch.results);
-                            foreach (MovieResult movie in movies_upcoming_result)
+                            movies_search_result = new List<MovieResult>(MovieSearch.results);
+                            foreach (MovieResult movie in movies_search_result)
                             {
                                 Global.LogEntry.Write(String.Format("EvreTor.GetMovieMetaData(): Title found.  Set TMDb movie ID: {0}", TmdbMovieId));
                                 TmdbMovieId = movie.id;
@@ -2004,7 +1996,7 @@ namespace EvreTor
                 String strPosterId = string.Empty;
                 if (!File.Exists(strPosterFile))
                 {
-                    String strPosterSize = config_result.images.poster_sizes.Contains("w185") ? "w185" : config_result.images.poster_sizes[((Int16)(config_result.images.poster_sizes.Count / 2))];
+                    String strPosterSize = config_result.images.poster_sizes.Contains("w185") ? "w185" : config_result.images.poster_sizes[config_result.images.poster_sizes.Count / 2];
                     String strPosterBaseUrl = Path.Combine(config_result.images.base_url, strPosterSize);
                     if (dictMetaData.ContainsKey("PosterID"))
                     {
@@ -2295,7 +2287,7 @@ namespace EvreTor
 		    {
                 List<String> tmpList = new List<String>();
                 List<String> tmpAll = new List<String>();
-                List<String>  evenList = new List<String>();
+                List<String>  sortList = new List<String>();
         	    
                 DateTime dtStarted = DateTime.Now; // time starting.
                 tmpAll.AddRange(Directory.GetFiles(rootDirectory, "*.*", SearchOption.AllDirectories));
@@ -2329,10 +2321,10 @@ namespace EvreTor
                     length = item.LastIndexOf(".") - startPos;
                     displayName = item.Substring(startPos, length);
                     itemName    = item.Substring(startPos);
-                    evenList.Add(String.Format("{0}\u007c{1}\u007c{2}", itemName, displayName, item));
+                    sortList.Add(String.Format("{0}\u007c{1}\u007c{2}", itemName, displayName, item));
                 }
-                evenList.Sort();
-                foreach(String item in evenList)
+                sortList.Sort();
+                foreach(String item in sortList)
                 { 
                     String[] s = Regex.Split(item, "\\u007c");
 			        tmpMessage.Data.Add(new FileListMessage.FileItem(s[2], s[1], s[0]));
@@ -2360,7 +2352,7 @@ namespace EvreTor
             }
             catch (Exception e)
             {
-                SplashScreen.SetStatus(e.Message.ToString());
+                SplashScreen.SetStatus(e.Message);
             }
         }
 

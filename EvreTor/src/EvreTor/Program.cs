@@ -17,7 +17,6 @@ namespace EvreTor
 		[STAThread]
 		static void Main(string[] args)
 		{
-			Assembly execAssembly = Assembly.GetExecutingAssembly();
 			appGuid				  = typeof(Program).GUID.ToString();
 
 			System.Threading.Mutex mutex = new System.Threading.Mutex(false, @"Global\" + appGuid);
@@ -114,7 +113,7 @@ namespace EvreTor
 			}
 			else
 			{
-				if (Convert.ToByte(tsMessage.Status) == 0)
+				if (Convert.ToByte(tsMessage.Status) == ELSATRAProtocolStatus.STATUS_SUCCESS)
 				{
 					new ELSATRAResponseHandlerIn(strMessage, ref tsMessage, connector);
 				}
