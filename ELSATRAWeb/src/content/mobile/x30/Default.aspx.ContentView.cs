@@ -32,14 +32,14 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
         String[] aPath = Path.GetDirectoryName(pageMenu[idx].MediaItems[key].Path).Split('\\');
         // A path with a single folder segment gives an empty title, and that lone segment becomes
         // the subtitle.
-        String strSongTitle = aPath.Length >= 2 ? aPath[aPath.Length -1] : String.Empty;
-        String strAlbumTitle = aPath.Length >= 2 ? aPath[aPath.Length - 2] : aPath[0];
+        String strFolderTitle = aPath.Length >= 2 ? aPath[aPath.Length -1] : String.Empty;
+        String strParentFolderTitle = aPath.Length >= 2 ? aPath[aPath.Length - 2] : aPath[0];
 
-        CreateMediaContentHeader(strSongTitle, strAlbumTitle);
+        CreateMediaContentHeader(strFolderTitle, strParentFolderTitle);
 
         // Each thumbnail container gets the ID "divImg_" plus a counter starting at 3000. The
         // counter goes up by one per item, so IDs stay unique within the gallery.
-        int l = 3000;
+        int divIndex = 3000;
         foreach (KeyValuePair<string, string> Item in pageMenu[idx].ButtonItems)
         {
             string filename = Path.GetFileName(pageMenu[idx].MediaItems[Item.Key].Path);
@@ -47,7 +47,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
             divImgDescContainer.Attributes.Add("class", "imageViewer");
 
             HtmlGenericControl divImgContainer = new HtmlGenericControl("div");
-            divImgContainer.ID = "divImg_" + l;
+            divImgContainer.ID = "divImg_" + divIndex;
 
             HtmlGenericControl divImgAnchor = new HtmlGenericControl("a");
             // The full-size request is bounded by the larger screen side taken from session. Both
@@ -78,7 +78,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
             divImgContainer.Controls.Add(divImgDesc);
             divImgDescContainer.Controls.Add(divImgContainer);
             contentArea.Controls.Add(divImgDescContainer);
-            l++;
+            divIndex++;
         }
     }
 
@@ -93,8 +93,6 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
                                 (pageDevice != null ? pageDevice.DeviceID.ToString() : "null")));
         }
 
-        // The value is read here but never used by the header layout.
-        Int32 idx = pageMenu.Count;
         
         HtmlGenericControl divContainer = new HtmlGenericControl("div");
         divContainer.Attributes.Add("class", "contentHeader");
@@ -182,9 +180,9 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
         }
 
 
-        HtmlGenericControl ubul = new HtmlGenericControl("ul");
-        ubul.Style.Add(HtmlTextWriterStyle.Display, "none");
-        ubul.ID = String.Format("sub_{0}", key);
+        HtmlGenericControl subList = new HtmlGenericControl("ul");
+        subList.Style.Add(HtmlTextWriterStyle.Display, "none");
+        subList.ID = String.Format("sub_{0}", key);
         string[] items = new string[0];
         // For playlists, ButtonDesc holds the comma-separated item names. Each name becomes a
         // hidden sub-list row that ShowItems toggles. This branch reads ButtonDesc[key] directly,
@@ -204,7 +202,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
                 spanSubDesc.Style.Add(HtmlTextWriterStyle.FontWeight, "bold");
                 spanSubDesc.InnerText = item;
                 subli.Controls.Add(spanSubDesc);
-                ubul.Controls.Add(subli);
+                subList.Controls.Add(subli);
             }
         }
 
@@ -266,7 +264,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
 
         HtmlGenericControl li = new HtmlGenericControl("li");
         li.ID = "li_" + key;
-        li.Attributes.Add("value", key.ToString());
+        li.Attributes.Add("value", key);
 
         bool bNext = true;
         // In the music view, a song already in the selected device's queue is marked with the
@@ -312,7 +310,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
         // entries never carry an empty hidden list.
         if (items.Length > 0)
         {
-            li.Controls.Add(ubul);
+            li.Controls.Add(subList);
         }
         return li;
     }
@@ -343,7 +341,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
         if (MetaDataList != null)
             TmdbID = MetaDataList["TmdbID"];
         else
-            TmdbID = Generate.RandomAlphaNumeric(15).ToString();
+            TmdbID = Generate.RandomAlphaNumeric(15);
 
         if(!String.IsNullOrEmpty(pageMenu[menuIndex].MediaItems[key].CoverArtPath))
             ArtFilename = Path.GetFileName(pageMenu[menuIndex].MediaItems[key].CoverArtPath);
@@ -417,8 +415,8 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
             elementActors.InnerText = String.Format("{0}:  {1}", "Starring", MetaDataList["Actors"]);
             divmdcontainer.Controls.Add(elementActors);
 
-            HtmlGenericControl elementTailer = new HtmlGenericControl("p");
-            elementTailer.InnerText = "Trailer: ";
+            HtmlGenericControl elementTrailer = new HtmlGenericControl("p");
+            elementTrailer.InnerText = "Trailer: ";
 
             LinkButton elementButton = new LinkButton();
             elementButton.ID = "lbTrailer";
@@ -444,8 +442,8 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
                 elementButton.Click += new EventHandler(Trailer_Click);
             }
             elementButton.Text = HttpUtility.HtmlEncode(TrailerUrl);
-            elementTailer.Controls.Add(elementButton);
-            divmdcontainer.Controls.Add(elementTailer);
+            elementTrailer.Controls.Add(elementButton);
+            divmdcontainer.Controls.Add(elementTrailer);
 
      
         }
@@ -494,7 +492,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
 
 
         HtmlGenericControl li = new HtmlGenericControl("li");
-        li.Attributes.Add("value", key.ToString());
+        li.Attributes.Add("value", key);
         li.Controls.Add(linkbutton);
 
         HtmlGenericControl ul = new HtmlGenericControl("ul");
@@ -522,8 +520,6 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
         }
 
 
-        // The element names appended here are never read.
-        StringBuilder output = new StringBuilder();
         Dictionary<string, string> metadataList = new Dictionary<string, string>();
         using (XmlReader reader = XmlReader.Create(new StringReader(strXML)))
         {
@@ -533,7 +529,6 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
                 switch (reader.NodeType)
                 {
                     case XmlNodeType.Element:
-                        output.Append(reader.Name);
                         name = reader.Name;
                         break;
                     case XmlNodeType.Text:
