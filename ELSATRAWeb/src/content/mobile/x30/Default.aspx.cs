@@ -85,7 +85,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, IRequiresSessi
                 // 32767 ms and a reading of 0 divides by zero; either lands in the catch below and
                 // resets the connection.
                 if ((jsonReturnList != null) && (jsonReturnList.ContainsKey("Milliseconds")))
-                    Session["ConnectionSpeed"] = Math.Round((double)(8394072.0 / ((Convert.ToInt16(jsonReturnList["Milliseconds"]) / 1000.00))), 0);
+                    Session["ConnectionSpeed"] = Math.Round(8394072.0 / (Convert.ToInt16(jsonReturnList["Milliseconds"]) / 1000.00), 0);
 
                 // CLEAN UP
                 // REMOVE DEVICE STREAMS
@@ -525,9 +525,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, IRequiresSessi
         int p = pageMenu.Count - 1;
 
         HtmlGenericControl buttonMenu = new HtmlGenericControl("ul");
-        string buttonName = string.Empty, buttonCommand = string.Empty, buttonResponse = string.Empty, playButtonName = string.Empty;
-        bool isPostback = IsPostBack;
-        string postEventID = Request.Params.Get(postEventSourceID);
+        string buttonCommand = string.Empty, playButtonName = string.Empty;
 
         buttonMenu.ID = "buttonMenu";
 
@@ -541,8 +539,6 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, IRequiresSessi
                 {
                     mediaRecord = pageMenu[p].MediaItems[kvp.Key];
                     buttonCommand = mediaRecord.Command;
-                    buttonResponse = mediaRecord.Path;
-                    buttonName = mediaRecord.DisplayName;
                 }
 
                 buttonMenu.Controls.Add(GetMenuButton(p, kvp.Key));
