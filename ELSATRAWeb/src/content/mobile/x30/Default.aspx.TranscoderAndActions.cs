@@ -81,11 +81,11 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
         // Get the OperatingSystem
         int indx = Request.UserAgent.IndexOf("(") + 1;
         int fin = Request.UserAgent.IndexOf(")");
-        String so = (fin > indx) ? Request.UserAgent.Substring(indx, fin - indx) : Request.UserAgent;
-        if(so.ToUpper().Contains("ANDROID"))
+        String osInfo = (fin > indx) ? Request.UserAgent.Substring(indx, fin - indx) : Request.UserAgent;
+        if(osInfo.ToUpper().Contains("ANDROID"))
         {
             platformInfo.Browser = "Android";
-            string[] userinfo = Regex.Split(so, ";");
+            string[] userinfo = Regex.Split(osInfo, ";");
             foreach (var userKeyString in userinfo)
             {
                 if (userKeyString.ToUpper().Contains("ANDROID"))
@@ -103,11 +103,11 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
                 }
             }
         }
-        else if (so.ToUpper().Contains("MSIE"))
+        else if (osInfo.ToUpper().Contains("MSIE"))
         {
             platformInfo.Browser = "Windows";
         }
-        else if (so.ToUpper().Contains("IPHONE") || platformInfo.Browser.ToUpper().Contains("IPX"))
+        else if (osInfo.ToUpper().Contains("IPHONE") || platformInfo.Browser.ToUpper().Contains("IPX"))
         {
             platformInfo.Browser = "iOS";
             Session["VideoFormat"] = "M2TS";
@@ -341,7 +341,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
         Global.LogEntry.Write(string.Format("MobileDevice_Default.Media_List_Click(): Entered Command={0}", prmCommand));
 
         string prmRequest = "/" + pageSelectedDevice.DeviceID.ToString() + ":" + pageDevice.DeviceID.ToString() + "/" + prmSeqno + "/" + prmCommand + ":" + prmDisplayName + ":";
-        ELSATRARequestHandlerOut request = new ELSATRARequestHandlerOut(prmRequest);
+        new ELSATRARequestHandlerOut(prmRequest);
         UpdatePageItems();
     }
 
@@ -349,14 +349,12 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
     {
         MethodBase method;
         if (bTrace) { method = System.Reflection.MethodBase.GetCurrentMethod(); Trace(string.Format("{0}(): {1} ({2})", method.Name, (null != pageDevice) ? pageDevice.DeviceName : "null", (null != pageDevice) ? pageDevice.DeviceID.ToString() : "null")); }
-        ImageMap thisButton = (ImageMap)sender;
         string remoteKey = e.PostBackValue;
         if (remoteKey != "ELSATRA")
         {
             string prmSeqno = ELSATRARequestHandlerOut.GetNextRequestSequenceID();
-            string prmDisplayName = "";
-            string prmRequest = "/" + pageSelectedDevice.DeviceID.ToString() + ":" + pageDevice.DeviceID.ToString() + "/" + prmSeqno + "/" + remoteKey + ":" + prmDisplayName;
-            ELSATRARequestHandlerOut request = new ELSATRARequestHandlerOut(prmRequest);
+            string prmRequest = "/" + pageSelectedDevice.DeviceID.ToString() + ":" + pageDevice.DeviceID.ToString() + "/" + prmSeqno + "/" + remoteKey + ":";
+            new ELSATRARequestHandlerOut(prmRequest);
         }
         else
         {
@@ -372,7 +370,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
         string prmSeqno = ELSATRARequestHandlerOut.GetNextRequestSequenceID();
 
         string prmRequest = "/" + pageSelectedDevice.DeviceID.ToString() + ":" + pageDevice.DeviceID.ToString() + "/" + prmSeqno + "/" + prmCommand + ":" + url + ":";
-        ELSATRARequestHandlerOut request = new ELSATRARequestHandlerOut(prmRequest);
+        new ELSATRARequestHandlerOut(prmRequest);
 
 
     }
@@ -391,7 +389,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
             string prmSeqno = ELSATRARequestHandlerOut.GetNextRequestSequenceID();
 
             string prmRequest = "/" + pageSelectedDevice.DeviceID.ToString() + ":" + pageDevice.DeviceID.ToString() + "/" + prmSeqno + "/" + prmCommand + ":" + url + ":";
-            ELSATRARequestHandlerOut request = new ELSATRARequestHandlerOut(prmRequest);
+            new ELSATRARequestHandlerOut(prmRequest);
             GenerateJSONResponse("Popup", "The Url was sent successfully");
         }
         else
@@ -570,7 +568,6 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
 
         Global.LogEntry.Write(string.Format("MobileDevice_Default.Send_Text_Click(): Entered "));
 
-        Button btnSendButton = (Button)sender;
         string txtSendText = GetTextControlValue("txtSendText", contentArea);
         
         SendTextMessage(pageSelectedDevice.DeviceID, txtSendText);
@@ -586,12 +583,12 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
         Global.LogEntry.Write(string.Format("MobileDevice_Default.View_Message_Click(): Entered "));
         
         LinkButton thisButton = (LinkButton)sender;
-        string buttonID = thisButton.Text;
-        if (buttonID.ToUpper().Contains("VIEW MEDIA MESSAGES"))
+        string buttonText = thisButton.Text;
+        if (buttonText.ToUpper().Contains("VIEW MEDIA MESSAGES"))
         {
             Load_Media_Message_List_Menu();
         }
-        else if(buttonID.ToUpper().Contains("VIEW TEXT MESSAGES"))
+        else if(buttonText.ToUpper().Contains("VIEW TEXT MESSAGES"))
         {
             Load_Text_Message_List_Menu();
         }
@@ -608,17 +605,14 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
         string buttonID = thisButton.ID.Replace("MEDIA_MESSAGE_", "");
         byte thisIndex = Convert.ToByte(buttonID);
 
-        LinkButton thisMedia = (LinkButton)sender;
-        string tmpMediaID = thisMedia.ID.Replace("MEDIA_MESSAGE_", "");
-
         MediaInfoType newMedia = new MediaInfoType();
         List<MediaQItem> newList = new List<MediaQItem>(Global.MediaInfo[pageDevice.DeviceID].MediaQueue);
         int pageIndex = pageMenu.Count - 1;  // Save the previous page for the return button. 
 
         newMedia.Command = "PLAY_MEDIA_PATH";
-        if (newList.Count > Convert.ToByte(tmpMediaID))
+        if (newList.Count > thisIndex)
         {
-            newMedia.DisplayName = newList[Convert.ToByte(tmpMediaID)].Name;
+            newMedia.DisplayName = newList[thisIndex].Name;
             newMedia.Path = Session["AudioPlaylistPath"].ToString();
         }
 
@@ -631,11 +625,11 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
         MobileMediaItem itemPane = new MobileMediaItem();
         if ((string)Session["Platform"] != "iPx")
         {
-            itemPane.InitAudioItem_JWPlayer(thisMedia.ID, buttonID, newMedia, screenHeight, newList.Count);
+            itemPane.InitAudioItem_JWPlayer(thisButton.ID, buttonID, newMedia, screenHeight, newList.Count);
         }
         else
         {
-            itemPane.InitAudioItem(thisMedia.ID, newMedia, screenHeight);
+            itemPane.InitAudioItem(thisButton.ID, newMedia, screenHeight);
         }
         tblContent.Rows.Add(itemPane.TRItem);
         Global.LogEntry.Write(string.Format("MobileDevice_Default.Media_Message_Click(): ImageUrl=\r\n{0}", itemPane.TRItem.ToString()));
@@ -675,7 +669,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
                 string prmCommand = "PLAY_MEDIA_PATH";
                 string prmSeqno = ELSATRARequestHandlerOut.GetNextRequestSequenceID();
                 string prmRequest = "/" + pageSelectedDevice.DeviceID.ToString() + ":" + pageDevice.DeviceID.ToString() + "/" + prmSeqno + "/" + prmCommand + ":" + mediaItem.Path + ":";
-                ELSATRARequestHandlerOut request = new ELSATRARequestHandlerOut(prmRequest);
+                new ELSATRARequestHandlerOut(prmRequest);
             }
         }
         catch (Exception ex)
