@@ -34,8 +34,6 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
 
         List<Global.MediaQItem> mediaQueue = new List<Global.MediaQItem>(Global.MediaInfo[pageDevice.DeviceID].MediaQueue);
         Dictionary<string, Global.MediaInfoType> tempMediaList = new Dictionary<string, Global.MediaInfoType>();
-        Global.MediaInfoType currentMedia = new Global.MediaInfoType();
-        string currentJSReturn = JSReturn.Value;
         int updateItemIndex;
 
         // If an audio item is removed, remove it from the selected list as well
@@ -88,8 +86,6 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
 
         List<Global.MediaQItem> mediaQueue = new List<Global.MediaQItem>(Global.MediaInfo[pageDevice.DeviceID].MediaQueue);
         Dictionary<string, Global.MediaInfoType> tempMediaList = new Dictionary<string, Global.MediaInfoType>();
-        Global.MediaInfoType currentMedia = new Global.MediaInfoType();
-        string currentJSReturn = JSReturn.Value;
         JavaScriptSerializer jSerializer = new JavaScriptSerializer();
         // JSReturn.Value must be a JSON object of string values, such as {"CurrentItemIndex":"2"}.
         // Empty input gives null and skips the position logic.
@@ -181,8 +177,8 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
             Trace(string.Format("{0}(): {1} ({2})", thisMethod.Name, pageDevice != null ? pageDevice.DeviceName : "null", pageDevice != null ? pageDevice.DeviceID.ToString() : "null"));
         }
 
-        string localPAD = Path.Combine(Global.COMMON_APP_PATH, "playlists");
-        string currentPlaylist = Path.Combine(localPAD, Global.MediaInfo[pageDevice.DeviceID].XmlPlaylistName);
+        string playlistFolder = Path.Combine(Global.COMMON_APP_PATH, "playlists");
+        string currentPlaylist = Path.Combine(playlistFolder, Global.MediaInfo[pageDevice.DeviceID].XmlPlaylistName);
 
         XmlWriterSettings writerSettings = new XmlWriterSettings();
         writerSettings.NewLineOnAttributes = true;
@@ -228,8 +224,8 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
         // XmlPlaylistName value, so music and video playlists for a device do not overwrite each
         // other.
         string playlistFile = string.Format("{0}_{1}", Global.MediaInfo[pageDevice.DeviceID].MediaType.ToUpper(), Global.MediaInfo[pageDevice.DeviceID].XmlPlaylistName);
-        string localPAD = Path.Combine(Global.COMMON_APP_PATH, "playlists");
-        string currentPlaylist = Path.Combine(localPAD, playlistFile);
+        string playlistFolder = Path.Combine(Global.COMMON_APP_PATH, "playlists");
+        string currentPlaylist = Path.Combine(playlistFolder, playlistFile);
 
         // The old file's channel link (its share link once shared) is read before Save replaces the
         // file and is kept. It is empty when no file exists yet or when it cannot be read.
@@ -295,8 +291,8 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
         // ffmpegID. The ID must exist in ActiveStreams.
         string playbackPath = Context.Server.MapPath(Global.STREAM_URL + @"/" + Path.GetFileName(Global.ActiveStreams[ffmpegID].Transcoder.OutputVideo.VideoPath));
         string playlistFile = string.Format("{0}_{1}", Global.MediaInfo[pageDevice.DeviceID].MediaType.ToUpper(), Global.MediaInfo[pageDevice.DeviceID].XmlPlaylistName);
-        string localPAD = Path.Combine(Global.COMMON_APP_PATH, "playlists");
-        string currentPlaylist = Path.Combine(localPAD, playlistFile);
+        string playlistFolder = Path.Combine(Global.COMMON_APP_PATH, "playlists");
+        string currentPlaylist = Path.Combine(playlistFolder, playlistFile);
 
         string handlerFolder = "VideoHandler";
         XNamespace media = "http://search.yahoo.com/mrss/";
@@ -347,13 +343,9 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
     /// </summary>
     private void GenerateJPlayerPlaylist(int itemNum)
     {
-        string mediaType = Global.MediaInfo[pageDevice.DeviceID].MediaType.ToUpper();
-
         string playlistFile = string.Format("{0}_{1}", Global.MediaInfo[pageDevice.DeviceID].MediaType.ToUpper(), Global.MediaInfo[pageDevice.DeviceID].XmlPlaylistName);
-        string localPAD = Path.Combine(Global.COMMON_APP_PATH, "playlists");
-        string currentPlaylist = Path.Combine(localPAD, playlistFile);
-
-        string currentLink = GetXMLElement(currentPlaylist, "link");
+        string playlistFolder = Path.Combine(Global.COMMON_APP_PATH, "playlists");
+        string currentPlaylist = Path.Combine(playlistFolder, playlistFile);
 
         GetRSSPlaylistItems(currentPlaylist, itemNum);
 
@@ -423,11 +415,11 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
         Dictionary<string, Global.MediaInfoType> retMediaList = new Dictionary<string, Global.MediaInfoType>();
         // Only the file name is taken from the session value, so the file is always looked up in
         // the playlists folder.
-        string localPAD = Path.Combine(Path.Combine(Global.COMMON_APP_PATH, "playlists"), Path.GetFileName((string)Session["AudioPlaylistPath"]));
+        string playlistPath = Path.Combine(Path.Combine(Global.COMMON_APP_PATH, "playlists"), Path.GetFileName((string)Session["AudioPlaylistPath"]));
 
-        if (File.Exists(localPAD))
+        if (File.Exists(playlistPath))
         {
-            XElement playlistRSS = XElement.Load(localPAD);
+            XElement playlistRSS = XElement.Load(playlistPath);
             if (playlistRSS != null)
             {
                 var query = playlistRSS.Descendants("item");
@@ -557,7 +549,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
                     // The player's media key for WebM video is webmv, not the file extension.
                     extName = (extName.Equals("webm")) ? "webmv" : extName;
                     mediaItem.Add(extName, mediaRequest);
-                    mediaItem.Add("itemnum", itemIndex.ToString());
+                    mediaItem.Add("itemnum", itemIndex);
                     // The item number must parse as a 16-bit integer, otherwise Convert throws.
                     mediaItemIndex = Convert.ToInt16(itemIndex);
                     if (addItemNum.Equals(0) || addItemNum.Equals(mediaItemIndex))
@@ -651,7 +643,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
         requestPacket = string.Format(@"/{0}/{1}/{2}:{3}", pageSelectedDevice.DeviceID.ToString(), requestPacketID, currentMediaCMD, currentMediaArgs);
         pageRequestOutBucket.Add(requestPacket);
 
-        ELSATRARequestHandlerOut currentRequest = new ELSATRARequestHandlerOut(requestPacket);
+        new ELSATRARequestHandlerOut(requestPacket);
 
 
         // 2. Get Current Media Type
@@ -661,7 +653,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
         requestPacket = string.Format(@"/{0}/{1}/{2}:{3}", pageSelectedDevice.DeviceID.ToString(), requestPacketID, currentMediaCMD, currentMediaArgs);
         pageRequestOutBucket.Add(requestPacket);
 
-        currentRequest = new ELSATRARequestHandlerOut(requestPacket);
+        new ELSATRARequestHandlerOut(requestPacket);
 
 
         // 3. Get Media Position
@@ -671,7 +663,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
         requestPacket = string.Format(@"/{0}/{1}/{2}:{3}", pageSelectedDevice.DeviceID.ToString(), requestPacketID, currentMediaCMD, currentMediaArgs);
         pageRequestOutBucket.Add(requestPacket);
 
-        currentRequest = new ELSATRARequestHandlerOut(requestPacket);
+        new ELSATRARequestHandlerOut(requestPacket);
 
 
         // 4. Get Current Volume Level
@@ -681,7 +673,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
         requestPacket = string.Format(@"/{0}/{1}/{2}:{3}", pageSelectedDevice.DeviceID.ToString(), requestPacketID, currentMediaCMD, currentMediaArgs);
         pageRequestOutBucket.Add(requestPacket);
 
-        currentRequest = new ELSATRARequestHandlerOut(requestPacket);
+        new ELSATRARequestHandlerOut(requestPacket);
 
 
         // 5. Get Current Disc Playback Info
@@ -691,7 +683,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page, System.Web.Ses
         requestPacket = string.Format(@"/{0}/{1}/{2}:{3}", pageSelectedDevice.DeviceID.ToString(), requestPacketID, currentMediaCMD, currentMediaArgs);
         pageRequestOutBucket.Add(requestPacket);
 
-        currentRequest = new ELSATRARequestHandlerOut(requestPacket);
+        new ELSATRARequestHandlerOut(requestPacket);
 
         Session["RequestOutBucket"] = pageRequestOutBucket;
 
