@@ -95,7 +95,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
 
                         if (pageMediaSelected.ContainsKey(pageSelectedDevice.DeviceID))
                         {
-                            ResetPlaylist(); ;
+                            ResetPlaylist();
                         }
                         break;
                     default:
@@ -164,7 +164,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
                     requestid, 
                     command,
                     path);
-                ELSATRARequestHandlerOut worker1 = new ELSATRARequestHandlerOut(req);
+                new ELSATRARequestHandlerOut(req);
                 Page.MaintainScrollPositionOnPostBack = true;
                 GenerateJSONResponse("ScrollTop", "False");
                 UpdatePageItems();
@@ -329,14 +329,12 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
         //   Update the transcode media if this is a new song, transcoding, ffmpeg process, set the CAB for the player
         //     Update music in CAB, media type; scroll top; refresh page objects on page.
         UpdateXMLPlaylist(ffmpegPID);
-        // Get the song index in the video array to push into the playlist
-        string playlistFile = Path.Combine(Path.Combine(Global.COMMON_APP_PATH, "playlists"), Path.GetFileName((string)Session["AudioPlaylistPath"]));
         GenerateJSONResponse("jp_Load", String.Format("{0}/{1}?cache={2}", Page.ResolveUrl("~/playlists"), Path.GetFileName((string)Session["AudioPlaylistPath"]), Generate.RandomAlphaNumeric(5)));
         GenerateJSONResponse("jp_MediaType", Global.MediaInfo[pageDevice.DeviceID].MediaType.ToUpper());
         //  Use jp_Add, jPlayer should refresh using playlist Cache
         GenerateJPlayerPlaylist(0);
-        GenerateJSONResponse("VideoWidth", Path.GetFileName((Global.ActiveStreams[ffmpegPID].Transcoder.OutputVideo.Width).ToString()));
-        GenerateJSONResponse("VideoHeight", Path.GetFileName((Global.ActiveStreams[ffmpegPID].Transcoder.OutputVideo.Height).ToString()));
+        GenerateJSONResponse("VideoWidth", Global.ActiveStreams[ffmpegPID].Transcoder.OutputVideo.Width.ToString());
+        GenerateJSONResponse("VideoHeight", Global.ActiveStreams[ffmpegPID].Transcoder.OutputVideo.Height.ToString());
         GenerateJSONResponse("jp_SetPlayerView", "1");
     }
 
@@ -676,7 +674,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
         string processName = @"ffmpeg-ELSATRA";
         var possibleProcesses = Process.GetProcessesByName(processName);
         LogEntry.Write(String.Format("MobileDevice_Default.RemoveOrphanedProcesses(): {0} process found with name: {1}",
-            possibleProcesses.Count().ToString(), processName.ToString()));
+            possibleProcesses.Count().ToString(), processName));
         foreach (var possibleMatch in possibleProcesses)
         {
             Process parentProcess = ParentProcessUtilities.GetParentProcess(possibleMatch.Id);
