@@ -149,7 +149,6 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
 
         LinkButton objBtn = (LinkButton)sender;
         string strSortType = string.Empty;
-        string strSortID = objBtn.ID;
         string strSortText = objBtn.Text;
 
         strSortType = pageMediaSort[strSortText];
@@ -603,7 +602,6 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
         }
 
         Global.LogEntry.Write(string.Format("MobileDevice_Default.Device_Info_Click() Entered: "));
-        LinkButton objBtn = (LinkButton)sender;
         // Root_Click acts on the labels it knows ("Media Status"); the other rows only show values.
         Root_Click(sender, e);
     }
@@ -627,7 +625,6 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
         // Uses the pageMenu already loaded; this handler does not reload it from the session.
         int iCount = pageMenu.Count - 1;
         string strButton = pageMenu[iCount].ButtonItems[strID];
-        string strMenuType = string.Empty;
         string strRequestID = string.Empty;
         string strCommand = string.Empty;
         string strOutMediaLists = string.Empty;

@@ -337,8 +337,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
         // The root menu starts a fresh menu stack, so everything pushed before it is dropped.
         pageMenu = new List<Global.MenuItem>();
         
-        ArrayList alMenuItems = new ArrayList();
-        alMenuItems = Global.DBlink.GetColumnData("iPhoneCommands", "Command");
+        ArrayList alMenuItems = Global.DBlink.GetColumnData("iPhoneCommands", "Command");
         Global.LogEntry.Write(string.Format("MobileDevice_Default.Load_Root_Menu(): alMenuItems={0} items", alMenuItems.Count));
 
         Dictionary<string, string> dictCmdText = new Dictionary<string, string>();
@@ -413,8 +412,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
             Trace(string.Format("{0}(): {1} ({2})", currentMethod.Name, pageDevice != null ? pageDevice.DeviceName : "null", (pageDevice != null) ? pageDevice.DeviceID.ToString() : "null"));
         }
         Global.LogEntry.Write(string.Format("MobileDevice_Default.Load_Root_Menu(): selectedDeviceID={0}", pageSelectedDevice.DeviceID.ToString()));
-        ArrayList alMenuItems = new ArrayList();
-        alMenuItems = Global.DBlink.GetColumnData("iPhoneCommands", "Command");
+        ArrayList alMenuItems = Global.DBlink.GetColumnData("iPhoneCommands", "Command");
         Global.LogEntry.Write(string.Format("MobileDevice_Default.Load_Root_Menu(): alMenuItems={0} items", alMenuItems.Count));
         string strDeviceType = pageSelectedDevice.DeviceType ?? "Web Controller";
         if (strDeviceType.ToUpper() == "XBOX360") strDeviceType = "Media Center";
