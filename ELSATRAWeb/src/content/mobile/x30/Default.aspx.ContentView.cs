@@ -140,7 +140,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
         // something fills the second line, so the row keeps its normal height.
         bool img = false;
         bool pDesc = false;
-        string pTitle = String.Empty;
+        string itemCountPrefix = String.Empty;
 
 
         LinkButton linkbutton = new LinkButton();
@@ -192,7 +192,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
             pageMenu[menuIndex].MediaItems[key].Command.Equals("BROWSE_PLAYLIST_LIST"))
         {
             items = Regex.Split(pageMenu[menuIndex].ButtonDesc[key], ",");
-            pTitle = String.Format("{0} items: ", items.Length);
+            itemCountPrefix = String.Format("{0} items: ", items.Length);
             foreach (string item in items)
             {
                 HtmlGenericControl subli = new HtmlGenericControl("li");
@@ -220,7 +220,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
             if (!String.IsNullOrEmpty(pageMenu[menuIndex].ButtonDesc[key]))
             {
                 HtmlGenericControl pDescription = new HtmlGenericControl("p");
-                pDescription.InnerText = pTitle + pageMenu[menuIndex].ButtonDesc[key];
+                pDescription.InnerText = itemCountPrefix + pageMenu[menuIndex].ButtonDesc[key];
                 leftContents.Controls.Add(pDescription);
                 pDesc = true;
             }

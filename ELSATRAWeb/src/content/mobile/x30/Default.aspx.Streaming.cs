@@ -116,7 +116,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
             {
                 try
                 {
-                    HtmlGenericControl tc = (HtmlGenericControl)targetControl;
+                    HtmlGenericControl listItem = (HtmlGenericControl)targetControl;
                     // Item button is queued for client.
                     //    See if its already in the list of selected items.  If already there,
                     //      toggle the button.  If not already selected, add it.
@@ -127,13 +127,13 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
                         // is why IndexOf on it still finds the item further down.
                         if (pageMediaSelected[pageSelectedDevice.DeviceID].Contains(mitem))
                         { //If item is selected, unselect for queue
-                            tc.Attributes.Remove("class");
+                            listItem.Attributes.Remove("class");
                             isSelected = false;
                         }
                         else
                         {
                             // Item is not found for the selected device.  Add it to the selected device's queue
-                            tc.Attributes.Add("class", "queue");
+                            listItem.Attributes.Add("class", "queue");
                             pageMediaSelected[pageSelectedDevice.DeviceID].Add(mitem);
                             Session["MediaSelected"] = pageMediaSelected;
                         }
@@ -142,7 +142,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
                     {
                         // No items are in the selected device's queue.  Add the item to the selected device's queue.
                         //   This does not exist in the target client's queue.
-                        tc.Attributes.Add("class", "queue");
+                        listItem.Attributes.Add("class", "queue");
                         //   Add a new entry in the Media Selected dictionary for this device.
                         pageMediaSelected.Add(pageSelectedDevice.DeviceID, new List<MediaInfoType>());
                         pageMediaSelected[pageSelectedDevice.DeviceID].Add(mitem);
@@ -219,17 +219,17 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
                         else
                         {
                             // Add Song jp_Add
-                            int x = pageMediaSelected[pageSelectedDevice.DeviceID].Count - 1;
-                            jsonResponseList.Add("jp_Add", x.ToString());
-                            GenerateJPlayerPlaylist(x);
+                            int playlistIndex = pageMediaSelected[pageSelectedDevice.DeviceID].Count - 1;
+                            jsonResponseList.Add("jp_Add", playlistIndex.ToString());
+                            GenerateJPlayerPlaylist(playlistIndex);
 
                         }
                     }
                     else
                     {
                         // Remove song jp_Remove
-                        int x = pageMediaSelected[pageSelectedDevice.DeviceID].IndexOf(mitem);
-                        jsonResponseList.Add("jp_Remove", x.ToString());
+                        int playlistIndex = pageMediaSelected[pageSelectedDevice.DeviceID].IndexOf(mitem);
+                        jsonResponseList.Add("jp_Remove", playlistIndex.ToString());
                     }
                     Session["CurrentMediaType"] = Global.MediaInfo[pageDevice.DeviceID].MediaType;
                     // With more than one item queued, the page keeps its scroll position. The
@@ -292,8 +292,8 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
                             else
                             {
                                 // Push the item index on jp_Remove.
-                                int x = pageMediaSelected[pageSelectedDevice.DeviceID].IndexOf(mitem);
-                                jsonResponseList.Add("jp_Remove", x.ToString());
+                                int playlistIndex = pageMediaSelected[pageSelectedDevice.DeviceID].IndexOf(mitem);
+                                jsonResponseList.Add("jp_Remove", playlistIndex.ToString());
 
                             }
 
