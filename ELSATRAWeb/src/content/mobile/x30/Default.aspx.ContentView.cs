@@ -93,7 +93,6 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
                                 (pageDevice != null ? pageDevice.DeviceID.ToString() : "null")));
         }
 
-        
         HtmlGenericControl divContainer = new HtmlGenericControl("div");
         divContainer.Attributes.Add("class", "contentHeader");
 
