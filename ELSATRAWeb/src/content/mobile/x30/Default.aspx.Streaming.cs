@@ -95,7 +95,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
 
                         if (pageMediaSelected.ContainsKey(pageSelectedDevice.DeviceID))
                         {
-                            ResetPlaylist(); ;
+                            ResetPlaylist();
                         }
                         break;
                     default:
@@ -116,7 +116,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
             {
                 try
                 {
-                    HtmlGenericControl tc = (HtmlGenericControl)targetControl;
+                    HtmlGenericControl listItem = (HtmlGenericControl)targetControl;
                     // Item button is queued for client.
                     //    See if its already in the list of selected items.  If already there,
                     //      toggle the button.  If not already selected, add it.
@@ -127,13 +127,13 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
                         // is why IndexOf on it still finds the item further down.
                         if (pageMediaSelected[pageSelectedDevice.DeviceID].Contains(mitem))
                         { //If item is selected, unselect for queue
-                            tc.Attributes.Remove("class");
+                            listItem.Attributes.Remove("class");
                             isSelected = false;
                         }
                         else
                         {
                             // Item is not found for the selected device.  Add it to the selected device's queue
-                            tc.Attributes.Add("class", "queue");
+                            listItem.Attributes.Add("class", "queue");
                             pageMediaSelected[pageSelectedDevice.DeviceID].Add(mitem);
                             Session["MediaSelected"] = pageMediaSelected;
                         }
@@ -142,7 +142,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
                     {
                         // No items are in the selected device's queue.  Add the item to the selected device's queue.
                         //   This does not exist in the target client's queue.
-                        tc.Attributes.Add("class", "queue");
+                        listItem.Attributes.Add("class", "queue");
                         //   Add a new entry in the Media Selected dictionary for this device.
                         pageMediaSelected.Add(pageSelectedDevice.DeviceID, new List<MediaInfoType>());
                         pageMediaSelected[pageSelectedDevice.DeviceID].Add(mitem);
@@ -164,7 +164,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
                     requestid, 
                     command,
                     path);
-                ELSATRARequestHandlerOut worker1 = new ELSATRARequestHandlerOut(req);
+                new ELSATRARequestHandlerOut(req);
                 Page.MaintainScrollPositionOnPostBack = true;
                 GenerateJSONResponse("ScrollTop", "False");
                 UpdatePageItems();
@@ -219,17 +219,17 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
                         else
                         {
                             // Add Song jp_Add
-                            int x = pageMediaSelected[pageSelectedDevice.DeviceID].Count - 1;
-                            jsonResponseList.Add("jp_Add", x.ToString());
-                            GenerateJPlayerPlaylist(x);
+                            int playlistIndex = pageMediaSelected[pageSelectedDevice.DeviceID].Count - 1;
+                            jsonResponseList.Add("jp_Add", playlistIndex.ToString());
+                            GenerateJPlayerPlaylist(playlistIndex);
 
                         }
                     }
                     else
                     {
                         // Remove song jp_Remove
-                        int x = pageMediaSelected[pageSelectedDevice.DeviceID].IndexOf(mitem);
-                        jsonResponseList.Add("jp_Remove", x.ToString());
+                        int playlistIndex = pageMediaSelected[pageSelectedDevice.DeviceID].IndexOf(mitem);
+                        jsonResponseList.Add("jp_Remove", playlistIndex.ToString());
                     }
                     Session["CurrentMediaType"] = Global.MediaInfo[pageDevice.DeviceID].MediaType;
                     // With more than one item queued, the page keeps its scroll position. The
@@ -292,8 +292,8 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
                             else
                             {
                                 // Push the item index on jp_Remove.
-                                int x = pageMediaSelected[pageSelectedDevice.DeviceID].IndexOf(mitem);
-                                jsonResponseList.Add("jp_Remove", x.ToString());
+                                int playlistIndex = pageMediaSelected[pageSelectedDevice.DeviceID].IndexOf(mitem);
+                                jsonResponseList.Add("jp_Remove", playlistIndex.ToString());
 
                             }
 
@@ -329,14 +329,12 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
         //   Update the transcode media if this is a new song, transcoding, ffmpeg process, set the CAB for the player
         //     Update music in CAB, media type; scroll top; refresh page objects on page.
         UpdateXMLPlaylist(ffmpegPID);
-        // Get the song index in the video array to push into the playlist
-        string playlistFile = Path.Combine(Path.Combine(Global.COMMON_APP_PATH, "playlists"), Path.GetFileName((string)Session["AudioPlaylistPath"]));
         GenerateJSONResponse("jp_Load", String.Format("{0}/{1}?cache={2}", Page.ResolveUrl("~/playlists"), Path.GetFileName((string)Session["AudioPlaylistPath"]), Generate.RandomAlphaNumeric(5)));
         GenerateJSONResponse("jp_MediaType", Global.MediaInfo[pageDevice.DeviceID].MediaType.ToUpper());
         //  Use jp_Add, jPlayer should refresh using playlist Cache
         GenerateJPlayerPlaylist(0);
-        GenerateJSONResponse("VideoWidth", Path.GetFileName((Global.ActiveStreams[ffmpegPID].Transcoder.OutputVideo.Width).ToString()));
-        GenerateJSONResponse("VideoHeight", Path.GetFileName((Global.ActiveStreams[ffmpegPID].Transcoder.OutputVideo.Height).ToString()));
+        GenerateJSONResponse("VideoWidth", Global.ActiveStreams[ffmpegPID].Transcoder.OutputVideo.Width.ToString());
+        GenerateJSONResponse("VideoHeight", Global.ActiveStreams[ffmpegPID].Transcoder.OutputVideo.Height.ToString());
         GenerateJSONResponse("jp_SetPlayerView", "1");
     }
 
@@ -676,7 +674,7 @@ public partial class MobileDevice30_Default : System.Web.UI.Page
         string processName = @"ffmpeg-ELSATRA";
         var possibleProcesses = Process.GetProcessesByName(processName);
         LogEntry.Write(String.Format("MobileDevice_Default.RemoveOrphanedProcesses(): {0} process found with name: {1}",
-            possibleProcesses.Count().ToString(), processName.ToString()));
+            possibleProcesses.Count().ToString(), processName));
         foreach (var possibleMatch in possibleProcesses)
         {
             Process parentProcess = ParentProcessUtilities.GetParentProcess(possibleMatch.Id);
