@@ -115,7 +115,7 @@ public class _30WebService : System.Web.Services.WebService
 
                         System.Threading.Thread.Sleep(1000);
 
-                        KillProcessbyID(@i);
+                        KillProcessbyID(i);
                         RemoveStream(i);
 
                         System.Threading.Thread.Sleep(500);

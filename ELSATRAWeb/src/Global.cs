@@ -514,7 +514,7 @@ public static class Global
                 // IndexOf takes the first occurrence. A label that also ends a longer word, such
                 // as TITLE, inside ALBUMTITLE, matches there if that word comes first. A missing
                 // label gives -1, and the Substring below then throws ArgumentOutOfRangeException.
-                intFrom = strInfo.ToUpper().IndexOf((string)strLabels[count]);
+                intFrom = strInfo.ToUpper().IndexOf(strLabels[count]);
 
                 int intLen;
 
@@ -522,7 +522,7 @@ public static class Global
                 {
                     // In the example above, DURATION, starts at 11 and TITLE, at 0, so the TITLE
                     // slice is 11 - 0 - 1 = 10 characters: "Title,Song".
-                    intTo = strInfo.ToUpper().IndexOf((string)strLabels[count + 1]);
+                    intTo = strInfo.ToUpper().IndexOf(strLabels[count + 1]);
                     intLen = (intTo - intFrom) - 1;         // -1 removes trailing comma
                 }
                 else

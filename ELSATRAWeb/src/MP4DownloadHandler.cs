@@ -120,8 +120,8 @@ public class MP4DownloadHandler : RangeRequestHandlerBase
         if (MenuCollection != null && MenuCollection.Count > 0)
         {
             int itemCollCount = (MenuCollection.Count - 1);
-            Global.MediaInfoType MediaDetails = (Global.MediaInfoType)MenuCollection[itemCollCount].MediaItems[buttonName];
-            filePath = (string)MediaDetails.Path;
+            Global.MediaInfoType MediaDetails = MenuCollection[itemCollCount].MediaItems[buttonName];
+            filePath = MediaDetails.Path;
         }
 
         return (filePath);

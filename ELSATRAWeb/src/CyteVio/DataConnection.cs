@@ -37,7 +37,7 @@ namespace CyteVio
                 // Search this datatable for the row holding our key...
                 foreach(DataRow row in rows)
                 {
-                    String[] strarrayFieldData = Regex.Split((string)row[strKeyField].ToString(), ":");
+                    String[] strarrayFieldData = Regex.Split(row[strKeyField].ToString(), ":");
 
                     if(strarrayFieldData[0].ToString() == _strarrayData[0].ToString())
                     {

@@ -28,7 +28,7 @@ namespace CyteVio
             // so it only matters while Big is false.
             String endVBinaryData = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
             Boolean Big = false;
-            Boolean yes = false;
+            Boolean bIsRequest = false;
             TransactionStructure tsMessage = new TransactionStructure();
             // Keeps running while connected or while the transaction thread lives, so messages
             // queued before a disconnect are still drained.
@@ -60,8 +60,8 @@ namespace CyteVio
                                 currMsg = msg;
                                 // The return value marks the message as a request; false means it
                                 // is handled as a response.
-                                yes = TransactionStructure.transactionDeConstructor(currMsg, ref tsMessage);
-                                if (yes) //if request
+                                bIsRequest = TransactionStructure.transactionDeConstructor(currMsg, ref tsMessage);
+                                if (bIsRequest) //if request
                                 {
                                     Global.LogEntry.Write(String.Format("ELSATRAMessageHandler.MessageEngine(): {0}", "Message is Request"));
                                     new ELSATRARequestHandlerIn(ref currMsg, ref tsMessage);
@@ -277,27 +277,27 @@ namespace CyteVio
             // need to cycle 01->50->01
             TransactionStructure tsRequest = new TransactionStructure();
             String rID;
-            for (int iRIDType = 1; iRIDType < 51; iRIDType++)
+            for (int iRIDType = Global.REQ_SEQ_START; iRIDType <= Global.MAX_SEQUENCE; iRIDType++)
             {
-                Boolean yes = false;
+                Boolean bInUse = false;
                 String candidateID;
                 // Each candidate is taken and checked under the lock, so two threads never get
                 // the same one.
                 lock (ELSATRAMessageHandler.MessageLock)
                 {
-                    lastRequestSequenceID = lastRequestSequenceID % 50 + 1;
+                    lastRequestSequenceID = lastRequestSequenceID % Global.MAX_SEQUENCE + Global.REQ_SEQ_START;
                     candidateID = string.Format("{0:00}", lastRequestSequenceID);
                     foreach (String strRequest in _alRequestListOut)
                     {
                         TransactionStructure.transactionDeConstructor(strRequest, ref tsRequest);
                         if (tsRequest.Sequence.ToString() == candidateID)
                         {
-                            yes = true;
+                            bInUse = true;
                             break;
                         }
                     }
                 }
-                if (!yes)
+                if (!bInUse)
                     return candidateID;
             }
             {//if we get here, it means our loop is all used up

@@ -24,7 +24,7 @@ namespace CyteVio {
             Global.LogEntry.Write(String.Format("ELSATRAResponseHandlerIn.ELSATRAResponseHandlerIn(): {0}", "Entered"));
             // Status 0 is success and anything else goes to error handling. An empty or
             // non-numeric Status makes Convert.ToByte throw here.
-            if (Convert.ToByte(tsResponse.Status) == 0)
+            if (Convert.ToByte(tsResponse.Status) == ELSATRAProtocolStatus.STATUS_SUCCESS)
                 this.ProcessResponse(ref strResponse, ref tsResponse);
             else this.ProcessError(ref strResponse, ref tsResponse);
         }

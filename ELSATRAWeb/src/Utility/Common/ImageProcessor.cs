@@ -165,7 +165,7 @@ namespace Utility.Common
 
             // The returned bitmap is the same object kept in m_Bitmap; the Graphics drawing on it
             // is disposed once it has drawn.
-            m_Graphics = System.Drawing.Graphics.FromImage((System.Drawing.Image)m_Bitmap);
+            m_Graphics = System.Drawing.Graphics.FromImage(m_Bitmap);
             m_Graphics.InterpolationMode = m_interpolationMode;
             m_Graphics.CompositingQuality = m_compositingQuality;
             m_Graphics.SmoothingMode = m_smoothingMode;
