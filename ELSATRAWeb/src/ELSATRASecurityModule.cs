@@ -46,19 +46,19 @@ public class ELSATRASecurityModule : IHttpModule
         // These handlers run on every request that passes through this application's pipeline, not
         // only on mobile pages.
         // Checked once forms authentication has run: at BeginRequest no request is authenticated yet.
-        application.PostAuthenticateRequest += (new EventHandler(this.Application_BeginRequest));
+        application.PostAuthenticateRequest += (new EventHandler(this.Application_PostAuthenticateRequest));
         application.EndRequest += (new EventHandler(this.Application_EndRequest));
   }
   #endregion
 
 
   /// <summary>
-  /// Handler method for Begin Request event.
+  /// Handler method for Post Authenticate Request event.
   /// </summary>
   #region  START APPICATION EVENTS
-  private void Application_BeginRequest(Object source, EventArgs e)
+  private void Application_PostAuthenticateRequest(Object source, EventArgs e)
   {
-    // The sender of BeginRequest is the HttpApplication the handler was attached to in Init, so
+    // The sender of PostAuthenticateRequest is the HttpApplication the handler was attached to in Init, so
     // the cast holds.
     HttpApplication srcApp = (HttpApplication) source;
     HttpContext context = srcApp.Context;
