@@ -276,7 +276,6 @@ namespace CyteVio
         {
             // need to cycle 01->50->01
             TransactionStructure tsRequest = new TransactionStructure();
-            String rID;
             for (int iRIDType = Global.REQ_SEQ_START; iRIDType <= Global.MAX_SEQUENCE; iRIDType++)
             {
                 Boolean bInUse = false;
@@ -305,8 +304,7 @@ namespace CyteVio
                 {
                     _alRequestListOut.Clear();
                 }
-                rID = GetNextRequestSequenceID();
-                return rID;
+                return GetNextRequestSequenceID();
 
             }
         }

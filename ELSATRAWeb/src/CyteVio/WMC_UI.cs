@@ -40,7 +40,7 @@ namespace CyteVio
 			  responseMessage = string.Format("/{0}/{1}/{2}:{3}:{4}:", tsRequest.DeviceToID, tsRequest.Sequence, "00", arrResponses[0], "00");
 			  responseMessage += string.Format("/{0}", ELSATRAProtocolStatus.GenerateChecksum(responseMessage).ToString());
 
-			  ELSATRAResponseHandlerOut rhoOut = new ELSATRAResponseHandlerOut(responseMessage);
+			  new ELSATRAResponseHandlerOut(responseMessage);
 			  System.Threading.Thread.Sleep(500);
 			  TransactionEngine.CloseAllConnections();
 			  bLogCommand = false;
@@ -69,7 +69,7 @@ namespace CyteVio
 
 		  if (bLogCommand == true)
 		  {
-			ELSATRAResponseHandlerOut rho = new ELSATRAResponseHandlerOut(responseMessage);
+			new ELSATRAResponseHandlerOut(responseMessage);
 		  }
 		}
 
