@@ -80,7 +80,6 @@ namespace SeltaTra
         /// </summary>
         public void ClearTableData(string strTable)
         {
-            DataColumnCollection dcc = dsELSATRA.Tables[strTable].Columns;
             DataRowCollection drc = dsELSATRA.Tables[strTable].Rows;
             try
             {
@@ -275,11 +274,8 @@ namespace SeltaTra
             try
             {
                 DataTable dt = dsELSATRA.Tables[strTable];
-                DataColumnCollection dcc = dt.Columns;
                 DataRowCollection drc = dt.Rows;
-                ArrayList AL = new ArrayList();
                 string[] snKey, snSearch;
-                string strValue;
 
                 // Both sides are cut at the first ':', case included. For example, "TV:1" matches
                 // a stored "TV:2".
@@ -289,10 +285,9 @@ namespace SeltaTra
                     foreach (DataRow drow in drc)
                     {
                         snSearch = Regex.Split(drow[strKeyField].ToString(), ":");
-                        if (snSearch[0].ToString() == snKey[0].ToString())
+                        if (snSearch[0] == snKey[0])
                         {//"Key found!";
-                            strValue = drow[strReturnColumn].ToString();
-                            return strValue;
+                            return drow[strReturnColumn].ToString();
                         }
                     }
                 }
@@ -321,7 +316,6 @@ namespace SeltaTra
             {
                 DataTable dt = dsELSATRA.Tables[TABLE_DEVICELIST];
                 DataColumnCollection dcc = dt.Columns;
-                ArrayList AL = new ArrayList();
                 DataRow dr;
                 bool bChangeFound = false, bNewDevice = false;
 
@@ -355,7 +349,7 @@ namespace SeltaTra
                             break;
 
                         case "DeviceName":
-                            if (dr[dcCol.ColumnName].ToString().ToUpper() != newCS.DeviceName.ToString().ToUpper())
+                            if (dr[dcCol.ColumnName].ToString().ToUpper() != newCS.DeviceName.ToUpper())
                             {
                                 dr[dcCol.ColumnName] = newCS.DeviceName;
                                 bChangeFound = true;
@@ -363,7 +357,7 @@ namespace SeltaTra
                             break;
 
                         case "DeviceLocation":
-                            if (dr[dcCol.ColumnName].ToString().ToUpper() != newCS.DeviceLocation.ToString().ToUpper())
+                            if (dr[dcCol.ColumnName].ToString().ToUpper() != newCS.DeviceLocation.ToUpper())
                             {
                                 dr[dcCol.ColumnName] = newCS.DeviceLocation;
                                 bChangeFound = true;
@@ -371,7 +365,7 @@ namespace SeltaTra
                             break;
 
                         case "DeviceDescription":
-                            if (dr[dcCol.ColumnName].ToString().ToUpper() != newCS.DeviceDescription.ToString().ToUpper())
+                            if (dr[dcCol.ColumnName].ToString().ToUpper() != newCS.DeviceDescription.ToUpper())
                             {
                                 dr[dcCol.ColumnName] = newCS.DeviceDescription;
                                 bChangeFound = true;
@@ -379,7 +373,7 @@ namespace SeltaTra
                             break;
 
                         case "DeviceIP":
-                            if (dr[dcCol.ColumnName].ToString().ToUpper() != newCS.DeviceIP.ToString().ToUpper())
+                            if (dr[dcCol.ColumnName].ToString().ToUpper() != newCS.DeviceIP.ToUpper())
                             {
                                 dr[dcCol.ColumnName] = newCS.DeviceIP;
                                 bChangeFound = true;
@@ -387,7 +381,7 @@ namespace SeltaTra
                             break;
 
                         case "DeviceCapabilities":
-                            if (dr[dcCol.ColumnName].ToString().ToUpper() != newCS.DeviceCapabilities.ToString().ToUpper())
+                            if (dr[dcCol.ColumnName].ToString().ToUpper() != newCS.DeviceCapabilities.ToUpper())
                             {
                                 dr[dcCol.ColumnName] = newCS.DeviceCapabilities;
                                 bChangeFound = true;
@@ -395,7 +389,7 @@ namespace SeltaTra
                             break;
 
                         case "DeviceType":
-                            if (dr[dcCol.ColumnName].ToString().ToUpper() != newCS.DeviceType.ToString().ToUpper())
+                            if (dr[dcCol.ColumnName].ToString().ToUpper() != newCS.DeviceType.ToUpper())
                             {
                                 dr[dcCol.ColumnName] = newCS.DeviceType;
                                 bChangeFound = true;
@@ -403,7 +397,7 @@ namespace SeltaTra
                             break;
 
                         case "DeviceFriendlyname":
-                            if (dr[dcCol.ColumnName].ToString().ToUpper() != newCS.DeviceFriendlyname.ToString().ToUpper())
+                            if (dr[dcCol.ColumnName].ToString().ToUpper() != newCS.DeviceFriendlyname.ToUpper())
                             {
                                 dr[dcCol.ColumnName] = newCS.DeviceFriendlyname;
                                 bChangeFound = true;

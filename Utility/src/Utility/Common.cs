@@ -122,11 +122,11 @@ namespace Utility
 										string physicalPath)
 		{
 			//delete virtual directory
-			System.EnterpriseServices.Internal.IISVirtualRoot vDirCreate =
+			System.EnterpriseServices.Internal.IISVirtualRoot vDirDelete =
 				new System.EnterpriseServices.Internal.IISVirtualRoot();
 
 			string hResult;
-			vDirCreate.Delete(metabasePath,
+			vDirDelete.Delete(metabasePath,
 							  @"x:\thisisadummy\directorycreatedby\avboxsothereal\directorywontbedeleted",
 							  vDirName,
 							  out hResult);

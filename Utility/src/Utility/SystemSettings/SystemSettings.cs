@@ -69,34 +69,32 @@ namespace Utility.SystemSettings
 
         private DateTime WMIDateStringToDate(string strDateTime)
         {
-            DateTime functionReturnValue;
             // Characters 0-3, 4-5, 6-7, 8-9, 10-11 and 12-13 of a WMI CIM_DATETIME value
             // (yyyymmddHHMMSS.ffffff followed by a UTC offset) are rearranged into month/day/year
             // hour:minute:second. The fractional seconds and the UTC offset are dropped.
             // Convert.ToDateTime parses that text with the invariant culture. A value shorter than
             // 14 characters throws ArgumentOutOfRangeException, and a null value throws
             // NullReferenceException.
-            functionReturnValue = System.Convert.ToDateTime(strDateTime.Substring(4, 2) + "/" + strDateTime.Substring(6, 2) + "/" + strDateTime.Substring(0, 4) + " " + strDateTime.Substring(8, 2) + ":" + strDateTime.Substring(10, 2) + ":" + strDateTime.Substring(12, 2), System.Globalization.CultureInfo.InvariantCulture);
-            return functionReturnValue;
+            return System.Convert.ToDateTime(strDateTime.Substring(4, 2) + "/" + strDateTime.Substring(6, 2) + "/" + strDateTime.Substring(0, 4) + " " + strDateTime.Substring(8, 2) + ":" + strDateTime.Substring(10, 2) + ":" + strDateTime.Substring(12, 2), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         private string DateTimetoString(string strDateTime, int i)
         {
-            DateTime tempstrDateTime = WMIDateStringToDate(strDateTime);
+            DateTime dateTime = WMIDateStringToDate(strDateTime);
             string[] format = new string[] { "d", "D", "f", "F", "g", "G", "m", "r", "s", "t", "T", "u", "U", "y", "dddd, MMMM dd yyyy", "ddd, MMM d \"\'\"yy", "dddd, MMMM dd", "M/yy", "dd-MM-yy" };
             string retVal = "";
 
             // i indexes the format table above and must be 0 through 18, or
             // IndexOutOfRangeException is thrown. Every caller passes 5, the invariant "G"
             // pattern, which yields MM/dd/yyyy HH:mm:ss.
-            retVal = tempstrDateTime.ToString(format[i], System.Globalization.DateTimeFormatInfo.InvariantInfo);
+            retVal = dateTime.ToString(format[i], System.Globalization.DateTimeFormatInfo.InvariantInfo);
             return retVal;
         }
 
         private string GetReginstalledSoftware()
         {
             // Starts as null, so the method returns null when no subkey has a DisplayName.
-            string retVal = null; ;
+            string retVal = null;
             string UninstallRegistryKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
             // Only this process's registry view is read. A 32-bit process on 64-bit Windows is
             // redirected to the WOW6432Node branch.
@@ -919,7 +917,7 @@ namespace Utility.SystemSettings
                 }
                 catch (Exception Exp)
                 {
-                    MessageBox.Show(Exp.Message.ToString());
+                    MessageBox.Show(Exp.Message);
                 }
             }
             return tempout;
@@ -943,7 +941,7 @@ namespace Utility.SystemSettings
                 }
                 catch (Exception Exp)
                 {
-                    MessageBox.Show(Exp.Message.ToString());
+                    MessageBox.Show(Exp.Message);
                 }
             }
             return retVal.Trim();
