@@ -337,7 +337,7 @@ namespace ALREBEX
                 theRequest.ContentType = "application/x-www-form-urlencoded";
                 string Parameters = String.Join("&", (string[])theQueryData.ToArray(typeof(string)));
 
-                theRequest.ContentLength = (long)Parameters.Length;
+                theRequest.ContentLength = Parameters.Length;
 
                 System.IO.StreamWriter writeStream = new System.IO.StreamWriter(theRequest.GetRequestStream());
                 writeStream.Write(Parameters);

@@ -74,8 +74,6 @@ namespace ALREBEX
         }
         private void btnServer_Click(object sender, EventArgs e)
         {
-            ComponentResourceManager resources = new ComponentResourceManager(typeof(Launcher));
-
             if (!bInstallEvreTor)
             {
                 btnServer.BackgroundImage = global::ALREBEX.Properties.Resources.btn_ELSATRA_Server_checked;
@@ -90,8 +88,6 @@ namespace ALREBEX
 
         private void btnWebServer_Click(object sender, EventArgs e)
         {
-            ComponentResourceManager resources = new ComponentResourceManager(typeof(Launcher));
-
             if (!bInstallELSATRAWebServer)
             {
                 btnWebServer.BackgroundImage = global::ALREBEX.Properties.Resources.btn_ELSATRA_WS_checked;
@@ -106,8 +102,6 @@ namespace ALREBEX
 
         private void btnMCC_Click(object sender, EventArgs e)
         {
-            ComponentResourceManager resources = new ComponentResourceManager(typeof(Launcher));
-
             if (!bInstallAVBOXMCC)
             {
                 btnMCC.BackgroundImage = global::ALREBEX.Properties.Resources.btn_ELSATRA_MCC_checked;
@@ -120,14 +114,14 @@ namespace ALREBEX
             }
         }
 
-        private void button4_Click(object sender, EventArgs e)
+        private void btnInstall_Click(object sender, EventArgs e)
         {
             LogEntry.Write(string.Format("Entered button4_Click(): "));
 
             btnServer.Enabled = false;
             btnWebServer.Enabled = false;
             btnMCC.Enabled = false;
-            button4.Enabled = false;
+            btnInstall.Enabled = false;
             this.Hide();
 
             bShowPopup = true;
@@ -330,8 +324,8 @@ namespace ALREBEX
             {
                 if (string.IsNullOrEmpty(ReadRegistryItem(@"SOFTWARE\Microsoft\InetStp\Components", featureName.Value)) || blnIISInstalledVerified == false)
                 {
-                    LogEntry.Write(string.Format("ELSATRA_MDS.IIS_Install(): Will install {0}", featureName.Key.ToString()));
-                    strParams += string.Format(" /FeatureName:{0}", featureName.Key.ToString());
+                    LogEntry.Write(string.Format("ELSATRA_MDS.IIS_Install(): Will install {0}", featureName.Key));
+                    strParams += string.Format(" /FeatureName:{0}", featureName.Key);
                     iCountInstall++;
                 }
             }
@@ -516,7 +510,7 @@ namespace ALREBEX
         public void RemoveWebSite(Site site)
         {
             ServerManager serverManager = new ServerManager();
-            ObjectState webSiteState = (ObjectState)serverManager.Sites[site.Name].State;
+            ObjectState webSiteState = serverManager.Sites[site.Name].State;
 
             if (webSiteState != ObjectState.Stopped)
             {
@@ -530,7 +524,7 @@ namespace ALREBEX
         public void StartWebSite(Site site)
         {
             ServerManager serverManager = new ServerManager();
-            ObjectState webSiteState = (ObjectState)serverManager.Sites[site.Name].State;
+            ObjectState webSiteState = serverManager.Sites[site.Name].State;
 
             if (webSiteState != ObjectState.Started)
             {
@@ -543,7 +537,7 @@ namespace ALREBEX
         public void StartWebSite(string strSiteName)
         {
             ServerManager serverManager = new ServerManager();
-            ObjectState webSiteState = (ObjectState)serverManager.Sites[strSiteName].State;
+            ObjectState webSiteState = serverManager.Sites[strSiteName].State;
 
             if (webSiteState != ObjectState.Started)
             {
@@ -556,7 +550,7 @@ namespace ALREBEX
         public void StopWebSite(Site site)
         {
             ServerManager serverManager = new ServerManager();
-            ObjectState webSiteState = (ObjectState)serverManager.Sites[site.Name].State;
+            ObjectState webSiteState = serverManager.Sites[site.Name].State;
 
             if (webSiteState != ObjectState.Stopped)
             {
@@ -609,7 +603,7 @@ namespace ALREBEX
                 }
                 catch (Exception ex)
                 {
-                    throw new IOException(string.Format("A error occurred while launching {0}: {1}", process.FileName.ToString(), ex.ToString()));
+                    throw new IOException(string.Format("A error occurred while launching {0}: {1}", process.FileName, ex.ToString()));
                 }
             }
             catch (Exception ex)
@@ -657,7 +651,6 @@ namespace ALREBEX
 
         private void SetRunOnce()
         {
-            string strValue = string.Empty;
             string subkey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce";
             string bPath = ReadRegistryItem(@"SOFTWARE\ELSATRA\Setup", "SetupFilesPath");
             bPath = bPath.Replace(@"\\", @"\");
@@ -1041,7 +1034,7 @@ namespace ALREBEX
             this.btnServer = new System.Windows.Forms.Button();
             this.btnWebServer = new System.Windows.Forms.Button();
             this.btnMCC = new System.Windows.Forms.Button();
-            this.button4 = new System.Windows.Forms.Button();
+            this.btnInstall = new System.Windows.Forms.Button();
             this.label1 = new System.Windows.Forms.Label();
             this.label2 = new System.Windows.Forms.Label();
             this.SuspendLayout();
@@ -1087,21 +1080,21 @@ namespace ALREBEX
             this.btnMCC.UseVisualStyleBackColor = false;
             this.btnMCC.Click += new System.EventHandler(this.btnMCC_Click);
             // 
-            // button4
+            // btnInstall
             // 
-            this.button4.BackColor = System.Drawing.Color.Transparent;
-            this.button4.BackgroundImage = global::ALREBEX.Properties.Resources.btn_Install;
-            this.button4.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Center;
-            this.button4.FlatAppearance.BorderSize = 0;
-            this.button4.FlatAppearance.MouseDownBackColor = System.Drawing.Color.Transparent;
-            this.button4.FlatAppearance.MouseOverBackColor = System.Drawing.Color.Transparent;
-            this.button4.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            this.button4.Location = new System.Drawing.Point(416, 435);
-            this.button4.Name = "button4";
-            this.button4.Size = new System.Drawing.Size(130, 44);
-            this.button4.TabIndex = 3;
-            this.button4.UseVisualStyleBackColor = false;
-            this.button4.Click += new System.EventHandler(this.button4_Click);
+            this.btnInstall.BackColor = System.Drawing.Color.Transparent;
+            this.btnInstall.BackgroundImage = global::ALREBEX.Properties.Resources.btn_Install;
+            this.btnInstall.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Center;
+            this.btnInstall.FlatAppearance.BorderSize = 0;
+            this.btnInstall.FlatAppearance.MouseDownBackColor = System.Drawing.Color.Transparent;
+            this.btnInstall.FlatAppearance.MouseOverBackColor = System.Drawing.Color.Transparent;
+            this.btnInstall.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.btnInstall.Location = new System.Drawing.Point(416, 435);
+            this.btnInstall.Name = "btnInstall";
+            this.btnInstall.Size = new System.Drawing.Size(130, 44);
+            this.btnInstall.TabIndex = 3;
+            this.btnInstall.UseVisualStyleBackColor = false;
+            this.btnInstall.Click += new System.EventHandler(this.btnInstall_Click);
             // 
             // label1
             // 
@@ -1135,7 +1128,7 @@ namespace ALREBEX
             this.ClientSize = new System.Drawing.Size(558, 491);
             this.Controls.Add(this.label2);
             this.Controls.Add(this.label1);
-            this.Controls.Add(this.button4);
+            this.Controls.Add(this.btnInstall);
             this.Controls.Add(this.btnMCC);
             this.Controls.Add(this.btnWebServer);
             this.Controls.Add(this.btnServer);
@@ -1152,7 +1145,7 @@ namespace ALREBEX
         private System.Windows.Forms.Button btnServer;
         private System.Windows.Forms.Button btnWebServer;
         private System.Windows.Forms.Button btnMCC;
-        private System.Windows.Forms.Button button4;
+        private System.Windows.Forms.Button btnInstall;
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.Label label2;
 
