@@ -158,14 +158,14 @@ namespace CyteVio
         public static IntPtr _ehProcessPtr = MyAddIn._ehProcessPtr;
 
         public static Thread teThread;
-        public static Application _mainForm;
+        public static Application _instance;
 
         private AddInHost host;
 
         public Application(AddInHost host)
         {
             this.host = host;
-            _mainForm = this;
+            _instance = this;
         }
 
         public MediaCenterEnvironment MediaCenterEnvironment
@@ -759,7 +759,7 @@ namespace CyteVio
                                  _attemptToConnect = false;
                                  // The handler is created once per successful connection, and its
                                  // reference is not kept here.
-                                 new ELSATRAMessageHandler(_mainForm);
+                                 new ELSATRAMessageHandler(_instance);
                              }
                              else
                              {
